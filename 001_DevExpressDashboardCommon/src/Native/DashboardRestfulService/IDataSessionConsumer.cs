@@ -1,0 +1,8 @@
+namespace DevExpress.DashboardCommon.Native.DashboardRestfulService {
+    public interface IDataSessionConsumer {
+        /// <summary>
+        /// Returns the current data session id as a plain string.
+        /// </summary>
+        string GetDataSessionId();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DevExpress.ExpressApp.Office.Win {
+	public class OfficeSynchronizationContextController : SynchronizationContextControllerBase<OfficeMenuManagerController> {
+		protected override void SynchronizeControllers(OfficeMenuManagerController masterController, OfficeMenuManagerController nestedController) {
+			nestedController.RibbonControl = masterController.RibbonControl;
+		}
+	}
+}

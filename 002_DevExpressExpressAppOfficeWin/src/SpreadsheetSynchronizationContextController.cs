@@ -1,0 +1,7 @@
+namespace DevExpress.ExpressApp.Office.Win {
+    public class SpreadsheetSynchronizationContextController : SynchronizationContextControllerBase<SpreadsheetMenuManagerController> {
+        protected override void SynchronizeControllers(SpreadsheetMenuManagerController masterController, SpreadsheetMenuManagerController nestedController) {
+            nestedController.RibbonObjectsContainer = masterController.RibbonObjectsContainer;
+        }
+    }
+}

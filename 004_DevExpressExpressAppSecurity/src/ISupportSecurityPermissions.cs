@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+namespace DevExpress.ExpressApp.Security {
+	public interface ISupportSecurityPermissions {
+		IEnumerable<IEnumerable<IOperationPermission>> GetSecurityPermissions();
+	}
+}

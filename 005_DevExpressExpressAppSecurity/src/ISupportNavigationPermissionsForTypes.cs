@@ -1,0 +1,9 @@
+namespace DevExpress.ExpressApp.Security {
+    public interface ISupportNavigationPermissionsForTypes {
+        
+        /// <summary>
+        /// Read-only flag.
+        /// </summary>
+        bool SupportNavigationPermissionsForTypes { get; }
+    }
+}

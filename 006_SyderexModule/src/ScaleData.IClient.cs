@@ -1,0 +1,6 @@
+using System.Reflection;
+using RemObjects.SDK;
+using RemObjects.SDK.Types;
+
+namespace Syderex.Module {
+}
