@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Syderex.Module.Services;
 
 namespace Syderex.Win {
-    static class Program {
+    public static class Program {
         /// <summary>
         /// Starts the program: the application with its modules and security, the data file from
         /// App.config, the database update, the logon form, then the main window.

@@ -14,6 +14,7 @@ namespace Syderex.Win {
         public SyderexWindowsFormsApplication() {
             ApplicationName = "Syderex";
             Modules.Add(new SyderexModule());
+            Modules.Add(new SecurityModule());
             Security = new SecurityStrategyComplex(typeof(PermissionPolicyUser), typeof(PermissionPolicyRole), new AuthenticationStandard());
             DatabaseUpdateMode = DatabaseUpdateMode.UpdateDatabaseAlways;
         }

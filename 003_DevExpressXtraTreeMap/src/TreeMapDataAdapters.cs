@@ -186,7 +186,7 @@ namespace DevExpress.XtraTreeMap {
 				if(context == null) {
 					return new StringCollection();
 				}
-				TreeMapFlatDataAdapter tam = context.Instance as TreeMapFlatDataAdapter;
+				IDataSourceProvider tam = context.Instance as IDataSourceProvider;
 				if(tam == null) {
 					return new StringCollection();
 				}

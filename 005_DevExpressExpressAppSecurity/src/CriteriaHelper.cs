@@ -13,7 +13,7 @@ namespace DevExpress.ExpressApp.Security {
             string result = string.Format("({0}) {1} ({2})", first, binaryOperator, second);
             return result;
         }
-        public static string Or(string first, string second) {
+        public static string Or(this string first, string second) {
             if (first == DefaultCriteria) {
                 return second;
             }
@@ -35,7 +35,7 @@ namespace DevExpress.ExpressApp.Security {
             }
             return result;
         }
-        public static string And(string first, string second) {
+        public static string And(this string first, string second) {
             if(first == DefaultCriteria) {
                 return second;
             }

@@ -5,6 +5,7 @@ namespace DevExpress.ExpressApp.Security {
     [System.ComponentModel.DXHelpExcludeAttribute(true), System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
     public interface IAdapterFacade {
         bool CanHandle(DevExpress.ExpressApp.IObjectSpace objectSpace);
+        DevExpress.ExpressApp.IObjectSpace GetRealObjectSpace(DevExpress.ExpressApp.IObjectSpace objectSpace);
         int GetScopeKey(DevExpress.ExpressApp.IObjectSpace objectSpace);
         object GetUnitOfWork(DevExpress.ExpressApp.IObjectSpace objectSpace);
 

@@ -1,5 +1,5 @@
 using DevExpress.ExpressApp.MiddleTier;
-using DevExpress.Persistent.Base.Tracing;
+using static DevExpress.Persistent.Base.Tracing;
 using System.ComponentModel;
 using System.Diagnostics;
 namespace DevExpress.ExpressApp.Security {

@@ -15,7 +15,7 @@ namespace DevExpress.ExpressApp.Security {
             Guard.ArgumentNotNullOrEmpty(operation, nameof(operation));
             // A virtual call from the constructor, so overrides must not rely on subclass fields.
             if(!GetSupportedOperations().Contains(operation)) {
-                Guard.CreateArgumentOutOfRangeException(operation, "operation");
+                throw Guard.CreateArgumentOutOfRangeException(operation, "operation");
             }
             this.Operation = operation;
         }

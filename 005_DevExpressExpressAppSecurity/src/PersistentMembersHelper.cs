@@ -41,8 +41,7 @@ namespace DevExpress.ExpressApp.Security {
 			return result;
 		}
 	}
-	[Obsolete("This type is not used anymore.")]
-	public class RequestPolicyGrantedCache {
+	public class RequestGrantedCache {
 		private Dictionary<object, bool> cacheIsGranted = new Dictionary<object, bool>();
 		public void Clear() {
 			cacheIsGranted.Clear();

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Helpers;
-using DevExpress.ExpressApp.Security.Xpo.Utils;
 using DevExpress.ExpressApp.Utils;
 using DevExpress.ExpressApp.Security.Utils;
 using DevExpress.ExpressApp;

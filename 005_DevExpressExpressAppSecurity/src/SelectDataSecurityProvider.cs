@@ -102,14 +102,14 @@ namespace DevExpress.ExpressApp.Security {
             // ServerPermissionRequestProcessor in the process, not only this one. It changes only
             // when the modifier field is set.
             if (securitySystemInfo.EnableAutoAssociationPermissionsModifier != default(ObjectAccessModifier)) {
-                ServerPermissionRequestProcessor.UseAutoAssociationPermission = securitySystemInfo.AssociationPermissionsMode != AssociationPermissionsMode.Default;
+                ServerPermissionRequestProcessor.UseAutoAssociationPermission = securitySystemInfo.AssociationPermissionsMode != AssociationPermissionsMode.Manual;
             }
             return result;
         }
 
         private static SelectCriteriaProcessor CreateSelectCriteriaProcessor(AssociationPermissionsMode associationPermissionsMode) {
-            // Any mode other than Default uses the auto-association processor.
-            if (associationPermissionsMode == AssociationPermissionsMode.Default) {
+            // Any mode other than Manual uses the auto-association processor.
+            if (associationPermissionsMode == AssociationPermissionsMode.Manual) {
                 return new SelectCriteriaProcessor(associationPermissionsMode);
             } else {
                 return new AutoAssociationSelectCriteriaProcessor(associationPermissionsMode);

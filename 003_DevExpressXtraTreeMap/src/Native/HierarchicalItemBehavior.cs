@@ -63,7 +63,6 @@ namespace DevExpress.XtraTreeMap.Native {
 		}
 		public double CalcTotalValue() {
 			if(Value > 0 || children.Count == 0) return Value;
-			if(!double.IsNaN(childrenValue)) return childrenValue;
 			double val = 0;
 			foreach(var child in children)
 				val += child.Value;

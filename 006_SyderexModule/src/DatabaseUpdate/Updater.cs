@@ -1,4 +1,5 @@
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Security;
 using System;
 using System.Reflection;
 using DevExpress.Data.Filtering;

@@ -1,0 +1,134 @@
+// Stand-in for the framework's list editor: a plain DataGridView over a list view, with New, Delete and Refresh buttons.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.ExpressApp.DC;
+
+namespace DevExpress.ExpressApp.Win {
+	public class ListViewControl : UserControl {
+		readonly WinApplication application;
+		readonly DataGridView grid = new DataGridView {
+			Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
+			SelectionMode = DataGridViewSelectionMode.FullRowSelect, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells,
+			RowHeadersVisible = false, Name = "Grid"
+		};
+		readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+		readonly ActionsPanel actionsPanel = new ActionsPanel();
+		ListView view;
+		Frame frame;
+		bool filling;
+		public ListViewControl(WinApplication application) {
+			this.application = application;
+			var newButton = new Button { Text = "New", Name = "New", AutoSize = true };
+			var deleteButton = new Button { Text = "Delete", Name = "Delete", AutoSize = true };
+			var refreshButton = new Button { Text = "Refresh", Name = "Refresh", AutoSize = true };
+			newButton.Click += (s, e) => NewObject();
+			deleteButton.Click += (s, e) => { if(view != null && view.SelectedObjects.Count > 0 && WinApplication.Confirm("Delete the selected object(s)?")) DeleteSelected(); };
+			refreshButton.Click += (s, e) => RefreshList();
+			buttons.Controls.AddRange(new Control[] { newButton, deleteButton, refreshButton });
+			Controls.Add(grid);
+			Controls.Add(actionsPanel);
+			Controls.Add(buttons);
+			grid.SelectionChanged += (s, e) => { if(!filling && view != null) { view.SetSelection(SelectedRowObjects()); actionsPanel.UpdateEnabled(); } };
+			grid.CellDoubleClick += (s, e) => { if(e.RowIndex >= 0) OpenObject(grid.Rows[e.RowIndex].Tag); };
+		}
+		public DataGridView Grid { get { return grid; } }
+		public ActionsPanel ActionsPanel { get { return actionsPanel; } }
+		public ListView View { get { return view; } }
+		// Shows the frame's list view: columns for its visible members, one row per object, and the frame's active actions.
+		public void SetView(Frame frame, ListView listView) {
+			if(view != null) view.CollectionChanged -= View_CollectionChanged;
+			this.frame = frame;
+			view = listView;
+			view.CollectionChanged += View_CollectionChanged;
+			view.SetControl(this);
+			FillGrid();
+			view.CreateControls();
+			actionsPanel.Build(frame);
+		}
+		void View_CollectionChanged(object sender, EventArgs e) {
+			if(IsHandleCreated && InvokeRequired) BeginInvoke(new Action(FillGrid)); else FillGrid();
+		}
+		List<object> SelectedRowObjects() { return grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => r.Tag).ToList(); }
+		public void FillGrid() {
+			if(view == null || view.IsDisposed) return;
+			filling = true;
+			try {
+				var selected = view.SelectedObjects.Cast<object>().ToList();
+				IList<IMemberInfo> columns = view.Columns;
+				grid.Rows.Clear();
+				grid.Columns.Clear();
+				foreach(IMemberInfo member in columns) grid.Columns.Add(member.Name, member.DisplayName);
+				foreach(object obj in view.CollectionSource.List) {
+					int index = grid.Rows.Add(columns.Select(m => (object)DevExpress.ExpressApp.View.GetDisplayText(SafeValue(m, obj))).ToArray());
+					grid.Rows[index].Tag = obj;
+				}
+				grid.ClearSelection();
+				foreach(DataGridViewRow row in grid.Rows) if(selected.Contains(row.Tag)) row.Selected = true;
+			}
+			finally { filling = false; }
+			view.SetSelection(SelectedRowObjects());
+			actionsPanel.UpdateEnabled();
+		}
+		static object SafeValue(IMemberInfo member, object obj) {
+			try { return member.GetValue(obj); } catch(Exception e) { return e.Message; }
+		}
+		public void Select(object obj) {
+			grid.ClearSelection();
+			foreach(DataGridViewRow row in grid.Rows) if(Equals(row.Tag, obj)) row.Selected = true;
+		}
+		// Opens the object in a detail form over a new object space; saving there refreshes this list.
+		public DetailForm OpenObject(object obj) {
+			if(obj == null || view == null) return null;
+			IObjectSpace objectSpace = application.CreateObjectSpace(obj.GetType());
+			object own = objectSpace.GetObject(obj);
+			return ShowDetail(objectSpace, own);
+		}
+		public DetailForm NewObject() {
+			if(view == null) return null;
+			IObjectSpace objectSpace = application.CreateObjectSpace(view.ObjectTypeInfo.Type);
+			return ShowDetail(objectSpace, objectSpace.CreateObject(view.ObjectTypeInfo.Type));
+		}
+		DetailForm ShowDetail(IObjectSpace objectSpace, object obj) {
+			DetailView detailView = application.CreateDetailView(objectSpace, obj, true);
+			Window window = application.CreateWindow(TemplateContext.View, null, true, false);
+			window.SetView(detailView);
+			var form = new DetailForm(application, window);
+			window.Template = form;
+			form.Saved += (s, e) => RefreshList();
+			form.Show(FindForm());
+			return form;
+		}
+		public bool DeleteSelected() {
+			if(view == null || view.SelectedObjects.Count == 0) return false;
+			IObjectSpace objectSpace = view.ObjectSpace;
+			try {
+				objectSpace.Delete(view.SelectedObjects);
+				objectSpace.CommitChanges();
+				return true;
+			}
+			catch(Exception e) {
+				objectSpace.Rollback(false);
+				WinApplication.ShowErrorMessage(e.Message);
+				return false;
+			}
+		}
+		public void RefreshList() { if(view != null && !view.IsDisposed) view.ObjectSpace.Refresh(); }
+	}
+
+	// A window that shows a list view opened by an action.
+	public class ListForm : Form {
+		readonly Window window;
+		public ListForm(WinApplication application, Window window) {
+			this.window = window;
+			Text = window.View.Caption;
+			Width = 800; Height = 500;
+			ListControl = new ListViewControl(application) { Dock = DockStyle.Fill };
+			Controls.Add(ListControl);
+			ListControl.SetView(window, (ListView)window.View);
+			FormClosed += (s, e) => window.Dispose();
+		}
+		public ListViewControl ListControl { get; private set; }
+	}
+}

@@ -1,0 +1,121 @@
+// Stand-in for the ORM's mapping attributes.
+using System;
+
+namespace DevExpress.Xpo {
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Interface, Inherited = true)]
+    public sealed class PersistentAttribute : Attribute {
+        public PersistentAttribute() { }
+        public PersistentAttribute(string mapTo) { MapTo = mapTo; }
+        public string MapTo { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field, Inherited = false)]
+    public sealed class NonPersistentAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class PersistentAliasAttribute : Attribute {
+        public PersistentAliasAttribute(string aliasExpression) { AliasExpression = aliasExpression; }
+        public string AliasExpression { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class KeyAttribute : Attribute {
+        public KeyAttribute() { }
+        public KeyAttribute(bool autoGenerate) { AutoGenerate = autoGenerate; }
+        public bool AutoGenerate { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class AssociationAttribute : Attribute {
+        public AssociationAttribute() : this(string.Empty) { }
+        public AssociationAttribute(string name) { Name = name ?? string.Empty; }
+        public AssociationAttribute(string name, Type elementType) : this(name) { ElementType = elementType; }
+        public AssociationAttribute(Type elementType) : this(string.Empty, elementType) { }
+        public string Name { get; private set; }
+        public Type ElementType { get; private set; }
+        public bool UseAssociationNameAsIntermediateTableName { get; set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class AggregatedAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class SizeAttribute : Attribute {
+        public const int DefaultStringMappingFieldSize = 100;
+        public const int Unlimited = -1;
+        public SizeAttribute(int size) { Size = size; }
+        public int Size { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class IndexedAttribute : Attribute {
+        public IndexedAttribute() { }
+        public IndexedAttribute(params string[] additionalFields) { AdditionalFields = additionalFields; }
+        public string[] AdditionalFields { get; private set; }
+        public bool Unique { get; set; }
+        public string Name { get; set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class DbTypeAttribute : Attribute {
+        public DbTypeAttribute(string dbColumnTypeName) { DbColumnTypeName = dbColumnTypeName; }
+        public string DbColumnTypeName { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class ValueConverterAttribute : Attribute {
+        public ValueConverterAttribute(Type converterType) { ConverterType = converterType; }
+        public Type ConverterType { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class DelayedAttribute : Attribute {
+        public DelayedAttribute() { }
+        public DelayedAttribute(bool updateModifiedOnly) { UpdateModifiedOnly = updateModifiedOnly; }
+        public DelayedAttribute(string fieldName) { FieldName = fieldName; }
+        public DelayedAttribute(string fieldName, bool updateModifiedOnly) { FieldName = fieldName; UpdateModifiedOnly = updateModifiedOnly; }
+        public string FieldName { get; private set; }
+        public bool UpdateModifiedOnly { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class, Inherited = true)]
+    public sealed class MemberDesignTimeVisibilityAttribute : Attribute {
+        public MemberDesignTimeVisibilityAttribute() : this(true) { }
+        public MemberDesignTimeVisibilityAttribute(bool isVisible) { IsVisible = isVisible; }
+        public bool IsVisible { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    public sealed class OptimisticLockingAttribute : Attribute {
+        public OptimisticLockingAttribute() : this(true) { }
+        public OptimisticLockingAttribute(bool enabled) { Enabled = enabled; }
+        public bool Enabled { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    public sealed class DeferredDeletionAttribute : Attribute {
+        public DeferredDeletionAttribute() : this(true) { }
+        public DeferredDeletionAttribute(bool enabled) { Enabled = enabled; }
+        public bool Enabled { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class NoForeignKeyAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class ExplicitLoadingAttribute : Attribute {
+        public ExplicitLoadingAttribute() : this(1) { }
+        public ExplicitLoadingAttribute(int depth) { Depth = depth; }
+        public int Depth { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+    public sealed class ManyToManyAliasAttribute : Attribute {
+        public ManyToManyAliasAttribute(string oneToManyCollectionName, string referenceInTheIntermediateTableName) {
+            OneToManyCollectionName = oneToManyCollectionName; ReferenceInTheIntermediateTableName = referenceInTheIntermediateTableName;
+        }
+        public string OneToManyCollectionName { get; private set; }
+        public string ReferenceInTheIntermediateTableName { get; private set; }
+    }
+    public enum MapInheritanceType { OwnTable, ParentTable }
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class MapInheritanceAttribute : Attribute {
+        public MapInheritanceAttribute(MapInheritanceType mapType) { MapType = mapType; }
+        public MapInheritanceType MapType { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    public sealed class MapToAttribute : Attribute {
+        public MapToAttribute(string mappingName) { MappingName = mappingName; }
+        public string MappingName { get; private set; }
+    }
+    [AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = true)]
+    public sealed class CustomAttribute : Attribute {
+        public CustomAttribute(string name, string value) { Name = name; Value = value; }
+        public string Name { get; private set; }
+        public string Value { get; private set; }
+    }
+}
