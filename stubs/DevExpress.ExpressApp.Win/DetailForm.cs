@@ -138,7 +138,8 @@ namespace DevExpress.ExpressApp.Win {
 					object value;
 					try { value = editor.PropertyValue; } catch(Exception e) { value = e.Message; }
 					Control control = pair.Value;
-					if(control is CheckBox) ((CheckBox)control).Checked = value is bool && (bool)value;
+					if(editor.IsProtected) { control.Text = application.Model.ProtectedContentText; control.Enabled = false; }
+					else if(control is CheckBox) ((CheckBox)control).Checked = value is bool && (bool)value;
 					else if(control is DateTimePicker) {
 						var picker = (DateTimePicker)control;
 						DateTime date = value is DateTime ? (DateTime)value : DateTime.MinValue;

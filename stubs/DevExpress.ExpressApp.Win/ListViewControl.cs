@@ -61,7 +61,7 @@ namespace DevExpress.ExpressApp.Win {
 				grid.Columns.Clear();
 				foreach(IMemberInfo member in columns) grid.Columns.Add(member.Name, member.DisplayName);
 				foreach(object obj in view.CollectionSource.List) {
-					int index = grid.Rows.Add(columns.Select(m => (object)DevExpress.ExpressApp.View.GetDisplayText(SafeValue(m, obj))).ToArray());
+					int index = grid.Rows.Add(columns.Select(m => (object)CellText(m, obj)).ToArray());
 					grid.Rows[index].Tag = obj;
 				}
 				grid.ClearSelection();
@@ -70,6 +70,11 @@ namespace DevExpress.ExpressApp.Win {
 			finally { filling = false; }
 			view.SetSelection(SelectedRowObjects());
 			actionsPanel.UpdateEnabled();
+		}
+		// A member the security does not let be read shows the protected content text.
+		string CellText(IMemberInfo member, object obj) {
+			if(!DataManipulationRight.CanRead(view.ObjectTypeInfo.Type, member.Name, obj, view.ObjectSpace)) return application.Model.ProtectedContentText;
+			return DevExpress.ExpressApp.View.GetDisplayText(SafeValue(member, obj));
 		}
 		static object SafeValue(IMemberInfo member, object obj) {
 			try { return member.GetValue(obj); } catch(Exception e) { return e.Message; }

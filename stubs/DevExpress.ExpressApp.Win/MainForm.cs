@@ -45,16 +45,21 @@ namespace DevExpress.ExpressApp.Win {
 		public string StatusText { get { return statusLabel.Text; } }
 		public void SetStatusText(string text) { statusLabel.Text = text; }
 
-		// Opens the list view of the navigation item with this caption (or list view id); null when there is none.
+		// Opens the list view of the navigation item with this caption (or view id); null when there is none or it opens a detail view.
 		public ListView ShowNavigationItem(string caption) {
 			NavigationItemInfo item = application.GetNavigationItems().FirstOrDefault(i => i.Caption == caption || i.ViewId == caption);
 			return item != null ? ShowNavigationItem(item) : null;
 		}
+		// A list view goes into this window; a detail view (My Details) opens in a detail window.
 		ListView ShowNavigationItem(NavigationItemInfo item) {
 			ListView current = window.View as ListView;
-			if(current != null && current.ObjectTypeInfo.Type == item.ObjectType && !current.IsDisposed) return current;
-			IObjectSpace objectSpace = application.CreateObjectSpace(item.ObjectType);
-			ListView view = application.CreateListView(objectSpace, item.ObjectType, true);
+			if(current != null && current.Id == item.ViewId && !current.IsDisposed) return current;
+			View created = application.CreateNavigationView(item);
+			ListView view = created as ListView;
+			if(view == null) {
+				if(created != null) application.ShowViewStrategy.ShowView(new ShowViewParameters(created) { TargetWindow = TargetWindow.NewWindow }, null);
+				return null;
+			}
 			ShowView(view);
 			TreeNode node = navigation.Nodes.Find(item.ViewId, true).FirstOrDefault();
 			if(node != null && navigation.SelectedNode != node) navigation.SelectedNode = node;

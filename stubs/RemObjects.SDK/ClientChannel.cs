@@ -80,13 +80,12 @@ namespace RemObjects.SDK {
     }
   }
 
-  /// <summary>Posts each message to TargetUrl over HTTP and reads the reply from the response body. Loopback addresses only.</summary>
+  /// <summary>Posts each message to TargetUrl over HTTP and reads the reply from the response body.</summary>
   public class IpHttpClientChannel : ClientChannel {
     public string TargetUrl { get; set; }
 
     protected override byte[] Transmit(byte[] request) {
       Uri target = new Uri(TargetUrl);
-      if (!target.IsLoopback) throw new NotSupportedException("This channel only reaches loopback addresses, not " + target.Host + ".");
       HttpWebRequest web = (HttpWebRequest)WebRequest.Create(target);
       web.Method = "POST";
       web.Proxy = null;

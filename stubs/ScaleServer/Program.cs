@@ -1,6 +1,5 @@
 // Stand-in for the scale server (a device server): the program that serves ScaleService at http://host:port/bin.
 using System;
-using System.Net;
 using System.Threading;
 using RemObjects.SDK.Server;
 
@@ -28,10 +27,6 @@ namespace ScaleServer {
       }
       if (data == null || readings == null || password == null || args.Length % 2 != 0) {
         Console.Error.WriteLine(Usage);
-        return 2;
-      }
-      if (host != "localhost" && !(IPAddress.TryParse(host, out IPAddress address) && IPAddress.IsLoopback(address))) {
-        Console.Error.WriteLine("The scale server listens on loopback addresses only.");
         return 2;
       }
       ScaleService service = new ScaleService("XpoProvider=InMemoryDataStore;Data Source=" + data, new Readings(readings), password);

@@ -34,6 +34,7 @@ namespace DevExpress.ExpressApp {
 		public List<Type> AdditionalControllerTypes { get { return additionalControllerTypes; } }
 		public virtual void Setup(XafApplication application) { Application = application; }
 		public virtual void CustomizeTypesInfo(ITypesInfo typesInfo) { }
+		public virtual void AddGeneratorUpdaters(DevExpress.ExpressApp.Model.ModelNodesGeneratorUpdaters updaters) { }
 		public virtual IEnumerable<ModuleUpdater> GetModuleUpdaters(IObjectSpace objectSpace, Version versionFromDB) { return ModuleUpdater.EmptyModuleUpdaters; }
 		protected virtual ModuleTypeList GetRequiredModuleTypesCore() { return new ModuleTypeList(requiredModuleTypes); }
 		public IEnumerable<Type> GetRequiredModuleTypes() { return GetRequiredModuleTypesCore(); }

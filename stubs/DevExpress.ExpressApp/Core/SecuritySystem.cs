@@ -48,6 +48,18 @@ namespace DevExpress.ExpressApp {
 		}
 	}
 
+	// What views ask the security system: may a member of an object (or of a type) be read, or be edited (Create for a new object).
+	public static class DataManipulationRight {
+		public static bool CanRead(Type objectType, string memberName, object targetObject, IObjectSpace objectSpace) {
+			return SecuritySystem.IsGranted(new PermissionRequest(objectSpace, objectType, SecurityOperations.Read, targetObject, memberName));
+		}
+		public static bool CanEdit(Type objectType, string memberName, object targetObject, IObjectSpace objectSpace) {
+			if(targetObject != null && objectSpace != null && objectSpace.IsNewObject(targetObject))
+				return SecuritySystem.IsGranted(new PermissionRequest(objectSpace, objectType, SecurityOperations.Create, null, null));
+			return SecuritySystem.IsGranted(new PermissionRequest(objectSpace, objectType, SecurityOperations.Write, targetObject, memberName));
+		}
+	}
+
 	// The criteria function CurrentUserId(): the key of the user who is logged on.
 	public class CurrentUserIdOperator : ICustomFunctionOperator {
 		public const string OperatorName = "CurrentUserId";

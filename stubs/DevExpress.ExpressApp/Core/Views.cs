@@ -292,11 +292,17 @@ namespace DevExpress.ExpressApp.Editors {
 		public bool ImmediatePostData {
 			get { ImmediatePostDataAttribute attribute = memberInfo.FindAttribute<ImmediatePostDataAttribute>(); return attribute != null && attribute.Value; }
 		}
+		// Read-only also where the security does not let the current object's member be written, or read.
 		public bool IsReadOnly {
 			get {
 				DetailView detailView = View as DetailView;
-				return memberInfo.IsReadOnly || !allowEdit.ResultValue || (detailView != null && (detailView.ViewEditMode == ViewEditMode.View || !detailView.AllowEdit.ResultValue));
+				return memberInfo.IsReadOnly || !allowEdit.ResultValue || (detailView != null && (detailView.ViewEditMode == ViewEditMode.View || !detailView.AllowEdit.ResultValue))
+					|| IsProtected || (CurrentObject != null && !DataManipulationRight.CanEdit(View.ObjectTypeInfo.Type, PropertyName, CurrentObject, View.ObjectSpace));
 			}
+		}
+		// The security does not let the current object's member be read: the editor shows the protected content text.
+		public bool IsProtected {
+			get { return CurrentObject != null && !DataManipulationRight.CanRead(View.ObjectTypeInfo.Type, PropertyName, CurrentObject, View.ObjectSpace); }
 		}
 		public bool IsReference { get { return !memberInfo.IsList && XafTypesInfo.Instance.FindTypeInfo(memberInfo.MemberType).IsDomainComponent && memberInfo.MemberType.IsClass && memberInfo.MemberType != typeof(string); } }
 		public object PropertyValue {

@@ -7,7 +7,9 @@ using System.Reflection;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Model.Core;
+using DevExpress.ExpressApp.Model.NodeGenerators;
 using DevExpress.ExpressApp.Security;
+using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Updating;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.ExpressApp.Xpo.Updating;
@@ -38,18 +40,24 @@ namespace DevExpress.ExpressApp {
 		public IObjectSpace ObjectSpace { get; private set; }
 	}
 
-	// One entry of the navigation: a business class shown in a group (from [NavigationItem] or [DefaultClassOptions]).
+	// One entry of the navigation, read from a navigation item of the model: the view it opens, and for a detail view the key of its object.
 	public class NavigationItemInfo {
-		public NavigationItemInfo(string group, string caption, Type objectType, string imageName) {
-			Group = group; Caption = caption; ObjectType = objectType; ImageName = imageName;
+		public NavigationItemInfo(string group, string caption, Type objectType, string imageName, string viewId, string itemPath, string objectKey) {
+			Group = group; Caption = caption; ObjectType = objectType; ImageName = imageName; ViewId = viewId; ItemPath = itemPath; ObjectKey = objectKey;
 		}
 		public string Group { get; private set; }
 		public string Caption { get; private set; }
 		public Type ObjectType { get; private set; }
 		public string ImageName { get; private set; }
-		public string ViewId { get { return ObjectType.Name + "_ListView"; } }
-		public string ItemPath { get { return "Application/NavigationItems/Items/" + Group + "/Items/" + ViewId; } }
+		public string ViewId { get; private set; }
+		public string ItemPath { get; private set; }
+		public string ObjectKey { get; private set; }
+		public bool IsDetailView { get { return ViewId.EndsWith("_DetailView"); } }
 		public override string ToString() { return Group + "/" + Caption; }
+	}
+	public class ViewCreatedEventArgs : EventArgs {
+		public ViewCreatedEventArgs(View view) { View = view; }
+		public View View { get; private set; }
 	}
 
 	public class ShowViewStrategyBase {
@@ -136,6 +144,7 @@ namespace DevExpress.ExpressApp {
 		public event EventHandler SetupComplete;
 		public event EventHandler<CreateCustomObjectSpaceProviderEventArgs> CreateCustomObjectSpaceProvider;
 		public event EventHandler<ObjectSpaceCreatedEventArgs> ObjectSpaceCreated;
+		public event EventHandler<ViewCreatedEventArgs> ViewCreated;
 		public event EventHandler DatabaseUpdated;
 		public event EventHandler<LogonEventArgs> LoggingOn;
 		public event EventHandler<LogonEventArgs> LoggedOn;
@@ -177,6 +186,7 @@ namespace DevExpress.ExpressApp {
 				if(args.ObjectSpaceProvider != null) objectSpaceProviders.Add(args.ObjectSpaceProvider);
 				objectSpaceProviders.AddRange(args.ObjectSpaceProviders.Where(p => !objectSpaceProviders.Contains(p)));
 			}
+			CreateModelNodes();
 			IsSetupComplete = true;
 			if(SetupComplete != null) SetupComplete(this, EventArgs.Empty);
 			if(DatabaseUpdateMode == DatabaseUpdateMode.UpdateDatabaseAlways || (DatabaseUpdateMode == DatabaseUpdateMode.UpdateOldDatabase && IsDatabaseOld()))
@@ -302,22 +312,74 @@ namespace DevExpress.ExpressApp {
 			if(MainWindow != null) { Window window = MainWindow; MainWindow = null; window.Close(); }
 		}
 
+		// The model: a list and a detail view per business class, the navigation items of [NavigationItem]/[DefaultClassOptions]
+		// classes in their groups, the localization groups; each part then goes through the updaters that the modules register.
+		void CreateModelNodes() {
+			var updaters = new ModelNodesGeneratorUpdaters();
+			foreach(ModuleBase module in modules) module.AddGeneratorUpdaters(updaters);
+			ModelNode root = (ModelNode)Model;
+			ModelNode views = (ModelNode)root.Views;
+			List<ITypeInfo> types = ((TypesInfo)XafTypesInfo.Instance).RegisteredTypes.Where(t => t.IsDomainComponent && !t.IsAbstract).ToList();
+			foreach(ITypeInfo typeInfo in types) {
+				foreach(string suffix in new[] { "_ListView", "_DetailView" }) {
+					if(views[typeInfo.Name + suffix] != null) continue;
+					IModelView view = views.AddNode<IModelView>(typeInfo.Name + suffix);
+					view.ObjectType = typeInfo.Type;
+					view.Caption = typeInfo.Name;
+				}
+			}
+			updaters.Update<ModelViewsNodesGenerator>(views);
+			ModelNode items = (ModelNode)((ModelNode)root.NavigationItems).Items;
+			foreach(ITypeInfo typeInfo in types) {
+				NavigationItemAttribute navigation = typeInfo.FindAttribute<NavigationItemAttribute>();
+				if(navigation != null ? !navigation.IsNavigationItem : typeInfo.FindAttribute<DefaultClassOptionsAttribute>() == null) continue;
+				string groupName = navigation != null ? navigation.GroupName : NavigationItemAttribute.DefaultGroupName;
+				IModelNavigationItem group = items[groupName] ?? items.AddNode<IModelNavigationItem>(groupName);
+				if(group.Items[typeInfo.Name + "_ListView"] != null) continue;
+				IModelNavigationItem item = group.Items.AddNode<IModelNavigationItem>(typeInfo.Name + "_ListView");
+				item.View = views[typeInfo.Name + "_ListView"];
+				item.Caption = typeInfo.Name;
+				ImageNameAttribute image = typeInfo.FindAttribute<ImageNameAttribute>();
+				item.ImageName = image != null ? image.ImageName : null;
+			}
+			updaters.Update<NavigationItemNodeGenerator>(items);
+			ModelNode localization = root["Localization"] ?? (ModelNode)root.AddNode<IModelLocalizationGroup>("Localization");
+			foreach(string groupName in new[] { "Enums", "Security" }) {
+				ModelNode group = localization[groupName] ?? (ModelNode)localization.AddNode<IModelLocalizationGroup>(groupName);
+				updaters.Update<ModelLocalizationGroupGenerator>(group);
+			}
+		}
+
 		public CollectionSourceBase CreateCollectionSource(IObjectSpace objectSpace, Type objectType, string listViewId) {
 			return new CollectionSource(objectSpace, objectType);
 		}
 		public ListView CreateListView(IObjectSpace objectSpace, Type objectType, bool isRoot) {
-			return new ListView(CreateCollectionSource(objectSpace, objectType, null), isRoot);
+			return OnViewCreated(new ListView(CreateCollectionSource(objectSpace, objectType, null), isRoot));
 		}
 		public ListView CreateListView(Type objectType, bool isRoot) { return CreateListView(CreateObjectSpace(objectType), objectType, isRoot); }
 		public ListView CreateListView(string listViewId, CollectionSourceBase collectionSource, bool isRoot) {
 			ListView view = new ListView(collectionSource, isRoot);
 			if(!string.IsNullOrEmpty(listViewId)) view.Id = listViewId;
-			return view;
+			return OnViewCreated(view);
 		}
 		public DetailView CreateDetailView(IObjectSpace objectSpace, object obj) { return CreateDetailView(objectSpace, obj, true); }
 		public DetailView CreateDetailView(IObjectSpace objectSpace, object obj, bool isRoot) {
 			if(obj == null) throw new ArgumentNullException("obj");
-			return new DetailView(objectSpace, obj, isRoot);
+			return OnViewCreated(new DetailView(objectSpace, obj, isRoot));
+		}
+		// A module may adjust each view the application creates (security adds its read criteria to list views).
+		T OnViewCreated<T>(T view) where T : View {
+			if(ViewCreated != null) ViewCreated(this, new ViewCreatedEventArgs(view));
+			return view;
+		}
+		// The view a navigation item opens: its list view, or a detail view of the object its key names ("@CurrentUserID": the logged-on user).
+		public View CreateNavigationView(NavigationItemInfo item) {
+			IObjectSpace objectSpace = CreateObjectSpace(item.ObjectType);
+			if(!item.IsDetailView) return CreateListView(item.ViewId, CreateCollectionSource(objectSpace, item.ObjectType, item.ViewId), true);
+			object key = item.ObjectKey == "@CurrentUserID" ? SecuritySystem.CurrentUserId : item.ObjectKey;
+			object obj = key != null ? objectSpace.GetObjectByKey(item.ObjectType, key) : null;
+			if(obj == null) { objectSpace.Dispose(); return null; }
+			return CreateDetailView(objectSpace, item.ViewId, true, obj);
 		}
 		public DetailView CreateDetailView(IObjectSpace objectSpace, object obj, View sourceView) {
 			return CreateDetailView(objectSpace, obj, sourceView == null || sourceView.IsRoot);
@@ -352,23 +414,18 @@ namespace DevExpress.ExpressApp {
 			return window;
 		}
 
-		// Business classes with [NavigationItem] (in their group) or [DefaultClassOptions] (in "Default"), by group then caption;
-		// after logon only the items the security grants (a NavigationPermissionRequest for the item's path).
+		// The navigation items of the model that open a view, by group, then index and caption; after logon only the items
+		// the security grants (a NavigationPermissionRequest for the item's model path).
 		public IList<NavigationItemInfo> GetNavigationItems() {
 			var result = new List<NavigationItemInfo>();
-			IEnumerable<ITypeInfo> types = ((TypesInfo)XafTypesInfo.Instance).RegisteredTypes;
-			foreach(ITypeInfo typeInfo in types) {
-				if(typeInfo.IsAbstract || result.Any(i => i.ObjectType == typeInfo.Type)) continue;
-				NavigationItemAttribute navigation = typeInfo.FindAttribute<NavigationItemAttribute>();
-				bool defaultOptions = typeInfo.FindAttribute<DefaultClassOptionsAttribute>() != null;
-				if(navigation != null && !navigation.IsNavigationItem) continue;
-				if(navigation == null && !defaultOptions) continue;
-				ImageNameAttribute image = typeInfo.FindAttribute<ImageNameAttribute>();
-				string group = navigation != null ? navigation.GroupName : NavigationItemAttribute.DefaultGroupName;
-				var item = new NavigationItemInfo(group, typeInfo.Name, typeInfo.Type, image != null ? image.ImageName : null);
-				if(security == null || !IsLoggedOn || SecuritySystem.IsGranted(new NavigationPermissionRequest(item.ItemPath, item.ObjectType))) result.Add(item);
+			foreach(ModelNode group in ((ModelNode)((ModelNode)Model.NavigationItems).Items).Nodes.OrderBy(g => g.Id)) {
+				foreach(ModelNode item in ((ModelNode)group.Items).Nodes.OrderBy(i => i.Index ?? 0).ThenBy(i => i.Caption)) {
+					if(item.View == null || item.View.ObjectType == null) continue;
+					var info = new NavigationItemInfo(group.Caption, item.Caption, item.View.ObjectType, item.ImageName, item.View.Id, item.Path, item.ObjectKey);
+					if(security == null || !IsLoggedOn || SecuritySystem.IsGranted(new NavigationPermissionRequest(info.ItemPath, info.ObjectType))) result.Add(info);
+				}
 			}
-			return result.OrderBy(i => i.Group).ThenBy(i => i.Caption).ToList();
+			return result;
 		}
 
 		protected override void Dispose(bool disposing) {

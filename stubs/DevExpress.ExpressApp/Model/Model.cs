@@ -20,7 +20,10 @@ namespace DevExpress.ExpressApp.Model {
 		T this[string id] { get; }
 		int Count { get; }
 	}
-	public interface IModelView : IModelNode { string Caption { get; set; } }
+	public interface IModelView : IModelNode {
+		string Caption { get; set; }
+		Type ObjectType { get; set; }
+	}
 	public interface IModelViews : IModelNode, IModelList<IModelView> { }
 	public interface IModelNavigationItems : IModelNode, IModelList<IModelNavigationItem> { }
 	public interface IModelNavigationItem : IModelNode {
@@ -28,6 +31,7 @@ namespace DevExpress.ExpressApp.Model {
 		IModelView View { get; set; }
 		string Caption { get; set; }
 		string ImageName { get; set; }
+		string ObjectKey { get; set; }
 	}
 	public interface IModelLocalizationItem : IModelNode { string Value { get; set; } }
 	public interface IModelLocalizationGroup : IModelNode {
@@ -55,8 +59,19 @@ namespace DevExpress.ExpressApp.Model {
 	public abstract class ModelNodesGeneratorBase {
 		public virtual void GenerateNodes(ModelNode node) { }
 	}
-	public abstract class ModelNodesGeneratorUpdater<T> where T : ModelNodesGeneratorBase {
+	public interface IModelNodesGeneratorUpdater {
+		Type GeneratorType { get; }
+		void UpdateNode(ModelNode node);
+	}
+	public abstract class ModelNodesGeneratorUpdater<T> : IModelNodesGeneratorUpdater where T : ModelNodesGeneratorBase {
+		public Type GeneratorType { get { return typeof(T); } }
 		public abstract void UpdateNode(ModelNode node);
+	}
+	// The updaters that modules register; each runs on the nodes that its generator made.
+	public class ModelNodesGeneratorUpdaters : List<IModelNodesGeneratorUpdater> {
+		public void Update<T>(ModelNode node) where T : ModelNodesGeneratorBase {
+			foreach(IModelNodesGeneratorUpdater updater in this.Where(u => u.GeneratorType == typeof(T)).ToList()) updater.UpdateNode(node);
+		}
 	}
 }
 
@@ -71,10 +86,12 @@ namespace DevExpress.ExpressApp.Model.Core {
 		static readonly Dictionary<Type, Func<ModelNode>> factories = new Dictionary<Type, Func<ModelNode>>();
 		readonly List<ModelNode> nodes = new List<ModelNode>();
 		readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		string id, generatedId;
 		public ModelNode() { }
 		public ModelNode(string id) { Id = id; }
 		public static void RegisterNodeType(Type interfaceType, Func<ModelNode> create) { factories[interfaceType] = create; }
-		public string Id { get; set; }
+		// A node added without an id takes the id of its view (a navigation item), else a generated one.
+		public string Id { get { return id ?? (View != null ? View.Id : generatedId); } set { id = value; } }
 		public ModelNode Parent { get; private set; }
 		IModelNode IModelNode.Parent { get { return Parent; } }
 		public ModelNode Root { get { ModelNode node = this; while(node.Parent != null) node = node.Parent; return node; } }
@@ -96,7 +113,8 @@ namespace DevExpress.ExpressApp.Model.Core {
 			Func<ModelNode> create;
 			ModelNode node = factories.TryGetValue(typeof(T), out create) ? create() : new ModelNode();
 			if(!(node is T)) throw new NotSupportedException("The stand-in model cannot create a " + typeof(T).Name + " node.");
-			node.Id = id ?? (typeof(T).Name + nodes.Count);
+			node.id = id;
+			node.generatedId = typeof(T).Name + nodes.Count;
 			node.Parent = this;
 			nodes.Add(node);
 			return (T)(object)node;
@@ -109,6 +127,8 @@ namespace DevExpress.ExpressApp.Model.Core {
 		public string Title { get { return GetValue<string>("Title"); } set { SetValue("Title", value); } }
 		public string ProtectedContentText { get { return GetValue<string>("ProtectedContentText") ?? "*******"; } set { SetValue("ProtectedContentText", value); } }
 		public IModelView View { get { return GetValue<IModelView>("View"); } set { SetValue("View", value); } }
+		public Type ObjectType { get { return GetValue<Type>("ObjectType"); } set { SetValue("ObjectType", value); } }
+		public string ObjectKey { get { return GetValue<string>("ObjectKey"); } set { SetValue("ObjectKey", value); } }
 		public IModelNavigationItems Items { get { return this["Items"] ?? AddNode<IModelNavigationItems>("Items"); } }
 		public IModelViews Views { get { return this["Views"] ?? AddNode<IModelViews>("Views"); } }
 		public IModelNavigationItems NavigationItems { get { return this["NavigationItems"] ?? AddNode<IModelNavigationItems>("NavigationItems"); } }
