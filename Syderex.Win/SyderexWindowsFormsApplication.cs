@@ -1,5 +1,6 @@
 using System;
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Office.Win;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.Win;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
@@ -15,6 +16,7 @@ namespace Syderex.Win {
             ApplicationName = "Syderex";
             Modules.Add(new SyderexModule());
             Modules.Add(new SecurityModule());
+            Modules.Add(new OfficeWindowsFormsModule());
             Security = new SecurityStrategyComplex(typeof(PermissionPolicyUser), typeof(PermissionPolicyRole), new AuthenticationStandard());
             DatabaseUpdateMode = DatabaseUpdateMode.UpdateDatabaseAlways;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Win.Utils;
 using DevExpress.Office.Utils;
 using DevExpress.XtraBars;

@@ -105,6 +105,12 @@ namespace DevExpress.DashboardCommon.Viewer {
 	}
 	public class CardStyleProperties {
 		public Size Margin { get; set; } = new Size(4, 4);
+		public Color AccentColor { get; set; } = Color.SteelBlue;
+		public Color Accent2Color { get; set; } = Color.Black;
+		public Color SubordinateColor { get; set; } = Color.Gray;
+		public Color GetColor(CardPredefinedColor color) {
+			return color == CardPredefinedColor.Accent ? AccentColor : color == CardPredefinedColor.Accent2 ? Accent2Color : SubordinateColor;
+		}
 	}
 	// One thing to paint on a card: a text, an indicator arrow or a sparkline, in bounds relative to the card.
 	public class DrawProperties {
@@ -112,7 +118,7 @@ namespace DevExpress.DashboardCommon.Viewer {
 		public CardRowElement Element { get; set; }
 		public string Text { get; set; }
 		public int FontSize { get; set; }
-		public CardPredefinedColor ForeColor { get; set; }
+		public Color ForeColor { get; set; }
 		public IndicatorType IndicatorType { get; set; }
 		public bool IsGood { get; set; }
 		public bool IsSparkline { get; set; }

@@ -230,8 +230,10 @@ namespace DevExpress.DashboardCommon.Viewer {
 		protected FormatterBase GetAxisFormatter(object axis) {
 			FormatterBase formatter;
 			ValueFormatViewModel format;
-			if(axis == null || axisFormatters.TryGetValue(axis, out formatter))
-				return axis == null ? null : formatter;
+			if(axis == null)
+				return null;
+			if(axisFormatters.TryGetValue(axis, out formatter))
+				return formatter;
 			formatter = ViewModel.AxisFormats.TryGetValue(axis, out format) ? FormatterBase.CreateFormatter(format) : null;
 			axisFormatters[axis] = formatter;
 			return formatter;

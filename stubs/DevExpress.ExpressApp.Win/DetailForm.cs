@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.ExpressApp.Editors;
+using DevExpress.Persistent.Base;
 
 namespace DevExpress.ExpressApp.Win {
 	public class DetailForm : Form {
@@ -15,7 +16,7 @@ namespace DevExpress.ExpressApp.Win {
 		readonly Dictionary<PropertyEditor, Control> editors = new Dictionary<PropertyEditor, Control>();
 		readonly HashSet<PropertyEditor> dirty = new HashSet<PropertyEditor>();
 		readonly ActionsPanel actionsPanel = new ActionsPanel();
-		bool reading;
+		bool reading, closed;
 		sealed class LookupItem {
 			public LookupItem(object value) { Value = value; }
 			public object Value { get; private set; }
@@ -33,14 +34,14 @@ namespace DevExpress.ExpressApp.Win {
 			layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 			int row = 0;
 			foreach(PropertyEditor editor in view.Items) {
-				Control control = CreateEditor(editor);
+				Control control = editor.Model != null ? OwnControl(editor) : CreateEditor(editor);
 				control.Name = editor.PropertyName;
 				control.Dock = DockStyle.Fill;
 				editor.Control = control;
 				editors.Add(editor, control);
 				layout.Controls.Add(new Label { Text = editor.Caption + ":", AutoSize = true, Anchor = AnchorStyles.Left }, 0, row);
 				layout.Controls.Add(control, 1, row);
-				layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+				layout.RowStyles.Add(editor.Model != null ? new RowStyle(SizeType.Absolute, 280) : new RowStyle(SizeType.AutoSize));
 				row++;
 			}
 			layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
@@ -59,11 +60,14 @@ namespace DevExpress.ExpressApp.Win {
 			ReadValues();
 			view.CurrentObjectChanged += (s, e) => ReadValues();
 			view.ObjectSpace.ObjectChanged += ObjectSpace_ObjectChanged;
+			window.Template = this;
 			view.SetControl(this);
 			view.CreateControls();
 			actionsPanel.Build(window);
 			FormClosing += DetailForm_FormClosing;
-			FormClosed += (s, e) => { view.ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged; window.Dispose(); };
+			// A dialog's OK or Cancel closes the window (the frame); the form goes with it.
+			window.Disposed += (s, e) => { if(!closed && !IsDisposed) Close(); };
+			FormClosed += (s, e) => { closed = true; view.ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged; window.Dispose(); };
 		}
 		public DetailView View { get { return view; } }
 		public Window Window { get { return window; } }
@@ -81,6 +85,11 @@ namespace DevExpress.ExpressApp.Win {
 		static bool IsInteger(Type type) {
 			Type t = Nullable.GetUnderlyingType(type) ?? type;
 			return t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(byte);
+		}
+		// An editor registered for the member (an [EditorAlias] editor) makes its own control.
+		static Control OwnControl(PropertyEditor editor) {
+			editor.CreateControl();
+			return (Control)editor.Control;
 		}
 		Control CreateEditor(PropertyEditor editor) {
 			Type type = Nullable.GetUnderlyingType(editor.PropertyType) ?? editor.PropertyType;
@@ -113,7 +122,9 @@ namespace DevExpress.ExpressApp.Win {
 				control = combo;
 			}
 			else {
-				var box = new TextBox { ReadOnly = readOnly, Multiline = false };
+				FieldSizeAttribute size = editor.MemberInfo.FindAttribute<FieldSizeAttribute>();
+				bool multiline = size != null && size.Size == FieldSizeAttribute.Unlimited;
+				var box = new TextBox { ReadOnly = readOnly, Multiline = multiline, ScrollBars = multiline ? ScrollBars.Vertical : ScrollBars.None, Height = multiline ? 200 : 20 };
 				box.TextChanged += (s, e) => Changed(editor);
 				control = box;
 			}
@@ -135,6 +146,7 @@ namespace DevExpress.ExpressApp.Win {
 				foreach(KeyValuePair<PropertyEditor, Control> pair in editors) {
 					PropertyEditor editor = pair.Key;
 					editor.CurrentObject = view.CurrentObject;
+					if(editor.Model != null) { editor.ReadValue(); continue; }
 					object value;
 					try { value = editor.PropertyValue; } catch(Exception e) { value = e.Message; }
 					Control control = pair.Value;
@@ -198,6 +210,7 @@ namespace DevExpress.ExpressApp.Win {
 		public bool Save() {
 			LastError = null;
 			try {
+				ValidateChildren();
 				foreach(PropertyEditor editor in dirty.ToList()) WriteValue(editor);
 				view.ObjectSpace.CommitChanges();
 			}

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace DevExpress.ExpressApp.Win {
-	public class WinApplication : XafApplication {
+	public partial class WinApplication : XafApplication {
 		bool restartAfterLogOff;
 		// Shows an error text; a test may replace it to run without a person.
 		public static Action<string> ShowErrorMessage = message => MessageBox.Show(message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);

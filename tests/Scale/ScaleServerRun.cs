@@ -55,10 +55,14 @@ namespace Syderex.Tests.Scale {
         }
     }
 
-    // Puts Client.Host and Client.Port back after each test.
+    // Points Client at this machine's loopback (the tests set the port) and puts Client.Host and Client.Port back after each test.
     public abstract class ClientRestoringTest : IDisposable {
         readonly string host = Client.Host;
         readonly int port = Client.Port;
+
+        protected ClientRestoringTest() {
+            Client.Host = "127.0.0.1";
+        }
 
         public void Dispose() {
             Client.Host = host;

@@ -6,6 +6,7 @@ using DevExpress.PivotGrid.ServerMode.Queryable;
 using System;
 
 namespace DevExpress.DashboardCommon.Native {
+    using DataProcessing = global::DevExpress.DataProcessing;
     public class DashboardWindowLastFunction : DashboardIndexWindowFunctionBase {
         public override string Name {
             get { return "Last"; }

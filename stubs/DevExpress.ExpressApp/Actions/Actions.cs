@@ -69,6 +69,7 @@ namespace DevExpress.ExpressApp.Actions {
 		public string ToolTip { get; set; }
 		public string ImageName { get; set; }
 		public string ConfirmationMessage { get; set; }
+		public bool QuickAccess { get; set; }
 		public string Shortcut { get; set; }
 		public object Tag { get; set; }
 		public ActionItemPaintStyle PaintStyle { get; set; }

@@ -139,7 +139,7 @@ namespace DevExpress.ExpressApp {
 		}
 	}
 
-	public class ViewController : Controller {
+	public partial class ViewController : Controller {
 		View view;
 		ViewType targetViewType = ViewType.Any;
 		public Type TargetObjectType { get; set; }
@@ -153,7 +153,9 @@ namespace DevExpress.ExpressApp {
 			if(this.view == view) return;
 			if(IsActivated) Deactivate();
 			if(this.view != null) this.view.ControlsCreated -= View_ControlsCreated;
+			View oldView = this.view;
 			this.view = view;
+			OnViewAssigned(oldView);
 			if(view != null) view.ControlsCreated += View_ControlsCreated;
 			UpdateActivity();
 			if(IsActivated && view.IsControlCreated) OnViewControlsCreated();
@@ -247,7 +249,7 @@ namespace DevExpress.ExpressApp {
 		public ActionBase SourceAction { get; private set; }
 	}
 
-	public class Frame : IDisposable {
+	public partial class Frame : IDisposable {
 		readonly XafApplication application;
 		readonly List<Controller> controllers = new List<Controller>();
 		View view;
@@ -314,14 +316,13 @@ namespace DevExpress.ExpressApp {
 		public Frame SourceFrame { get; private set; }
 	}
 
-	public class Window : Frame {
+	public partial class Window : Frame {
 		public Window(XafApplication application, TemplateContext context, IEnumerable<Controller> controllers, bool isMain)
 			: base(application, context, (IEnumerable<Controller>)null) {
 			IsMain = isMain;
 			if(controllers != null) RegisterControllers(controllers);
 		}
 		public bool IsMain { get; private set; }
-		public object Template { get; set; }
 		public bool Close() {
 			var args = new CancelEventArgs();
 			if(Closing != null) Closing(this, args);

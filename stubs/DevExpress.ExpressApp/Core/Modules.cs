@@ -20,7 +20,7 @@ namespace DevExpress.ExpressApp {
 		public T FindModule<T>() where T : ModuleBase { return this.OfType<T>().FirstOrDefault(); }
 	}
 
-	public class ModuleBase : Component {
+	public partial class ModuleBase : Component {
 		readonly ModuleTypeList requiredModuleTypes = new ModuleTypeList();
 		readonly ExportedTypeCollection additionalExportedTypes = new ExportedTypeCollection();
 		readonly List<Type> additionalControllerTypes = new List<Type>();
@@ -32,7 +32,7 @@ namespace DevExpress.ExpressApp {
 		public ModuleTypeList RequiredModuleTypes { get { return requiredModuleTypes; } }
 		public ExportedTypeCollection AdditionalExportedTypes { get { return additionalExportedTypes; } }
 		public List<Type> AdditionalControllerTypes { get { return additionalControllerTypes; } }
-		public virtual void Setup(XafApplication application) { Application = application; }
+		public virtual void Setup(XafApplication application) { Application = application; SetupEditorsAndModel(application); }
 		public virtual void CustomizeTypesInfo(ITypesInfo typesInfo) { }
 		public virtual void AddGeneratorUpdaters(DevExpress.ExpressApp.Model.ModelNodesGeneratorUpdaters updaters) { }
 		public virtual IEnumerable<ModuleUpdater> GetModuleUpdaters(IObjectSpace objectSpace, Version versionFromDB) { return ModuleUpdater.EmptyModuleUpdaters; }

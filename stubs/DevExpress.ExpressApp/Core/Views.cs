@@ -176,7 +176,7 @@ namespace DevExpress.ExpressApp {
 		public override ITypeInfo ObjectTypeInfo { get { return objectTypeInfo; } }
 	}
 
-	public class ListView : ObjectView {
+	public partial class ListView : ObjectView {
 		readonly CollectionSourceBase collectionSource;
 		readonly List<object> selected = new List<object>();
 		public ListView(CollectionSourceBase collectionSource, bool isRoot) : base(collectionSource.ObjectSpace, collectionSource.ObjectTypeInfo, isRoot) {
@@ -216,7 +216,7 @@ namespace DevExpress.ExpressApp {
 		}
 	}
 
-	public class DetailView : ObjectView {
+	public partial class DetailView : ObjectView {
 		object currentObject;
 		object savedKey;
 		List<PropertyEditor> items;
@@ -249,12 +249,12 @@ namespace DevExpress.ExpressApp {
 				if(items == null) {
 					items = ObjectTypeInfo.Members.Where(m => m.IsVisible && !m.IsList
 						&& (m.FindAttribute<VisibleInDetailViewAttribute>() == null || m.FindAttribute<VisibleInDetailViewAttribute>().Value))
-						.Select(m => new PropertyEditor(this, m)).ToList();
+						.Select(m => CreatePropertyEditor(m)).ToList();
 				}
 				return items.AsReadOnly();
 			}
 		}
-		public IList<T> GetItems<T>() where T : ViewItem { return Items.OfType<T>().ToList(); }
+		public IList<T> GetItems<T>() { return Items.OfType<T>().ToList(); }
 		public ViewItem FindItem(string id) { return Items.FirstOrDefault(i => i.Id == id); }
 		public PropertyEditor FindPropertyEditor(string propertyName) { return Items.FirstOrDefault(i => i.PropertyName == propertyName); }
 		public override void Refresh() { if(items != null) foreach(PropertyEditor editor in items) editor.Refresh(); }
@@ -266,7 +266,7 @@ namespace DevExpress.ExpressApp.Editors {
 
 	public interface IObjectPropertyEditor { }
 
-	public abstract class ViewItem {
+	public abstract partial class ViewItem {
 		protected ViewItem(View view, string id) { View = view; Id = id; }
 		public string Id { get; private set; }
 		public string Caption { get; set; }
@@ -277,7 +277,7 @@ namespace DevExpress.ExpressApp.Editors {
 	}
 
 	// Reads and writes one member of the detail view's current object; text input is converted to the member's type.
-	public class PropertyEditor : ViewItem {
+	public partial class PropertyEditor : ViewItem {
 		readonly IMemberInfo memberInfo;
 		readonly BoolList allowEdit = new BoolList();
 		public PropertyEditor(DetailView view, IMemberInfo memberInfo) : base(view, memberInfo.Name) {

@@ -99,7 +99,7 @@ namespace DevExpress.ExpressApp {
 		}
 	}
 
-	public class XafApplication : Component {
+	public partial class XafApplication : Component {
 		readonly ModuleList modules = new ModuleList();
 		readonly List<IObjectSpaceProvider> objectSpaceProviders = new List<IObjectSpaceProvider>();
 		readonly List<Type> controllerTypes = new List<Type>();

@@ -282,7 +282,7 @@ namespace DevExpress.ExpressApp.DC {
 			set { readOnlyOverride = value; }
 		}
 		public bool IsList {
-			get { return memberType != typeof(string) && (typeof(IList).IsAssignableFrom(memberType) || (memberType.IsGenericType && memberType.GetGenericTypeDefinition() == typeof(IList<>))); }
+			get { return memberType != typeof(string) && memberType != typeof(byte[]) && (typeof(IList).IsAssignableFrom(memberType) || (memberType.IsGenericType && memberType.GetGenericTypeDefinition() == typeof(IList<>))); }
 		}
 		public Type ListElementType {
 			get {

@@ -42,6 +42,7 @@ namespace DevExpress.ExpressApp.Model {
 		string ProtectedContentText { get; set; }
 		IModelViews Views { get; }
 		IModelNavigationItems NavigationItems { get; }
+		IModelOptions Options { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Class | AttributeTargets.Interface, AllowMultiple = true)]
@@ -56,7 +57,7 @@ namespace DevExpress.ExpressApp.Model {
 		public string Name { get; private set; }
 	}
 
-	public abstract class ModelNodesGeneratorBase {
+	public abstract partial class ModelNodesGeneratorBase {
 		public virtual void GenerateNodes(ModelNode node) { }
 	}
 	public interface IModelNodesGeneratorUpdater {
@@ -82,11 +83,12 @@ namespace DevExpress.ExpressApp.Model.NodeGenerators {
 
 namespace DevExpress.ExpressApp.Model.Core {
 	// A model node: an id, a parent, child nodes by id, and a value per property name.
-	public class ModelNode : IModelNode, IModelView, IModelViews, IModelNavigationItems, IModelNavigationItem, IModelLocalizationItem, IModelLocalizationGroup, IModelApplication {
+	public partial class ModelNode : IModelNode, IModelView, IModelViews, IModelNavigationItems, IModelNavigationItem, IModelLocalizationItem, IModelLocalizationGroup, IModelApplication {
 		static readonly Dictionary<Type, Func<ModelNode>> factories = new Dictionary<Type, Func<ModelNode>>();
 		readonly List<ModelNode> nodes = new List<ModelNode>();
 		readonly Dictionary<string, object> values = new Dictionary<string, object>();
 		string id, generatedId;
+		Type nodeType;
 		public ModelNode() { }
 		public ModelNode(string id) { Id = id; }
 		public static void RegisterNodeType(Type interfaceType, Func<ModelNode> create) { factories[interfaceType] = create; }
@@ -109,12 +111,15 @@ namespace DevExpress.ExpressApp.Model.Core {
 		public IEnumerable<ModelNode> Nodes { get { return nodes; } }
 		public T GetValue<T>(string name) { object value; return values.TryGetValue(name, out value) && value is T ? (T)value : default(T); }
 		public void SetValue<T>(string name, T value) { values[name] = value; }
+		// A navigation item's child items go to its Items list.
 		public T AddNode<T>(string id) where T : IModelNode {
+			if(typeof(T) == typeof(IModelNavigationItem) && nodeType == typeof(IModelNavigationItem)) return Items.AddNode<T>(id);
 			Func<ModelNode> create;
-			ModelNode node = factories.TryGetValue(typeof(T), out create) ? create() : new ModelNode();
+			ModelNode node = factories.TryGetValue(typeof(T), out create) ? create() : CreateNode(typeof(T));
 			if(!(node is T)) throw new NotSupportedException("The stand-in model cannot create a " + typeof(T).Name + " node.");
 			node.id = id;
 			node.generatedId = typeof(T).Name + nodes.Count;
+			node.nodeType = typeof(T);
 			node.Parent = this;
 			nodes.Add(node);
 			return (T)(object)node;

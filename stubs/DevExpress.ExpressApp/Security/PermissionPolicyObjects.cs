@@ -126,7 +126,7 @@ namespace DevExpress.Persistent.BaseImpl.PermissionPolicy {
 		}
 	}
 
-	public class PermissionPolicyTypePermissionObject : BaseObject, IPermissionPolicyTypePermissionObject {
+	public class PermissionPolicyTypePermissionObject : BaseObject, IPermissionPolicyTypePermissionObject, IPersistentPermission {
 		PermissionPolicyRole role;
 		string targetTypeFullName;
 		SecurityPermissionState? readState, writeState, createState, deleteState, navigateState;
@@ -194,7 +194,7 @@ namespace DevExpress.Persistent.BaseImpl.PermissionPolicy {
 		}
 	}
 
-	public class PermissionPolicyObjectPermissionsObject : BaseObject, IPermissionPolicyObjectPermissionsObject {
+	public class PermissionPolicyObjectPermissionsObject : BaseObject, IPermissionPolicyObjectPermissionsObject, IPersistentPermission {
 		PermissionPolicyTypePermissionObject typePermissionObject;
 		string criteria;
 		SecurityPermissionState? readState, writeState, deleteState, navigateState;
@@ -228,7 +228,7 @@ namespace DevExpress.Persistent.BaseImpl.PermissionPolicy {
 		}
 	}
 
-	public class PermissionPolicyMemberPermissionsObject : BaseObject, IPermissionPolicyMemberPermissionsObject {
+	public class PermissionPolicyMemberPermissionsObject : BaseObject, IPermissionPolicyMemberPermissionsObject, IPersistentPermission {
 		PermissionPolicyTypePermissionObject typePermissionObject;
 		string members;
 		string criteria;
@@ -260,7 +260,7 @@ namespace DevExpress.Persistent.BaseImpl.PermissionPolicy {
 		}
 	}
 
-	public class PermissionPolicyNavigationPermissionObject : BaseObject, IPermissionPolicyNavigationPermissionObject {
+	public class PermissionPolicyNavigationPermissionObject : BaseObject, IPermissionPolicyNavigationPermissionObject, IPersistentPermission {
 		PermissionPolicyRole role;
 		string itemPath;
 		SecurityPermissionState? navigateState;

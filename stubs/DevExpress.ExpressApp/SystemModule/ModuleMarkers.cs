@@ -7,9 +7,8 @@ namespace DevExpress.ExpressApp.CloneObject { public sealed class CloneObjectMod
 namespace DevExpress.ExpressApp.ConditionalAppearance { public sealed class ConditionalAppearanceModule : ModuleBase { } }
 namespace DevExpress.ExpressApp.Dashboards { public sealed class DashboardsModule : ModuleBase { } }
 namespace DevExpress.ExpressApp.Office {
-	public sealed class OfficeModule : ModuleBase {
-		public static Type RichTextMailMergeDataType { get; set; }
-	}
+	// Its mail-merge data class, navigation group and captions are in OfficeModule.cs.
+	public sealed partial class OfficeModule : ModuleBase { }
 }
 namespace DevExpress.ExpressApp.PivotChart { public class PivotChartModuleBase : ModuleBase { } }
 namespace DevExpress.ExpressApp.PivotGrid { public sealed class PivotGridModule : ModuleBase { } }

@@ -6,7 +6,15 @@ using System.Text;
 using DevExpress.ExpressApp.DC;
 
 namespace DevExpress.ExpressApp {
-	public static class Guard {
+	// The same checks under the name that code in the DevExpress.ExpressApp namespaces finds first.
+	public sealed class Guard : Utils.Guard {
+		Guard() { }
+	}
+}
+
+namespace DevExpress.ExpressApp.Utils {
+	public class Guard {
+		protected Guard() { }
 		public static void ArgumentNotNull(object value, string name) {
 			if(value == null) throw new ArgumentNullException(name);
 		}
@@ -58,7 +66,7 @@ namespace DevExpress.ExpressApp.Utils {
 
 	public enum CompoundNameConvertStyle { SplitAndCapitalization, DoNotCovert }
 
-	public static class CaptionHelper {
+	public static partial class CaptionHelper {
 		public static string ConvertCompoundName(string name) {
 			if(string.IsNullOrEmpty(name)) return name;
 			var result = new StringBuilder();
@@ -81,7 +89,7 @@ namespace DevExpress.ExpressApp.Utils {
 			ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(typeName);
 			return typeInfo != null ? ConvertCompoundName(typeInfo.Name) : typeName;
 		}
-		public static string GetLocalizedText(string groupPath, string itemName) { return ConvertCompoundName(itemName); }
+		public static string GetLocalizedText(string groupPath, string itemName) { return FindLocalizedText(groupPath, itemName) ?? ConvertCompoundName(itemName); }
 		public static string GetLocalizedText(string groupPath, string itemName, params object[] args) {
 			return string.Format(ConvertCompoundName(itemName), args);
 		}

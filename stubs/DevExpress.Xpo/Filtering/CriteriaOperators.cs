@@ -29,6 +29,9 @@ namespace DevExpress.Data.Filtering {
         int MinOperandCount { get; }
         int MaxOperandCount { get; }
         string Description { get; }
+        FunctionCategory Category { get; }
+        bool IsValidOperandCount(int count);
+        bool IsValidOperandType(int operandIndex, int operandCount, Type type);
     }
 
     [Serializable]
@@ -118,6 +121,9 @@ namespace DevExpress.Data.Filtering {
             lock(customFunctions) return customFunctions.Values.ToArray();
         }
 
+        public static implicit operator CriteriaOperator(string value) { return new OperandValue(value); }
+        public static CriteriaOperator operator -(CriteriaOperator left, CriteriaOperator right) { return new BinaryOperator(left, right, BinaryOperatorType.Minus); }
+        public static CriteriaOperator operator /(CriteriaOperator left, CriteriaOperator right) { return new BinaryOperator(left, right, BinaryOperatorType.Divide); }
         internal static CriteriaOperator ValueToOperand(object value) {
             return value as CriteriaOperator ?? new OperandValue(value);
         }

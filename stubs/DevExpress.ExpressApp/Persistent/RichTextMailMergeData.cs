@@ -1,0 +1,26 @@
+// Stand-in for the framework's mail-merge template class: a name, the data type (kept by its full name) and the template document.
+using System;
+using System.ComponentModel;
+using DevExpress.ExpressApp.Utils;
+using DevExpress.Persistent.Base;
+using DevExpress.Xpo;
+
+namespace DevExpress.Persistent.BaseImpl {
+	[DefaultProperty("Name")]
+	public class RichTextMailMergeData : BaseObject, IRichTextMailMergeData {
+		string name;
+		string targetTypeFullName;
+		byte[] template;
+		public RichTextMailMergeData(Session session) : base(session) { }
+		public string Name { get { return name; } set { SetPropertyValue("Name", ref name, value); } }
+		[DisplayName("Data Type")]
+		public string TargetTypeFullName { get { return targetTypeFullName; } set { SetPropertyValue("TargetTypeFullName", ref targetTypeFullName, value); } }
+		[NonPersistent, Browsable(false)]
+		public Type DataType {
+			get { return string.IsNullOrEmpty(targetTypeFullName) ? null : ReflectionHelper.FindType(targetTypeFullName); }
+			set { TargetTypeFullName = value != null ? value.FullName : null; }
+		}
+		[Size(SizeAttribute.Unlimited), EditorAlias("RichTextPropertyEditor")]
+		public byte[] Template { get { return template; } set { SetPropertyValue("Template", ref template, value); } }
+	}
+}

@@ -1,0 +1,19 @@
+// Stand-in for the vendor namespaces that folder 002 imports without using a type of them: one placeholder each, so the imports resolve.
+namespace DevExpress.Export { static class NamespacePlaceholder { } }
+namespace DevExpress.Printing { static class NamespacePlaceholder { } }
+namespace DevExpress.Utils.Export { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.API.Native { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.Model { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.Layout.Export { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.Internal { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.Forms { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraRichEdit.Import.OpenDocument { static class NamespacePlaceholder { } }
+namespace DevExpress.Office.History { static class NamespacePlaceholder { } }
+namespace DevExpress.Office.Utils { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraPrinting.Native { static class NamespacePlaceholder { } }
+namespace DevExpress.XtraSpreadsheet.Native.PackageProtection { static class NamespacePlaceholder { } }
+namespace DevExpress.ExpressApp.Layout { static class NamespacePlaceholder { } }
+namespace DevExpress.ExpressApp.Win.Layout { static class NamespacePlaceholder { } }
+namespace DevExpress.ExpressApp.Win.PropertyEditors { static class NamespacePlaceholder { } }
+namespace DevExpress.ExpressApp.Services { static class NamespacePlaceholder { } }
+namespace DevExpress.ExpressApp.Win.Utils.Commands { static class NamespacePlaceholder { } }
