@@ -112,6 +112,14 @@ namespace DevExpress.ExpressApp.Security {
         public LoggingOnEventArgs(object logonParameters) {
             LogonParameters = logonParameters;
         }
+        public LoggingOnEventArgs(IObjectSpace objectSpace, Type userType, object userId) {
+            ObjectSpace = objectSpace;
+            UserType = userType;
+            UserId = userId;
+        }
         public object LogonParameters { get; private set; }
+        public IObjectSpace ObjectSpace { get; private set; }
+        public Type UserType { get; private set; }
+        public object UserId { get; private set; }
     }
 }

@@ -11,9 +11,10 @@ namespace DevExpress.ExpressApp.Security {
     /// <summary>
     /// Logs a user on through its Authentication, builds the permissions of the user's roles and
     /// answers permission requests through SelectDataSecurity. Until a user is logged on (the
-    /// database update runs then) every request is granted.
+    /// database update runs then) every request is granted. A middle-tier server gets the logon
+    /// parameters of each client through SetLogonParameters.
     /// </summary>
-    public abstract class SecurityStrategy : ISecurityStrategyBase, IRequestSecurity, ISelectDataSecurityProvider, ISupportNavigationPermissionsForTypes, ISupportOptimizedPermissionRequestProcessor {
+    public abstract class SecurityStrategy : SecurityBase, IDataServerSecurity, ISupportNavigationPermissionsForTypes, ISupportOptimizedPermissionRequestProcessor {
         private AuthenticationBase authentication;
         private Type userType;
         private IEnumerable<IEnumerable<IOperationPermission>> permissionsGroupedByRole;
@@ -93,6 +94,10 @@ namespace DevExpress.ExpressApp.Security {
             get { return authentication != null && authentication.IsLogoffEnabled; }
         }
         public event EventHandler<CurrentUserDeletedEventArgs> CurrentUserDeleted;
+        public void SetLogonParameters(object logonParameters) {
+            Guard.ArgumentNotNull(authentication, "Authentication");
+            authentication.SetLogonParameters(logonParameters);
+        }
         /// <summary>
         /// An inactive user is refused like a wrong password.
         /// </summary>
@@ -111,10 +116,14 @@ namespace DevExpress.ExpressApp.Security {
             ReloadPermissions();
         }
         /// <summary>
-        /// Reads the permissions of the logged-on user's roles again.
+        /// Reads the permissions of the logged-on user's roles again (the user's record first, through
+        /// the ReloadPermissionsStrategy when there is one).
         /// </summary>
         public virtual void ReloadPermissions() {
             if(User != null) {
+                if(ReloadPermissionsStrategy != null) {
+                    ReloadPermissionsStrategy.ReloadPermissions(User);
+                }
                 permissionsGroupedByRole = PermissionsExtractor.GetPermissionsGroupedByRole(User);
                 selectDataSecurity = CreateSelectDataSecurity(permissionsGroupedByRole, LogonObjectSpace);
             }
@@ -176,6 +185,9 @@ namespace DevExpress.ExpressApp.Security {
         public bool IsGranted(IPermissionRequest permissionRequest) {
             return selectDataSecurity == null || selectDataSecurity.IsGranted(permissionRequest);
         }
+        public IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests) {
+            return permissionRequests.Select(p => IsGranted(p)).ToList();
+        }
         public bool IsGranted(IPermissionRequest permissionRequest, IPermissionPolicyUser user) {
             Guard.ArgumentNotNull(user, "user");
             return CreateSelectDataSecurity(PermissionsExtractor.GetPermissionsGroupedByRole(user), LogonObjectSpace).IsGranted(permissionRequest);
@@ -211,6 +223,13 @@ namespace DevExpress.ExpressApp.Security {
             LoggerHelper.CheckModeAndRegistryLogger();
             return new SelectDataSecurityProvider(securitySystemInfo).CreateSelectDataSecurity(objectSpace);
         }
+    }
+    /// <summary>
+    /// A security system whose permissions can be read again from the database in a way that the
+    /// data layer sets.
+    /// </summary>
+    public abstract class SecurityBase {
+        public IReloadPermissionsStrategy ReloadPermissionsStrategy { get; set; }
     }
     /// <summary>
     /// Security with users and roles (the permission-policy classes, for instance).

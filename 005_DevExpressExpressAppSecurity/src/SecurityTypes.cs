@@ -25,7 +25,9 @@ namespace DevExpress.ExpressApp.Security {
     public interface ISelectDataSecurity : IRequestSecurity, ISecurityCriteriaProvider2 {
         IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests);
     }
-    public interface IRequestSecurityStrategy { }
+    public interface IRequestSecurityStrategy : ISecurityStrategyBase, IRequestSecurity {
+        IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests);
+    }
     /// <summary>
     /// A security strategy with users and roles.
     /// </summary>
@@ -48,5 +50,6 @@ namespace DevExpress.ExpressApp.Security {
         }
         public IDictionary<Type, IPermissionRequestProcessor> Processors { get; private set; }
         public IPermissionDictionary PermissionDictionary { get; private set; }
+        public IPermissionDictionary Permissions { get { return PermissionDictionary; } }
     }
 }

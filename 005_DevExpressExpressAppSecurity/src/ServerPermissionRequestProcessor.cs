@@ -12,6 +12,12 @@ namespace DevExpress.ExpressApp.Security {
     /// </summary>
     public class ServerPermissionRequestProcessor : IPermissionRequestProcessor, ISecurityCriteriaProvider2 {
         private readonly IPermissionDictionary permissionDictionary;
+        /// <summary>
+        /// The parsed criteria that no object fits ("1 = 0").
+        /// </summary>
+        public static DevExpress.Data.Filtering.CriteriaOperator FalseCriteriaOperator {
+            get { return CriteriaHelper.CriteriaOperatorFalseCriteria; }
+        }
         public ServerPermissionRequestProcessor(IPermissionDictionary permissionDictionary) {
             Guard.ArgumentNotNull(permissionDictionary, "permissionDictionary");
             this.permissionDictionary = permissionDictionary;

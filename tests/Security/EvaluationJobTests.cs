@@ -33,7 +33,7 @@ namespace Syderex.Tests.Security {
         [Fact]
         public void BothProcessorsGrantWhatTheRolesAllow() {
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
-                IObjectSpace os = application.CreateObjectSpace();
+                IObjectSpace os = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace();
                 var user = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "User");
                 var admin = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "Admin");
                 var role = SecurityApp.Find<PermissionPolicyRole>(os, "Name", "Default");
@@ -173,7 +173,7 @@ namespace Syderex.Tests.Security {
         [Fact]
         public void AdapterCachesGrantsPerObjectSpaceAndBatchesSerializableRequests() {
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
-                IObjectSpace os = application.CreateObjectSpace();
+                IObjectSpace os = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace();
                 ISelectDataSecurity security = SecurityApp.Security.CreateSelectDataSecurity(os);
                 var user = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "User");
                 var admin = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "Admin");
@@ -207,9 +207,9 @@ namespace Syderex.Tests.Security {
             var writer = new ListLogWriter();
             try {
                 Tracing.Tracer.VerbositySwitch.Level = TraceLevel.Verbose;
-                using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
+                using (SyderexWindowsFormsApplication application = SecurityApp.StartAsUser((role, os) => os.CreateObject<Ticket>())) {
                     logger.LogWriters.Add(writer);
-                    SecurityApp.List<Ticket>(application);
+                    Assert.Empty(SecurityApp.List<Ticket>(application).Items);
                     Assert.False(SecuritySystem.IsGranted(new PermissionRequest(typeof(Ticket), SecurityOperations.Read, null)));
                     SecurityApp.Security.UseOptimizedPermissionRequestProcessor = false;
                     SecurityApp.Security.CreateSelectDataSecurity().GetObjectCriteria(typeof(Ticket));

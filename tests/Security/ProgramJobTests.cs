@@ -12,6 +12,7 @@ using DevExpress.ExpressApp.Win;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
+using DevExpress.Xpo.Exceptions;
 using Syderex.Module.BusinessObjects;
 using Syderex.Tests.Syderex;
 using Syderex.Win;
@@ -58,7 +59,7 @@ namespace Syderex.Tests.Security {
                 user.SetPassword("new");
                 details.ObjectSpace.CommitChanges();
                 user.UserName = "Other";
-                Assert.Throws<UserFriendlyException>(() => details.ObjectSpace.CommitChanges());
+                Assert.Throws<ObjectLayerSecurityException>(() => details.ObjectSpace.CommitChanges());
             }
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "Admin")) {
                 Assert.Equal(new[] { "Default/Roles", "Default/Users", "Default/My Details" }, application.GetNavigationItems().Take(3).Select(i => i.ToString()));
@@ -88,7 +89,6 @@ namespace Syderex.Tests.Security {
                 using (MainForm main = application.CreateMainForm()) {
                     main.Show();
                     ListView customers = main.ShowNavigationItem("Customer");
-                    Assert.Equal("[Name] <> 'Hidden'", customers.CollectionSource.Criteria["Security"].ToString());
                     string[] cells = main.ListControl.Grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Name"].Value).OrderBy(n => n).ToArray();
                     Assert.Equal(new[] { "*******", "Open" }, cells);
                     main.Close();

@@ -5,6 +5,7 @@ using DevExpress.ExpressApp.Security;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
+using DevExpress.Xpo.Exceptions;
 using Syderex.Module.BusinessObjects;
 using Syderex.Tests.Syderex;
 using Syderex.Win;
@@ -54,7 +55,8 @@ namespace Syderex.Tests.Security {
         public void ObjectCriteriaAreEvaluatedOnEachObjectAndCommitsChecked() {
             using (SyderexWindowsFormsApplication application = SecurityApp.StartAsUser((role, os) => {
                 role.AddObjectPermission<Ticket>("Read;Write", "[Customer.Name] = 'Mine' And [Net] > 100", SecurityPermissionState.Allow);
-                role.AddObjectPermission<Customer>(SecurityOperations.Read, "[NoSuchMember] = 1", SecurityPermissionState.Allow);
+                role.AddObjectPermission<ScaleDefinition>(SecurityOperations.Read, "[NoSuchMember] = 1", SecurityPermissionState.Allow);
+                os.CreateObject<ScaleDefinition>();
                 var mine = os.CreateObject<Customer>();
                 mine.Name = "Mine";
                 foreach (double gross in new[] { 300, 150, 400 }) {
@@ -67,16 +69,15 @@ namespace Syderex.Tests.Security {
                 ListView tickets = SecurityApp.List<Ticket>(application);
                 var own = (Ticket)tickets.Items.Cast<object>().Single();
                 Assert.Equal(200, own.Net);
-                Customer mine = own.Customer;
-                Assert.ThrowsAny<Exception>(() => SecuritySystem.IsGranted(new PermissionRequest(tickets.ObjectSpace, typeof(Customer), SecurityOperations.Read, mine, null)));
+                Assert.ThrowsAny<Exception>(() => SecurityApp.List<ScaleDefinition>(application).Items.Count);
                 Assert.True(DataManipulationRight.CanEdit(typeof(Ticket), "Gross", own, tickets.ObjectSpace));
                 own.Gross = 350;
                 tickets.ObjectSpace.CommitChanges();
                 tickets.ObjectSpace.CreateObject<Product>().Name = "New";
-                Assert.Throws<UserFriendlyException>(() => tickets.ObjectSpace.CommitChanges());
+                Assert.Throws<ObjectLayerSecurityException>(() => tickets.ObjectSpace.CommitChanges());
                 tickets.ObjectSpace.Rollback();
                 tickets.ObjectSpace.Delete(own);
-                Assert.Throws<UserFriendlyException>(() => tickets.ObjectSpace.CommitChanges());
+                Assert.Throws<ObjectLayerSecurityException>(() => tickets.ObjectSpace.CommitChanges());
             }
         }
     }

@@ -32,7 +32,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             ISelectDataSecurity serverSelectDataSecurity = securedDataServer ?? new AnonymousSelectDataSecurity();
             if (serializableSecuredObjectLayer == null) {
                 var securityRuleProvider = new SecurityRuleProvider(session.Dictionary, serverSelectDataSecurity);
-                var securedSessionObjectLayer = new SecuredSessionObjectLayer(allowICommandChannelDoWithSecurityContext, session, true, null, securityRuleProvider);
+                var securedSessionObjectLayer = new SecuredSessionObjectLayer(allowICommandChannelDoWithSecurityContext, session, true, null, securityRuleProvider, null);
                 var securedSession = new UnitOfWork(securedSessionObjectLayer);
                 serializableSecuredObjectLayer = new SerializableSecuredObjectLayer(securedSession, true, securityObjectsData, serverSelectDataSecurity);
             }

@@ -11,6 +11,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
     using DevExpress.Xpo.Metadata;
     using DevExpress.Xpo.Metadata.Helpers;
     using DevExpress.ExpressApp.Utils;
+    using Guard = DevExpress.ExpressApp.Utils.Guard;
 
     public class SecurityRule2 : ISecurityRule2 {
         readonly XPClassInfo[] supportedObjectTypes;

@@ -12,7 +12,8 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
 		public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
 		public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) {
 			inspector = new WcfClientMessageInspector();
-			clientRuntime.ClientMessageInspectors.Add(inspector);
+			// Mono's ClientRuntime lacks ClientMessageInspectors (NotImplementedException); its MessageInspectors runs the inspector alike.
+			try { clientRuntime.ClientMessageInspectors.Add(inspector); } catch(NotImplementedException) { clientRuntime.MessageInspectors.Add(inspector); }
 		}
 		public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { }
 		public void Validate(ServiceEndpoint endpoint) { }

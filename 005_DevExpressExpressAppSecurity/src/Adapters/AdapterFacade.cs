@@ -4,13 +4,14 @@ using System.Linq;
 
 namespace DevExpress.ExpressApp.Security.Adapters {
     /// <summary>
-    /// The adapter providers that the security system consults. Nothing is registered by default.
+    /// The adapter providers that the security system consults. Nothing is registered by default;
+    /// a provider of a type already registered is not added again.
     /// </summary>
     public static class IsGrantedAdapter {
         private static readonly List<ISecurityAdapterProvider> adapterProviders = new List<ISecurityAdapterProvider>();
         public static void RegisterAdapterProviders(IEnumerable<ISecurityAdapterProvider> providers) {
             lock(adapterProviders) {
-                adapterProviders.AddRange(providers.Where(p => !adapterProviders.Contains(p)));
+                adapterProviders.AddRange(providers.Where(p => !adapterProviders.Any(a => a.GetType() == p.GetType())));
             }
         }
         public static IEnumerable<ISecurityAdapterProvider> GetAllAdapterProviders() {

@@ -1,19 +1,30 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace DevExpress.ExpressApp.Security.ClientServer {
     /// <summary>
-    /// A request that names its target object by handle, so it can cross a process boundary.
+    /// A request that names its target object by handle, so it can cross a process boundary (its
+    /// type goes by name).
     /// </summary>
     [Serializable]
-    public class SerializablePermissionRequest : IPermissionRequest, IObjectTypePermissionRequest {
+    public class SerializablePermissionRequest : IPermissionRequest, IObjectTypePermissionRequest, ISerializable {
         public SerializablePermissionRequest(Type objectType, string memberName, string targetObjectHandle, string operation) {
             Guard.ArgumentNotNull(objectType, "objectType");
             ObjectType = objectType;
             MemberName = memberName;
             TargetObjectHandle = targetObjectHandle;
             Operation = operation;
+        }
+        protected SerializablePermissionRequest(SerializationInfo info, StreamingContext context)
+            : this(Type.GetType(info.GetString("ObjectType"), true), info.GetString("MemberName"), info.GetString("TargetObjectHandle"), info.GetString("Operation")) {
+        }
+        public void GetObjectData(SerializationInfo info, StreamingContext context) {
+            info.AddValue("ObjectType", ObjectType.AssemblyQualifiedName);
+            info.AddValue("MemberName", MemberName);
+            info.AddValue("TargetObjectHandle", TargetObjectHandle);
+            info.AddValue("Operation", Operation);
         }
         public Type ObjectType { get; private set; }
         public string MemberName { get; private set; }
@@ -24,11 +35,19 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         }
     }
     [Serializable]
-    public class SerializableNavigationPermissionRequest : IPermissionRequest {
+    public class SerializableNavigationPermissionRequest : IPermissionRequest, ISerializable {
         public SerializableNavigationPermissionRequest(string itemPath, Type objectType, string targetObjectHandle) {
             ItemPath = itemPath;
             ObjectType = objectType;
             TargetObjectHandle = targetObjectHandle;
+        }
+        protected SerializableNavigationPermissionRequest(SerializationInfo info, StreamingContext context)
+            : this(info.GetString("ItemPath"), info.GetString("ObjectType") == null ? null : Type.GetType(info.GetString("ObjectType"), true), info.GetString("TargetObjectHandle")) {
+        }
+        public void GetObjectData(SerializationInfo info, StreamingContext context) {
+            info.AddValue("ItemPath", ItemPath);
+            info.AddValue("ObjectType", ObjectType == null ? null : ObjectType.AssemblyQualifiedName);
+            info.AddValue("TargetObjectHandle", TargetObjectHandle);
         }
         public string ItemPath { get; private set; }
         public Type ObjectType { get; private set; }

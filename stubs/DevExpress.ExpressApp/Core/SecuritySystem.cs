@@ -10,6 +10,7 @@ namespace DevExpress.ExpressApp.Security {
 	}
 	public interface IRequestSecurity {
 		bool IsGranted(IPermissionRequest permissionRequest);
+		IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests);
 	}
 	public interface ISecurityStrategyBase {
 		object User { get; }
@@ -19,6 +20,7 @@ namespace DevExpress.ExpressApp.Security {
 		object LogonParameters { get; }
 		bool NeedLogonParameters { get; }
 		bool IsAuthenticated { get; }
+		bool IsLogoffEnabled { get; }
 		void Logon(IObjectSpace objectSpace);
 		void Logoff();
 		void ClearSecuredLogonParameters();
@@ -52,6 +54,13 @@ namespace DevExpress.ExpressApp {
 	public static class DataManipulationRight {
 		public static bool CanRead(Type objectType, string memberName, object targetObject, IObjectSpace objectSpace) {
 			return SecuritySystem.IsGranted(new PermissionRequest(objectSpace, objectType, SecurityOperations.Read, targetObject, memberName));
+		}
+		public static bool CanRead(Type objectType, string memberName, object targetObject, object collectionSource, IObjectSpace objectSpace) {
+			return CanRead(objectType, memberName, targetObject, objectSpace);
+		}
+		// The object's handle in its object space (type and key), or null.
+		public static string GetTargetObjectHandle(IObjectSpace objectSpace, object targetObject) {
+			return targetObject == null || objectSpace == null ? null : objectSpace.GetObjectHandle(targetObject);
 		}
 		public static bool CanEdit(Type objectType, string memberName, object targetObject, IObjectSpace objectSpace) {
 			if(targetObject != null && objectSpace != null && objectSpace.IsNewObject(targetObject))

@@ -72,7 +72,7 @@ namespace DevExpress.ExpressApp {
 			ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(value.GetType());
 			IMemberInfo defaultMember = typeInfo.DefaultMember;
 			if(defaultMember != null) {
-				object text = defaultMember.GetValue(value);
+				object text = DevExpress.Persistent.Base.ObjectFormatter.GetMemberValue(value, defaultMember.Name);
 				if(text != null && !string.IsNullOrEmpty(text.ToString())) return text.ToString();
 			}
 			string own = value.ToString();

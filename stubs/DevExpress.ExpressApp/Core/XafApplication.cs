@@ -432,6 +432,7 @@ namespace DevExpress.ExpressApp {
 			if(disposing) {
 				if(MainWindow != null) { MainWindow.Dispose(); MainWindow = null; }
 				if(logonObjectSpace != null) { logonObjectSpace.Dispose(); logonObjectSpace = null; }
+				foreach(ModuleBase module in modules) module.Dispose();
 			}
 			base.Dispose(disposing);
 		}

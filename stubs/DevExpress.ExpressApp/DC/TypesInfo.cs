@@ -136,12 +136,19 @@ namespace DevExpress.ExpressApp.DC {
 		internal IEnumerable<Type> KnownTypes { get { lock(sync) return registered.Concat(types.Keys).Distinct().ToList(); } }
 	}
 
+}
+
+namespace DevExpress.ExpressApp {
+	using DevExpress.ExpressApp.DC;
 	public static class XafTypesInfo {
 		static TypesInfo instance = new TypesInfo();
 		public static ITypesInfo Instance { get { return instance; } }
 		public static IEntityStore PersistentEntityStore { get { return instance.FindEntityStore(typeof(IEntityStore)); } }
 		public static void HardReset() { instance = new TypesInfo(); }
 	}
+}
+
+namespace DevExpress.ExpressApp.DC {
 
 	public abstract class BaseInfo : IBaseInfo {
 		readonly List<Attribute> addedAttributes = new List<Attribute>();
@@ -219,7 +226,8 @@ namespace DevExpress.ExpressApp.DC {
 				return strings.FirstOrDefault(m => m.Name == "Name") ?? strings.FirstOrDefault(m => m.Name.EndsWith("Name")) ?? strings.FirstOrDefault();
 			}
 		}
-		public IMemberInfo KeyMember { get { return Members.FirstOrDefault(m => m.IsKey); } }
+		IMemberInfo keyMember;
+		public IMemberInfo KeyMember { get { return keyMember ?? Members.FirstOrDefault(m => m.IsKey); } set { keyMember = value; } }
 		public bool IsInterface { get { return type.IsInterface; } }
 		public bool IsAbstract { get { return type.IsAbstract; } }
 		public bool IsPersistent { get { return XafMemberInfo.IsPersistentType(type); } }

@@ -9,7 +9,7 @@ namespace DevExpress.ExpressApp.MiddleTier {
 	public enum LogLevel { None, Error, Warning, Info, Verbose, System }
 
 	public interface ILogger {
-		void Log(string message, LogLevel level, int id);
+		void Log(string message, LogLevel level, int id = 0);
 	}
 	public interface ILogWriter {
 		void Write(string message, LogLevel level, int id);

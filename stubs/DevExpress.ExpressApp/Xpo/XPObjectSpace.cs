@@ -65,8 +65,8 @@ namespace DevExpress.ExpressApp.Xpo {
 		}
 		public XpoTypeInfoSource XpoTypeInfoSource { get { return xpoTypeInfoSource; } }
 		public Session Session { get { return session; } }
-		public Action<object> InstantFeedbackSourceResolveSession { get; set; }
-		public Action<object> InstantFeedbackSourceDismissSession { get; set; }
+		public Action<ResolveSessionEventArgs> InstantFeedbackSourceResolveSession { get; set; }
+		public Action<ResolveSessionEventArgs> InstantFeedbackSourceDismissSession { get; set; }
 		protected void SetSession(UnitOfWork newSession) {
 			if(session != null) session.ObjectChanged -= Session_ObjectChanged;
 			session = newSession;
@@ -236,7 +236,11 @@ namespace DevExpress.ExpressApp.Xpo {
 			return new XPObjectSpace(typesInfo, xpoTypeInfoSource, () => createUnitOfWork(DataLayer));
 		}
 		public virtual IObjectSpace CreateObjectSpace() { return CreateObjectSpaceCore(CreateUnitOfWork); }
-		public virtual IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema) { return CreateObjectSpaceCore(CreateUnitOfWork); }
+		// The database update is not secured: a provider that also makes nonsecured object spaces gives one.
+		public virtual IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema) {
+			var nonsecured = this as INonsecuredObjectSpaceProvider;
+			return nonsecured != null ? nonsecured.CreateNonsecuredObjectSpace() : CreateObjectSpaceCore(CreateUnitOfWork);
+		}
 		// The in-memory data store makes its tables on demand; the classes only have to be known to the ORM's dictionary.
 		public virtual void UpdateSchema() {
 			foreach(ITypeInfo typeInfo in typesInfo.PersistentTypes)

@@ -70,13 +70,13 @@ namespace DevExpress.Xpo.DB {
                 return tables.Values.SelectMany(t => t.Values).ToList();
             }
         }
-        public List<DataStoreRecord> GetRecords(Func<string, bool> typeNameFilter) {
+        public virtual List<DataStoreRecord> GetRecords(Func<string, bool> typeNameFilter) {
             lock(syncRoot) {
                 RefreshFromFile();
                 return tables.Where(t => typeNameFilter(t.Key)).SelectMany(t => t.Value.Values).ToList();
             }
         }
-        public DataStoreRecord FindRecord(string typeName, object key) {
+        public virtual DataStoreRecord FindRecord(string typeName, object key) {
             lock(syncRoot) {
                 RefreshFromFile();
                 Dictionary<object, DataStoreRecord> table;
@@ -84,14 +84,14 @@ namespace DevExpress.Xpo.DB {
                 return key != null && tables.TryGetValue(typeName, out table) && table.TryGetValue(key, out record) ? record : null;
             }
         }
-        public ICollection<string> GetTypeNames() {
+        public virtual ICollection<string> GetTypeNames() {
             lock(syncRoot) {
                 RefreshFromFile();
                 return tables.Keys.ToList();
             }
         }
         // Writes saved records and removes deleted ones in one step; with a file, writes the file.
-        public void Commit(IEnumerable<DataStoreRecord> saved, IEnumerable<KeyValuePair<string, object>> deleted) {
+        public virtual void Commit(IEnumerable<DataStoreRecord> saved, IEnumerable<KeyValuePair<string, object>> deleted) {
             lock(syncRoot) {
                 RefreshFromFile();
                 foreach(var item in deleted) {
@@ -109,7 +109,7 @@ namespace DevExpress.Xpo.DB {
                 if(fileName != null) WriteFile();
             }
         }
-        public object GetMaxKey(Func<string, bool> typeNameFilter) {
+        public virtual object GetMaxKey(Func<string, bool> typeNameFilter) {
             lock(syncRoot) {
                 RefreshFromFile();
                 object max = null;

@@ -94,7 +94,7 @@ namespace DevExpress.Xpo.Metadata {
             get {
                 return typeof(IXPSimpleObject).IsAssignableFrom(classType)
                     && !classType.IsDefined(typeof(NonPersistentAttribute), false)
-                    && classType.Assembly != typeof(XPClassInfo).Assembly;
+                    && (classType.Assembly != typeof(XPClassInfo).Assembly || classType == typeof(XPObjectType));
             }
         }
         public bool IsAbstract { get { return classType.IsAbstract || classType.IsInterface; } }

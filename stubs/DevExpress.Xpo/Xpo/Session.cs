@@ -96,13 +96,14 @@ namespace DevExpress.Xpo {
             objectLayer = layer;
             var sessionLayer = layer as SessionObjectLayer;
             var simpleLayer = layer as SimpleObjectLayer;
+            var stubLayer = layer as SerializableObjectLayerClient;
             if(sessionLayer != null) {
                 parent = sessionLayer.ParentSession;
                 dataLayer = parent.DataLayer;
                 dictionary = parent.Dictionary;
             }
-            else if(simpleLayer != null) {
-                dataLayer = simpleLayer.DataLayer;
+            else if(simpleLayer != null || stubLayer != null) {
+                dataLayer = simpleLayer != null ? simpleLayer.DataLayer : stubLayer.DataLayer;
                 dictionary = dataLayer.Dictionary ?? XpoDefault.Dictionary;
             }
             else throw new NotSupportedException("A session over " + (layer == null ? "no object layer" : layer.GetType().FullName) + " is not supported.");
@@ -554,7 +555,7 @@ namespace DevExpress.Xpo {
         public void DropChanges() { RollbackTransaction(); }
         public bool IsObjectModified(object theObject) { return IsObjectToSave(theObject) || IsObjectToDelete(theObject); }
 
-        // Puts the stored (or, nested, the parent's) values back into the object.
+        // Puts the stored (or, nested, the parent's) values back into the object; a parent object without pending changes is read again first.
         public void Reload(object theObject) {
             if(theObject == null) return;
             var persistent = theObject as PersistentBase;
@@ -562,6 +563,7 @@ namespace DevExpress.Xpo {
             XPClassInfo classInfo = GetClassInfo(theObject);
             if(parent != null) {
                 object parentObject = GetParentObject(theObject);
+                if(parentObject != null && !parent.IsObjectModified(parentObject)) parent.Reload(parentObject);
                 if(parentObject != null) CopyFromParent(theObject, parentObject, classInfo);
                 return;
             }
@@ -671,54 +673,71 @@ namespace DevExpress.Xpo {
                 loadedValues.Remove(theObject);
             }
         }
+        // Writes the changes into the parent's objects, then lets the parent layer's rules check them there (the members that
+        // the rules say not to save, masked values for instance, are left); a refused commit puts the parent back as it was.
         void CommitToParent(List<object> saved) {
+            var created = new List<object>();
             foreach(object theObject in saved) {
                 if(nestedToParent.ContainsKey(theObject)) continue;
                 object parentObject = parent.CreateLoadingObject(GetClassInfo(theObject));
                 parent.RegisterNewObject(parentObject);
                 nestedToParent[theObject] = parentObject;
                 parentToNested[parentObject] = theObject;
+                created.Add(theObject);
             }
-            foreach(object theObject in saved) {
-                object parentObject = nestedToParent[theObject];
-                XPClassInfo classInfo = GetClassInfo(theObject);
-                var persistent = parentObject as PersistentBase;
-                var changedReferences = new List<Tuple<XPMemberInfo, object, object>>();
-                var changedMembers = classInfo.PersistentProperties.Where(m => {
-                    object value = m.GetValue(theObject);
-                    return !Equals(m.ReferenceType != null ? ToParent(value) : value, m.GetValue(parentObject));
-                }).ToList();
-                ParentLayer.ValidateSave(classInfo, theObject, changedMembers);
-                if(persistent != null) persistent.isLoading = true;
-                try {
-                    foreach(XPMemberInfo member in changedMembers) {
-                        object value = member.GetValue(theObject);
-                        if(ParentLayer.IsDoNotSaveMember(classInfo, theObject, member, value, member.GetValue(parentObject))) continue;
-                        if(member.ReferenceType != null) {
-                            value = ToParent(value);
-                            object old = member.GetValue(parentObject);
-                            if(!ReferenceEquals(old, value)) changedReferences.Add(Tuple.Create(member, old, value));
+            try {
+                var checks = new List<Tuple<XPClassInfo, object, List<XPMemberInfo>>>();
+                foreach(object theObject in saved) {
+                    object parentObject = nestedToParent[theObject];
+                    XPClassInfo classInfo = GetClassInfo(theObject);
+                    var persistent = parentObject as PersistentBase;
+                    var changedReferences = new List<Tuple<XPMemberInfo, object, object>>();
+                    bool isNew = parent.IsNewObject(parentObject);
+                    var changedMembers = classInfo.PersistentProperties.Where(m => {
+                        object value = m.GetValue(theObject);
+                        if(m.ReferenceType != null) value = ToParent(value);
+                        return !Equals(value, m.GetValue(parentObject)) && (isNew || !ParentLayer.IsDoNotSaveMember(classInfo, parentObject, m, value, ParentLayer.GetMemberValue(classInfo, m, parentObject)));
+                    }).ToList();
+                    if(persistent != null) persistent.isLoading = true;
+                    try {
+                        foreach(XPMemberInfo member in changedMembers) {
+                            object value = member.GetValue(theObject);
+                            if(member.ReferenceType != null) {
+                                value = ToParent(value);
+                                object old = member.GetValue(parentObject);
+                                if(!ReferenceEquals(old, value)) changedReferences.Add(Tuple.Create(member, old, value));
+                            }
+                            member.SetValue(parentObject, value);
                         }
-                        member.SetValue(parentObject, value);
                     }
+                    finally {
+                        if(persistent != null) persistent.isLoading = false;
+                    }
+                    foreach(var change in changedReferences) parent.FixReferenceAssociation(parentObject, change.Item1, change.Item2, change.Item3);
+                    var nestedPersistent = theObject as PersistentBase;
+                    foreach(XPMemberInfo member in classInfo.CollectionProperties.Where(m => m.IsManyToMany)) {
+                        XPBaseCollection collection = nestedPersistent == null ? null : nestedPersistent.GetExistingCollection(member.Name);
+                        var parentCollection = collection == null ? null : member.GetValue(parentObject) as XPBaseCollection;
+                        if(parentCollection != null) parentCollection.SetContentInternal(collection.Cast<object>().Select(ToParent).Where(o => o != null));
+                    }
+                    parent.MarkModified(parentObject);
+                    checks.Add(Tuple.Create(classInfo, parentObject, changedMembers));
                 }
-                finally {
-                    if(persistent != null) persistent.isLoading = false;
+                foreach(var check in checks) ParentLayer.ValidateSave(check.Item1, check.Item2, check.Item3);
+                foreach(object theObject in objectsToDelete) {
+                    object parentObject = GetParentObject(theObject);
+                    if(parentObject == null) continue;
+                    ParentLayer.ValidateDelete(GetClassInfo(parentObject), parentObject);
+                    parent.Delete(parentObject);
                 }
-                foreach(var change in changedReferences) parent.FixReferenceAssociation(parentObject, change.Item1, change.Item2, change.Item3);
-                var nestedPersistent = theObject as PersistentBase;
-                foreach(XPMemberInfo member in classInfo.CollectionProperties.Where(m => m.IsManyToMany)) {
-                    XPBaseCollection collection = nestedPersistent == null ? null : nestedPersistent.GetExistingCollection(member.Name);
-                    var parentCollection = collection == null ? null : member.GetValue(parentObject) as XPBaseCollection;
-                    if(parentCollection != null) parentCollection.SetContentInternal(collection.Cast<object>().Select(ToParent).Where(o => o != null));
-                }
-                parent.MarkModified(parentObject);
             }
-            foreach(object theObject in objectsToDelete) {
-                object parentObject = GetParentObject(theObject);
-                if(parentObject == null) continue;
-                ParentLayer.ValidateDelete(GetClassInfo(parentObject), parentObject);
-                parent.Delete(parentObject);
+            catch {
+                foreach(object theObject in created) {
+                    parentToNested.Remove(nestedToParent[theObject]);
+                    nestedToParent.Remove(theObject);
+                }
+                parent.RollbackTransaction();
+                throw;
             }
         }
         object ToParent(object nested) {
@@ -742,7 +761,7 @@ namespace DevExpress.Xpo {
         public void UpdateSchema(params XPClassInfo[] types) { }
         public void UpdateSchema(System.Reflection.Assembly[] assemblies) { }
         public void CreateObjectTypeRecords() { }
-        public void CreateObjectTypeRecords(params XPClassInfo[] classInfos) { }
+        public void CreateObjectTypeRecords(params XPClassInfo[] classInfos) { XPObjectType.CreateRecords(this, classInfos); }
         public void PreFetch(XPClassInfo classInfo, IEnumerable objects, params string[] propertyNames) { }
         public void PreFetch(IEnumerable objects, params string[] propertyNames) { }
         public void Connect() { }
