@@ -83,6 +83,12 @@ namespace Syderex.Tests.Dashboard {
 				new TypedDataReaderSpreadsheetDataReaderWrapper(reader, fields, CultureInfo.InvariantCulture, CriteriaOperator.Parse("Aggr(Sum([Rate]), [Day]) > 1"), -1));
 		}
 		[Fact]
+		public void SpreadsheetTimeSpanColumnReadsDurations() {
+			var reader = new SheetReader(new object[] { new DateTime(1899, 12, 30, 1, 30, 0) }, new object[] { new DateTime(1900, 1, 2, 6, 0, 0) });
+			var wrapper = new TypedDataReaderSpreadsheetDataReaderWrapper(reader, new[] { new FieldInfo { Name = "Took", Type = typeof(TimeSpan) } }, CultureInfo.InvariantCulture, null, -1);
+			Assert.Equal(new[] { new object[] { new TimeSpan(1, 30, 0) }, new object[] { new TimeSpan(3, 6, 0, 0) } }, ReadAll(wrapper));
+		}
+		[Fact]
 		public void ComputedColumnMapsValuesAndFailuresBecomeDBNull() {
 			IDataFlowStorageColumn column = new DataFlowStorageComplexColumn(new NumberColumn(1, 2, 0, null), "Ratio", new Func<int, double>(x => 10 / x));
 			Assert.Equal(typeof(double), column.Type);

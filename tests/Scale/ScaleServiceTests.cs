@@ -118,15 +118,6 @@ namespace Syderex.Tests.Scale {
             }
         }
 
-        [Fact]
-        public void WithoutAServerGetNetGivesZeroGetScalesThrowsAndALaterServerIsReached() {
-            Client.Port = ScaleServerRun.FreePort();
-            Assert.Equal(0, Client.GetNet(scales[0]));
-            Assert.Throws<WebException>(() => Client.GetScales());
-            using (new ScaleServerRun(dataFile, "Scale 1=12000 kg", port: Client.Port))
-                Assert.Equal(12000, Client.GetNet(scales[0]));
-        }
-
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using DevExpress.ExpressApp;
 using Syderex.Module.BusinessObjects;
 using Syderex.Module.Services;
@@ -44,8 +45,9 @@ namespace Syderex.Tests.Scale {
         }
 
         [Fact]
-        public void WithoutAServerPickingAScaleGivesGrossZeroAndTheTicketSaves() {
-            using (var application = TestApp.Start(userName: "Admin"))
+        public void WithoutAServerPickingAScaleGivesGrossZeroTheTicketSavesAndALaterServerIsReached() {
+            string dataFile = TestApp.NewDataFile();
+            using (var application = TestApp.Start(dataFile, "Admin"))
             using (IObjectSpace os = application.CreateObjectSpace()) {
                 ScaleDefinition scale = AddScale(os, "Scale 1", 3000);
                 os.CommitChanges();
@@ -57,6 +59,12 @@ namespace Syderex.Tests.Scale {
                 os.CommitChanges();
                 Assert.Equal(3000, ticket.Net);
                 Assert.Equal(1, ticket.Number);
+                Assert.Throws<WebException>(() => Client.GetScales());
+                using (new ScaleServerRun(dataFile, "Scale 1=12000 kg", port: Client.Port)) {
+                    Ticket later = os.CreateObject<Ticket>();
+                    later.Scale = scale;
+                    Assert.Equal(12000, later.Gross);
+                }
             }
         }
     }

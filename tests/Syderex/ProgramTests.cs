@@ -83,8 +83,7 @@ namespace Syderex.Tests.Syderex {
                 os.CommitChanges();
                 Assert.Equal(1, first.Number);
                 Assert.Equal(1000, first.Net);
-                Assert.Equal(3, os.CreateObject<Ticket>().Number + 3);
-                os.CommitChanges();
+                Assert.Equal(0, os.CreateObject<Ticket>().Number);
             }
         }
 

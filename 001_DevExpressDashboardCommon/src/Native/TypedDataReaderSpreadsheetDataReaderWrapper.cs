@@ -118,6 +118,8 @@ namespace DevExpress.DashboardCommon.Native {
                 return new DateTimeValueContainer();
             if(sourceType == typeof(Guid))
                 return new GuidValueContainer();
+            if(sourceType == typeof(TimeSpan))
+                return new TimeSpanValueContainer();
             return GenericActivator.New<ValueContainerBase>(typeof(ValueContainerWithBoxing<>), sourceType);
         }
         public abstract void Read(IDataReader reader, int colIndex);
@@ -213,7 +215,7 @@ namespace DevExpress.DashboardCommon.Native {
             IsNull = dataReader.IsNull(colIndex);
             if(!IsNull) {
                 var val = dataReader.GetDateTime(colIndex);
-                Value = val.Year < 1900 ? val.TimeOfDay : ExcelDataLoaderHelper.BaseDateTime - val;
+                Value = val.Year < 1900 ? val.TimeOfDay : val - ExcelDataLoaderHelper.BaseDateTime;
             }
         }
     }
