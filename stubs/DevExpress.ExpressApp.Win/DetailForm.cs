@@ -1,4 +1,4 @@
-// Stand-in for the framework's detail window: one plain editor per visible property, the view's actions, Save / Save and Close / Close.
+// Stand-in for the framework's detail window: one plain editor per visible property, the view's actions, Save / Save and Close / Close; a ribbon in ribbon style.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,10 +6,12 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Templates;
 using DevExpress.Persistent.Base;
+using DevExpress.XtraBars.Ribbon;
 
 namespace DevExpress.ExpressApp.Win {
-	public class DetailForm : Form {
+	public class DetailForm : RibbonForm, IViewHolder {
 		readonly WinApplication application;
 		readonly Window window;
 		readonly DetailView view;
@@ -60,6 +62,7 @@ namespace DevExpress.ExpressApp.Win {
 			ReadValues();
 			view.CurrentObjectChanged += (s, e) => ReadValues();
 			view.ObjectSpace.ObjectChanged += ObjectSpace_ObjectChanged;
+			if(application.RibbonStyle) Controls.Add(Ribbon = new RibbonControl());
 			window.Template = this;
 			view.SetControl(this);
 			view.CreateControls();
@@ -70,6 +73,7 @@ namespace DevExpress.ExpressApp.Win {
 			FormClosed += (s, e) => { closed = true; view.ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged; window.Dispose(); };
 		}
 		public DetailView View { get { return view; } }
+		View IViewHolder.View { get { return view; } }
 		public Window Window { get { return window; } }
 		public ActionsPanel ActionsPanel { get { return actionsPanel; } }
 		public string LastError { get; private set; }
@@ -110,9 +114,9 @@ namespace DevExpress.ExpressApp.Win {
 				number.ValueChanged += (s, e) => Changed(editor);
 				control = number;
 			}
-			else if(type.IsEnum) {
+			else if(type.IsEnum || type == typeof(Type)) {
 				var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-				foreach(object value in Enum.GetValues(type)) combo.Items.Add(value);
+				foreach(object value in type.IsEnum ? Enum.GetValues(type) : (IList)application.BusinessClasses) combo.Items.Add(value);
 				combo.SelectedIndexChanged += (s, e) => Changed(editor);
 				control = combo;
 			}

@@ -1,9 +1,11 @@
-// Stand-in for the framework's list editor: a plain DataGridView over a list view, with New, Delete and Refresh buttons.
+// Stand-in for the framework's list editor: a plain DataGridView over a list view's GridListEditor, with New, Delete and Refresh buttons.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.ExpressApp.DC;
+using DevExpress.ExpressApp.Win.Editors;
+using DevExpress.XtraGrid.Columns;
 
 namespace DevExpress.ExpressApp.Win {
 	public class ListViewControl : UserControl {
@@ -16,6 +18,7 @@ namespace DevExpress.ExpressApp.Win {
 		readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
 		readonly ActionsPanel actionsPanel = new ActionsPanel();
 		ListView view;
+		GridListEditor editor;
 		Frame frame;
 		bool filling;
 		public ListViewControl(WinApplication application) {
@@ -32,6 +35,8 @@ namespace DevExpress.ExpressApp.Win {
 			Controls.Add(buttons);
 			grid.SelectionChanged += (s, e) => { if(!filling && view != null) { view.SetSelection(SelectedRowObjects()); actionsPanel.UpdateEnabled(); } };
 			grid.CellDoubleClick += (s, e) => { if(e.RowIndex >= 0) OpenObject(grid.Rows[e.RowIndex].Tag); };
+			grid.CurrentCellChanged += (s, e) => { if(!filling) ShowCellEditor(); };
+			grid.Scroll += (s, e) => { if(editor != null) editor.GridView.HideEditor(); };
 		}
 		public DataGridView Grid { get { return grid; } }
 		public ActionsPanel ActionsPanel { get { return actionsPanel; } }
@@ -42,6 +47,8 @@ namespace DevExpress.ExpressApp.Win {
 			this.frame = frame;
 			view = listView;
 			view.CollectionChanged += View_CollectionChanged;
+			view.Editor = editor = new GridListEditor(listView);
+			foreach(GridColumn column in editor.GridView.Columns.Where(c => c.ColumnEdit != null)) column.ColumnEdit.ReadOnly = grid.ReadOnly;
 			view.SetControl(this);
 			FillGrid();
 			view.CreateControls();
@@ -54,6 +61,7 @@ namespace DevExpress.ExpressApp.Win {
 		public void FillGrid() {
 			if(view == null || view.IsDisposed) return;
 			filling = true;
+			editor.GridView.HideEditor();
 			try {
 				var selected = view.SelectedObjects.Cast<object>().ToList();
 				IList<IMemberInfo> columns = view.Columns;
@@ -65,16 +73,28 @@ namespace DevExpress.ExpressApp.Win {
 					grid.Rows[index].Tag = obj;
 				}
 				grid.ClearSelection();
+				grid.CurrentCell = null;
 				foreach(DataGridViewRow row in grid.Rows) if(selected.Contains(row.Tag)) row.Selected = true;
 			}
 			finally { filling = false; }
 			view.SetSelection(SelectedRowObjects());
 			actionsPanel.UpdateEnabled();
 		}
-		// A member the security does not let be read shows the protected content text.
+		// A member the security does not let be read shows the protected content text; a column with a cell editor shows its display text.
 		string CellText(IMemberInfo member, object obj) {
 			if(!DataManipulationRight.CanRead(view.ObjectTypeInfo.Type, member.Name, obj, view.ObjectSpace)) return application.Model.ProtectedContentText;
-			return DevExpress.ExpressApp.View.GetDisplayText(SafeValue(member, obj));
+			GridColumn column = editor.GridView.Columns.FirstOrDefault(c => c.FieldName == member.Name && c.ColumnEdit != null);
+			return column != null ? column.ColumnEdit.GetDisplayText(SafeValue(member, obj)) : DevExpress.ExpressApp.View.GetDisplayText(SafeValue(member, obj));
+		}
+		// The current cell of a column with a cell editor opens that editor over the cell.
+		void ShowCellEditor() {
+			editor.GridView.HideEditor();
+			DataGridViewCell cell = grid.CurrentCell;
+			if(cell == null || !editor.GridView.Columns.Any(c => c.FieldName == grid.Columns[cell.ColumnIndex].Name && c.ColumnEdit != null)) return;
+			Control edit = editor.GridView.ShowEditor(grid.Rows[cell.RowIndex].Tag, grid.Columns[cell.ColumnIndex].Name);
+			System.Drawing.Rectangle bounds = grid.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, false);
+			edit.SetBounds(bounds.X, bounds.Y, bounds.Width, Math.Max(bounds.Height, edit.Height));
+			grid.Controls.Add(edit);
 		}
 		static object SafeValue(IMemberInfo member, object obj) {
 			try { return member.GetValue(obj); } catch(Exception e) { return e.Message; }
@@ -102,7 +122,7 @@ namespace DevExpress.ExpressApp.Win {
 			var form = new DetailForm(application, window);
 			window.Template = form;
 			form.Saved += (s, e) => RefreshList();
-			form.Show(FindForm());
+			application.ShowForm(form, FindForm());
 			return form;
 		}
 		public bool DeleteSelected() {

@@ -1,17 +1,23 @@
-// Stand-in for the framework's main window: navigation tree on the left, the chosen list view with its actions on the right.
+// Stand-in for the framework's main window: navigation tree on the left, the chosen list view with its actions on the right;
+// in ribbon style a ribbon, and the detail windows as its documents (MDI children) below.
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Templates;
+using DevExpress.XtraBars.Docking2010;
+using DevExpress.XtraBars.Docking2010.Views;
+using DevExpress.XtraBars.Ribbon;
 
 namespace DevExpress.ExpressApp.Win {
-	public class MainForm : Form {
+	public class MainForm : RibbonForm, IDocumentsHostWindow {
 		readonly WinApplication application;
 		readonly Window window;
 		readonly TreeView navigation = new TreeView { Dock = DockStyle.Fill, Name = "Navigation", HideSelection = false };
 		readonly ListViewControl listControl;
 		readonly StatusStrip status = new StatusStrip();
 		readonly ToolStripStatusLabel statusLabel = new ToolStripStatusLabel { Name = "Status" };
+		readonly DocumentManager documentManager = new DocumentManager();
 		public MainForm(WinApplication application, Window window) {
 			this.application = application;
 			this.window = window;
@@ -27,8 +33,12 @@ namespace DevExpress.ExpressApp.Win {
 			var logOff = new Button { Text = "Log Off", Name = "LogOff", AutoSize = true, Dock = DockStyle.Bottom };
 			logOff.Click += (s, e) => application.LogOff();
 			if(application.Security != null) split.Panel1.Controls.Add(logOff);
+			if(application.RibbonStyle) { IsMdiContainer = true; split.Dock = DockStyle.Top; split.Height = 260; }
 			Controls.Add(split);
 			Controls.Add(status);
+			if(IsMdiContainer) Controls.Add(Ribbon = new RibbonControl { Name = "Ribbon" });
+			MdiChildActivate += (s, e) => documentManager.View.ActivateDocument(ActiveMdiChild != null ? new BaseDocument { Control = ActiveMdiChild } : null);
+			documentManager.View = new BaseView();
 			split.SplitterDistance = 200;
 			foreach(NavigationItemInfo item in application.GetNavigationItems()) {
 				TreeNode group = navigation.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == item.Group) ?? navigation.Nodes.Add(item.Group, item.Group);
@@ -39,6 +49,7 @@ namespace DevExpress.ExpressApp.Win {
 			FormClosed += (s, e) => { if(window.View != null && !window.View.IsDisposed) window.View.Dispose(); };
 		}
 		public Window Window { get { return window; } }
+		public DocumentManager DocumentManager { get { return documentManager; } }
 		public TreeView Navigation { get { return navigation; } }
 		public ListViewControl ListControl { get { return listControl; } }
 		public View CurrentView { get { return window.View; } }

@@ -35,6 +35,11 @@ namespace DevExpress.ExpressApp.Win {
 			MainForm.FormClosed += (s, e) => { if(MainWindow == window) { MainWindow = null; window.Dispose(); } MainForm = null; };
 			return MainForm;
 		}
+		// A detail window opens as a document of the main window when that is a documents host (ribbon style).
+		public void ShowForm(Form form, Form owner) {
+			if(MainForm != null && MainForm.IsMdiContainer && form is DetailForm) { form.MdiParent = MainForm; form.Show(); }
+			else form.Show(owner);
+		}
 		protected override void OnLoggingOff() {
 			restartAfterLogOff = MainForm != null;
 			MainForm form = MainForm;
@@ -50,7 +55,7 @@ namespace DevExpress.ExpressApp.Win {
 			Form form = window.View is DetailView ? (Form)new DetailForm(WinApplication, window) : new ListForm(WinApplication, window);
 			window.Template = form;
 			if(modal) { form.ShowDialog(); form.Dispose(); }
-			else form.Show();
+			else WinApplication.ShowForm(form, null);
 		}
 		protected override void ShowViewInFrame(Frame frame, View view) {
 			MainForm main = WinApplication.MainForm;

@@ -233,6 +233,13 @@ namespace DevExpress.XtraBars.Ribbon {
 			get { return ribbon; }
 			set { ribbon = value; if(ribbon != null) ribbon.Height = 24; }
 		}
+		// An MDI parent's ribbon has the active child's ribbon merged in.
+		protected override void OnMdiChildActivate(EventArgs e) {
+			var child = ActiveMdiChild as RibbonForm;
+			if(Ribbon != null && child != null && child.Ribbon != null) Ribbon.MergeRibbon(child.Ribbon);
+			else if(Ribbon != null) Ribbon.UnMergeRibbon();
+			base.OnMdiChildActivate(e);
+		}
 	}
 	public class RibbonStatusBar : Control {
 		public RibbonStatusBar(RibbonControl ribbon) { Ribbon = ribbon; Dock = DockStyle.Bottom; Height = 4; }

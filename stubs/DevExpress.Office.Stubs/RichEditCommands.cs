@@ -1,6 +1,7 @@
 // Stand-in for the rich-text control's commands, command factory, bar/ribbon items and texts (format, clipboard, history real; dialogs, tables, pictures, encryption plain).
 using System;
 using System.Collections.Generic;
+using DevExpress.ExpressApp;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -202,7 +203,27 @@ namespace DevExpress.XtraRichEdit.UI {
 	public class InsertPictureItem : RichEditCommandBarItem { public InsertPictureItem() : base(RichEditCommandId.InsertPicture) { } }
 	public class InsertFloatingPictureItem : RichEditCommandBarItem { public InsertFloatingPictureItem() : base(RichEditCommandId.InsertFloatingPicture) { } }
 	public class InsertHyperlinkItem : RichEditCommandBarItem { public InsertHyperlinkItem() : base(RichEditCommandId.InsertHyperlink) { } }
-	public class InsertMergeFieldItem : RichEditCommandBarItem { public InsertMergeFieldItem() : base(RichEditCommandId.InsertMailMergeField) { } }
+	// Offers the fields of the control's mail-merge data source (the members of its record type) in a menu; the one chosen is inserted.
+	public class InsertMergeFieldItem : RichEditCommandBarItem {
+		public InsertMergeFieldItem() : base(RichEditCommandId.InsertMailMergeField) { }
+		public ContextMenuStrip FieldsMenu { get; private set; }
+		public override void PerformClick() {
+			RichEditControl control = Controller != null ? Controller.RichEditControl : null;
+			if(control == null) return;
+			Type type = control.Options.MailMerge.DataSource == null ? null : control.Options.MailMerge.DataSource.GetType().GetInterfaces()
+				.Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>)).Select(i => i.GetGenericArguments()[0]).FirstOrDefault();
+			var menu = new DXPopupMenu();
+			foreach(string field in type == null ? new string[0] : XafTypesInfo.Instance.FindTypeInfo(type).Members.Where(m => m.IsVisible && !m.IsList).Select(m => m.Name)) {
+				menu.Items.Add(new DXMenuItem(field, (s, e) => {
+					var command = (InsertMergeFieldCommand)control.CreateCommand(CommandId);
+					command.FieldArgument = ((DXMenuItem)s).Caption;
+					command.Execute();
+				}));
+			}
+			FieldsMenu = menu.CreateContextMenu();
+			FieldsMenu.Show(Cursor.Position);
+		}
+	}
 
 	public class CommonBar : Bar { }
 	public class FileInfoBar : Bar { }

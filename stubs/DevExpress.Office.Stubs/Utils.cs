@@ -113,6 +113,7 @@ namespace DevExpress.XtraEditors {
 			Controls.Add(new RichEditControl { Dock = DockStyle.Fill, ReadOnly = properties.ReadOnly });
 		}
 		RichEditControl Editor { get { return (RichEditControl)Controls[0]; } }
+		public override string Text { get { return Editor.Text.TrimEnd(); } set { base.Text = value; } }
 		// A string value (or its bytes in the item's Encoding) is read in the item's format; OpenXml takes bytes.
 		public override object EditValue {
 			get {
@@ -137,6 +138,10 @@ namespace DevExpress.XtraEditors.Repository {
 	public abstract class RepositoryItem {
 		public bool ReadOnly { get; set; }
 		public abstract BaseEdit CreateEditor();
+		// The text a cell shows for the value: the editor's text.
+		public virtual string GetDisplayText(object value) {
+			using(BaseEdit edit = CreateEditor()) { edit.EditValue = value; return edit.Text; }
+		}
 	}
 	public class RepositoryItemRichTextEdit : RepositoryItem {
 		public RepositoryItemRichTextEdit() { Encoding = Encoding.Default; DocumentFormat = DevExpress.XtraRichEdit.DocumentFormat.Rtf; }

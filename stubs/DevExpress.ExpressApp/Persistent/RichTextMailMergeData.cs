@@ -1,4 +1,4 @@
-// Stand-in for the framework's mail-merge template class: a name, the data type (kept by its full name) and the template document.
+// Stand-in for the framework's mail-merge template class: a name, the data type (picked from the business classes, kept by its full name) and the template document.
 using System;
 using System.ComponentModel;
 using DevExpress.ExpressApp.Utils;
@@ -13,9 +13,9 @@ namespace DevExpress.Persistent.BaseImpl {
 		byte[] template;
 		public RichTextMailMergeData(Session session) : base(session) { }
 		public string Name { get { return name; } set { SetPropertyValue("Name", ref name, value); } }
-		[DisplayName("Data Type")]
+		[Browsable(false)]
 		public string TargetTypeFullName { get { return targetTypeFullName; } set { SetPropertyValue("TargetTypeFullName", ref targetTypeFullName, value); } }
-		[NonPersistent, Browsable(false)]
+		[NonPersistent, DisplayName("Data Type"), ImmediatePostData]
 		public Type DataType {
 			get { return string.IsNullOrEmpty(targetTypeFullName) ? null : ReflectionHelper.FindType(targetTypeFullName); }
 			set { TargetTypeFullName = value != null ? value.FullName : null; }

@@ -113,11 +113,13 @@ namespace DevExpress.ExpressApp.Office {
 			if(e.Object == View.CurrentObject && (e.PropertyName == "DataType" || e.PropertyName == "TargetTypeFullName")) SetDataSource();
 		}
 		protected abstract void SetDataSource();
-		// The objects of the template's data type from the view's object space; none when it has no data type.
+		// The objects of the template's data type from the view's object space, in a list of that type; none when it has no data type.
 		protected IList CreateDataSource() {
 			IRichTextMailMergeData data = ViewCurrentObject;
 			if(data == null || data.DataType == null) return new ArrayList();
-			return new ArrayList(View.ObjectSpace.GetObjects(data.DataType));
+			IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(data.DataType));
+			foreach(object obj in View.ObjectSpace.GetObjects(data.DataType)) list.Add(obj);
+			return list;
 		}
 		protected void DisposeOldDataSource(object dataSource) {
 			IDisposable disposable = dataSource as IDisposable;
