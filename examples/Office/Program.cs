@@ -1,12 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Office.Win;
 using DevExpress.ExpressApp.Win;
+using DevExpress.ExpressApp.Win.SystemModule;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Xpo;
+using DevExpress.XtraBars.Ribbon;
 
 namespace OfficeExample {
 	// A document with the four kinds of office property: rich text kept as RTF, as HTML and as OpenXML, and a spreadsheet (XLSX).
@@ -45,8 +48,11 @@ namespace OfficeExample {
 		[STAThread]
 		static void Main(string[] args) {
 			System.Windows.Forms.Application.EnableVisualStyles();
-			var application = new OfficeExampleApplication(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "office-example.xml"));
+			string[] files = args.Where(a => a != "--ribbon").ToArray();
+			var application = new OfficeExampleApplication(files.Length > 0 ? files[0] : Path.Combine(Path.GetTempPath(), "office-example.xml"));
 			application.Setup();
+			// --ribbon: the model's form style is Ribbon (ribbon windows, shown as documents of the main window).
+			if(args.Contains("--ribbon")) ((IModelOptionsWin)application.Model.Options).FormStyle = RibbonFormStyle.Ribbon;
 			application.Start();
 		}
 	}

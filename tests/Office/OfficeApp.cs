@@ -45,22 +45,19 @@ namespace Syderex.Tests.Office {
             Application.DoEvents();
             return form;
         }
-        // The view in a ribbon form: the window's ribbon, then the editors' controls.
-        public static RibbonForm OpenInRibbonForm(XafApplication application, Frame frame, DetailView view) {
-            var form = new RibbonForm { Ribbon = new RibbonControl() };
-            form.Controls.Add(form.Ribbon);
-            frame.Template = form;
-            frame.SetView(view);
-            foreach (PropertyEditor editor in view.Items.Where(e => e.Model != null)) {
-                editor.CreateControl();
-                ((Control)editor.Control).Dock = DockStyle.Top;
-                form.Controls.Add((Control)editor.Control);
-            }
-            form.Controls.Add(new TextBox { Name = "Other" });
-            view.CreateControls();
-            form.Show();
+        // The main window, shown, with the list of the type in it.
+        public static MainForm ShowList(WinApplication application, Type type) {
+            MainForm main = application.CreateMainForm();
+            main.Show();
+            main.ShowNavigationItem(type.Name + "_ListView");
             Application.DoEvents();
-            return form;
+            return main;
+        }
+        // Clicks Insert Merge Field on the editor's mail-merge bar; the menu offers the fields.
+        public static ContextMenuStrip MergeFields(PropertyEditor editor) {
+            ToolStripItem button = Bars(editor).Controls.OfType<ToolStrip>().Single(s => s.Name == "MailMergeBar").Items.Cast<ToolStripItem>().Single(i => i.Tag is DevExpress.XtraRichEdit.UI.InsertMergeFieldItem);
+            button.PerformClick();
+            return ((DevExpress.XtraRichEdit.UI.InsertMergeFieldItem)button.Tag).FieldsMenu;
         }
         public static T Editor<T>(DetailForm form, string property) where T : ViewItem { return (T)form.View.FindItem(property); }
         public static StandaloneBarDockControl Bars(PropertyEditor editor) {

@@ -131,25 +131,28 @@ namespace Syderex.Tests.Office {
         }
 
         [Fact]
-        public void SpreadsheetRibbonCategoryShowsWhileTheSpreadsheetHasFocus() {
+        public void RibbonStyleOpensDocumentsWhoseRibbonCategoriesFollowTheFocus() {
             using (var application = OfficeApp.Start()) {
                 ((IModelOptionsWin)application.Model.Options).FormStyle = RibbonFormStyle.Ribbon;
-                IObjectSpace objectSpace = application.CreateObjectSpace();
-                DetailView view = application.CreateDetailView(objectSpace, objectSpace.CreateObject<OfficeDocument>(), true);
-                Window window = application.CreateWindow(TemplateContext.View, null, true, false);
-                using (RibbonForm form = OfficeApp.OpenInRibbonForm(application, window, view)) {
-                    RibbonPageCategory category = form.Ribbon.MergedCategories.GetCategoryByText("Spreadsheet");
+                using (MainForm main = OfficeApp.ShowList(application, typeof(OfficeDocument)))
+                using (DetailForm form = main.ListControl.NewObject()) {
+                    Application.DoEvents();
+                    DetailView view = form.View;
+                    Assert.Same(main, form.MdiParent);
+                    Assert.Same(form.Ribbon, main.Ribbon.MergedRibbon);
+                    Assert.Same(form, main.DocumentManager.View.ActiveDocument.Control);
+                    RibbonPageCategory category = main.Ribbon.MergedCategories.GetCategoryByText("Spreadsheet");
                     Assert.False(category.Visible);
                     RibbonPage first = category.Pages[0];
                     Assert.Equal("Spreadsheet", first.Text);
                     Assert.Equal(new[] { "FileUndo", "FileRedo" }, first.Groups[0].ItemLinks.Select(l => ((DevExpress.XtraSpreadsheet.UI.SpreadsheetCommandBarButtonItem)l.Item).CommandName));
                     Assert.False(category.Pages.OfType<DevExpress.XtraSpreadsheet.UI.FileRibbonPage>().Single().Visible);
-                    Assert.NotNull(form.Ribbon.MergedCategories.GetCategoryByText("RichText"));
+                    Assert.NotNull(main.Ribbon.MergedCategories.GetCategoryByText("RichText"));
 
                     OfficeApp.Focus(((SpreadsheetPropertyEditor)view.FindItem("Sheet")).SpreadsheetControl);
                     Assert.True(category.Visible);
-                    Assert.Same(first, form.Ribbon.SelectedPage);
-                    OfficeApp.Focus(form.Controls["Other"]);
+                    Assert.Same(first, main.Ribbon.SelectedPage);
+                    OfficeApp.Focus(form.GetEditorControl("Name"));
                     Assert.False(category.Visible);
                 }
             }
@@ -165,18 +168,14 @@ namespace Syderex.Tests.Office {
                 list.Model.MasterDetailMode = MasterDetailMode.ListViewAndDetailView;
                 var editFrame = new NestedFrame(application, TemplateContext.NestedFrame, null, application.CreateControllers());
                 list.EditFrame = editFrame;
-                Window window = application.CreateWindow(TemplateContext.View, null, true, false);
-                var form = new RibbonForm { Ribbon = new RibbonControl() };
-                window.Template = form;
-                window.SetView(list);
+                MainForm form = application.CreateMainForm();
+                form.ShowView(list);
                 editFrame.Template = new Panel();
                 DetailView detail = application.CreateDetailView(objectSpace, document, false);
                 editFrame.SetView(detail);
                 foreach (PropertyEditor editor in detail.Items.Where(e => e.Model != null)) editor.CreateControl();
                 detail.CreateControls();
-                list.CreateControls();
                 Assert.NotNull(form.Ribbon.MergedCategories.GetCategoryByText("RichText"));
-                Assert.True(window.GetController<OfficeActionsController>().OpenAction.Active);
 
                 DetailView master = application.CreateDetailView(objectSpace, document, true);
                 var nested = new NestedFrame(application, TemplateContext.NestedFrame, null, application.CreateControllers());
@@ -203,9 +202,10 @@ namespace Syderex.Tests.Office {
                 var letter = OfficeApp.Editor<RichTextPropertyEditor>(form, "Letter");
                 OfficeActionsController actions = form.Window.GetController<OfficeActionsController>();
                 Assert.True(actions.OpenAction.Active && actions.SaveAsAction.Active);
-                Assert.False(actions.OpenAction.Enabled);
+                Assert.False(actions.OpenAction.Enabled || form.ActionsPanel.Controls["Office_SaveAs"].Enabled);
                 OfficeApp.Focus(letter.RichEditControl);
                 Assert.True(actions.OpenAction.Enabled && actions.SaveAsAction.Enabled);
+                Assert.True(form.ActionsPanel.Controls["Office_SaveAs"].Enabled && !form.ActionsPanel.Controls["Office_SaveAs"].CanSelect);
                 actions.OpenAction.DoExecute();
                 Assert.Contains("From a file", ((OfficeDocument)form.View.CurrentObject).Letter);
                 actions.SaveAsAction.DoExecute();
@@ -269,22 +269,25 @@ namespace Syderex.Tests.Office {
                     objectSpace.CreateObject<Customer>().Name = "Ann";
                     objectSpace.CommitChanges();
                 }
-                using (DetailForm form = OfficeApp.Open(application, typeof(RichTextMailMergeData))) {
-                    var data = (RichTextMailMergeData)form.View.CurrentObject;
-                    RichEditControl template = OfficeApp.Editor<RichTextPropertyEditor>(form, "Template").RichEditControl;
+                using (MainForm main = OfficeApp.ShowList(application, typeof(RichTextMailMergeData)))
+                using (DetailForm form = main.ListControl.NewObject()) {
+                    var editor = OfficeApp.Editor<RichTextPropertyEditor>(form, "Template");
+                    RichEditControl template = editor.RichEditControl;
                     Assert.Empty((IList)template.Options.MailMerge.DataSource);
-                    Assert.Contains("MailMergeBar", OfficeApp.Bars(OfficeApp.Editor<RichTextPropertyEditor>(form, "Template")).Controls.OfType<ToolStrip>().Select(s => s.Name));
-                    data.Name = "Letter";
-                    data.DataType = typeof(Customer);
+                    Assert.Empty(OfficeApp.MergeFields(editor).Items);
+                    var dataType = (ComboBox)form.GetEditorControl("DataType");
+                    Assert.Contains(typeof(Customer), dataType.Items.Cast<object>());
+                    Assert.Contains(typeof(Ticket), dataType.Items.Cast<object>());
+                    form.SetEditorValue("Name", "Letter");
+                    form.SetEditorValue("DataType", typeof(Customer));
                     Assert.Equal("Ann", ((IList)template.Options.MailMerge.DataSource).Cast<Customer>().Single().Name);
                     Assert.False(template.Modified);
                     template.Text = "Dear ";
                     template.Select(template.TextLength, 0);
-                    var insert = (InsertMergeFieldCommand)template.CreateCommand(RichEditCommandId.InsertMailMergeField);
-                    insert.FieldArgument = "Name";
-                    insert.Execute();
+                    OfficeApp.MergeFields(editor).Items.Cast<ToolStripItem>().Single(i => i.Text == "Name").PerformClick();
                     Assert.Equal("Dear {MERGEFIELD Name}", template.Text);
                     Assert.True(form.Save(), form.LastError);
+                    Assert.Equal(typeof(Customer), ((RichTextMailMergeData)form.View.CurrentObject).DataType);
                 }
             }
         }
@@ -325,23 +328,21 @@ namespace Syderex.Tests.Office {
         public void GridCellsEditRichTextThroughTheEditorsRepositoryItem() {
             using (var application = OfficeApp.Start()) {
                 OfficeApp.Save(application, d => d.Letter = @"{\rtf1\ansi In a cell\par}");
-                IObjectSpace objectSpace = application.CreateObjectSpace();
-                ListView list = application.CreateListView(objectSpace, typeof(OfficeDocument), true);
-                Window window = application.CreateWindow(TemplateContext.View, null, true, false);
-                RichEditControl customized = null;
-                window.GetController<RichTextServiceController>().CustomizeRichEditControl += (s, e) => customized = e.RichEditControl;
-                window.SetView(list);
-                var editor = new GridListEditor(list);
-                list.Editor = editor;
-                list.CreateControls();
-                var cell = (RepositoryItemRichTextEdit)editor.GridView.Columns.Single(c => c.FieldName == "Letter").ColumnEdit;
-                Assert.Equal(DocumentFormat.Rtf, cell.DocumentFormat);
-                Assert.Equal(DocumentFormat.OpenXml, ((RepositoryItemRichTextEdit)editor.GridView.Columns.Single(c => c.FieldName == "Report").ColumnEdit).DocumentFormat);
-                Assert.Null(editor.GridView.Columns.Single(c => c.FieldName == "Name").ColumnEdit);
-                editor.GridView.ShowEditor(list.Items[0], "Letter");
-                Assert.Same(editor.GridView.ActiveEditor.Controls[0], customized);
-                Assert.Equal("In a cell", customized.Text.Trim());
-                window.Dispose();
+                using (MainForm main = OfficeApp.ShowList(application, typeof(OfficeDocument))) {
+                    RichEditControl customized = null;
+                    main.Window.GetController<RichTextServiceController>().CustomizeRichEditControl += (s, e) => customized = e.RichEditControl;
+                    var editor = Assert.IsType<GridListEditor>(((ListView)main.CurrentView).Editor);
+                    var cell = (RepositoryItemRichTextEdit)editor.GridView.Columns.Single(c => c.FieldName == "Letter").ColumnEdit;
+                    Assert.Equal(DocumentFormat.Rtf, cell.DocumentFormat);
+                    Assert.Equal(DocumentFormat.OpenXml, ((RepositoryItemRichTextEdit)editor.GridView.Columns.Single(c => c.FieldName == "Report").ColumnEdit).DocumentFormat);
+                    Assert.Null(editor.GridView.Columns.Single(c => c.FieldName == "Name").ColumnEdit);
+                    DataGridView grid = main.ListControl.Grid;
+                    Assert.Equal("In a cell", grid.Rows[0].Cells["Letter"].Value);
+                    grid.CurrentCell = grid.Rows[0].Cells["Letter"];
+                    Assert.Same(grid, editor.GridView.ActiveEditor.Parent);
+                    Assert.Same(editor.GridView.ActiveEditor.Controls[0], customized);
+                    Assert.Equal("In a cell", customized.Text.Trim());
+                }
             }
         }
 

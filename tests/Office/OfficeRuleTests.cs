@@ -96,13 +96,11 @@ namespace Syderex.Tests.Office {
             using (var application = OfficeApp.Start()) {
                 OfficeApp.Save(application, d => { d.Name = "With photo"; d.Photo = new byte[] { 1, 2, 3 }; });
                 using (DetailForm form = OfficeApp.Open(application, typeof(RichTextMailMergeData))) {
-                    ((RichTextMailMergeData)form.View.CurrentObject).DataType = typeof(OfficeDocument);
-                    RichEditControl template = OfficeApp.Editor<RichTextPropertyEditor>(form, "Template").RichEditControl;
-                    foreach (string member in new[] { "Photo", "Name" }) {
-                        var insert = (InsertMergeFieldCommand)template.CreateCommand(RichEditCommandId.InsertMailMergeField);
-                        insert.FieldArgument = member;
-                        insert.Execute();
-                    }
+                    form.SetEditorValue("DataType", typeof(OfficeDocument));
+                    var editor = OfficeApp.Editor<RichTextPropertyEditor>(form, "Template");
+                    RichEditControl template = editor.RichEditControl;
+                    foreach (string member in new[] { "Photo", "Name" })
+                        OfficeApp.MergeFields(editor).Items.Cast<ToolStripItem>().Single(i => i.Text == member).PerformClick();
                     Assert.Equal("{INCLUDEPICTURE dbimg://Photo}{MERGEFIELD Name}", template.Text);
                     IUriStreamService pictures = template.GetService<IUriStreamService>();
                     Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)pictures.GetStream("dbimg://Photo")).ToArray());
