@@ -236,7 +236,7 @@ namespace DevExpress.XtraBars.Ribbon {
 		// An MDI parent's ribbon has the active child's ribbon merged in.
 		protected override void OnMdiChildActivate(EventArgs e) {
 			var child = ActiveMdiChild as RibbonForm;
-			if(Ribbon != null && child != null && child.Ribbon != null) Ribbon.MergeRibbon(child.Ribbon);
+			if(Ribbon != null && child != null && child.Ribbon != null) { Ribbon.MergeRibbon(child.Ribbon); child.Ribbon.Visible = false; }
 			else if(Ribbon != null) Ribbon.UnMergeRibbon();
 			base.OnMdiChildActivate(e);
 		}
