@@ -6,8 +6,12 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.TreeMap;
 using DevExpress.Utils;
@@ -206,7 +210,7 @@ namespace Syderex.Tests.TreeMap {
 		}
 
 		[Fact]
-		public void Job09_ExportsAnImageWhilePrintingIsNotAvailable() {
+		public void Job09_ExportsTheChartAsImageAndAsDocuments() {
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
 			try {
 				using(SunburstControl chart = Chart(Tree())) {
@@ -216,12 +220,90 @@ namespace Syderex.Tests.TreeMap {
 						Assert.Equal(ImageFormat.Png, image.RawFormat);
 						Assert.Equal(new Size(240, 160), image.Size);
 					}
-					foreach(Action action in new Action[] { chart.Print, chart.ShowPrintPreview, chart.ShowPrintDialog, () => chart.ExportToPdf(new MemoryStream()), () => chart.ExportToXlsx(path) })
-						Assert.Throws<NotSupportedException>(action);
+					chart.ExportToPdf(path);
+					string pdf = Latin1.GetString(File.ReadAllBytes(path));
+					Assert.StartsWith("%PDF-1.4", pdf);
+					Assert.EndsWith("%%EOF\n", pdf);
+					AssertChartPicture(Latin1.GetBytes(Regex.Match(pdf, "/Subtype /Image .*?stream\n(.*)\nendstream", RegexOptions.Singleline).Groups[1].Value));
+					string rtf = Latin1.GetString(Exported(chart.ExportToRtf));
+					Assert.StartsWith(@"{\rtf1", rtf);
+					string hex = Regex.Match(rtf, @"\\pict\\pngblip[^ ]* ([0-9A-F]+)}").Groups[1].Value;
+					AssertChartPicture(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray());
+					string mht = Latin1.GetString(Exported(chart.ExportToMht));
+					Assert.StartsWith("MIME-Version: 1.0\r\nContent-Type: multipart/related;", mht);
+					Assert.Contains("Content-Type: text/html", mht);
+					Assert.Contains("<img src=\"chart.png\"", mht);
+					AssertChartPicture(Convert.FromBase64String(Regex.Match(mht, "Content-Location: file:///chart.png\r\n\r\n([^-]*)--chart-part--").Groups[1].Value));
+					foreach(Action<Stream> export in new Action<Stream>[] { chart.ExportToXls, chart.ExportToXlsx }) {
+						byte[] book = Exported(export);
+						Assert.Equal(export == chart.ExportToXls ? "D0CF11E0" : "504B0304", BitConverter.ToString(book, 0, 4).Replace("-", ""));
+						NPOI.SS.UserModel.IWorkbook workbook = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(book));
+						Assert.Equal("Chart", workbook.GetSheetAt(0).SheetName);
+						AssertChartPicture(workbook.GetAllPictures().Cast<NPOI.SS.UserModel.IPictureData>().Single().Data);
+					}
 				}
 			} finally {
 				File.Delete(path);
 			}
+		}
+		static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+		static byte[] Exported(Action<Stream> export) {
+			MemoryStream stream = new MemoryStream();
+			export(stream);
+			return stream.ToArray();
+		}
+		// The 240x160 chart: A (red) right of the centre (120,80), B (lime) left of it, within a tolerance for JPEG.
+		static void AssertChartPicture(byte[] data) {
+			using(Bitmap picture = new Bitmap(new MemoryStream(data))) {
+				Assert.Equal(new Size(240, 160), picture.Size);
+				foreach(Tuple<Color, Point> expected in new[] { Tuple.Create(Color.Red, new Point(150, 70)), Tuple.Create(Color.Lime, new Point(90, 90)) }) {
+					Color actual = picture.GetPixel(expected.Item2.X, expected.Item2.Y);
+					Assert.True(Math.Abs(expected.Item1.R - actual.R) + Math.Abs(expected.Item1.G - actual.G) + Math.Abs(expected.Item1.B - actual.B) < 60, expected + ": " + actual);
+				}
+			}
+		}
+
+		[Fact]
+		public void Job09_PrintPreviewShowsTheChartOnAPageAndCloses() {
+			using(SunburstControl chart = Chart(Tree())) {
+				int red = 0;
+				Assert.Equal(new[] { "Print preview" }, CloseWhenShown(chart.ShowPrintPreview, form => {
+					Rectangle screen = form.RectangleToScreen(form.ClientRectangle);
+					using(Bitmap bitmap = new Bitmap(screen.Width, screen.Height)) {
+						using(Graphics graphics = Graphics.FromImage(bitmap))
+							graphics.CopyFromScreen(screen.Location, Point.Empty, screen.Size);
+						for(int x = 0; x < bitmap.Width; x++)
+							for(int y = 0; y < bitmap.Height; y++)
+								if(bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb())
+									red++;
+					}
+				}));
+				Assert.True(red > 100, red + " red pixels");
+			}
+		}
+
+		[Fact]
+		public void Job09_PrintingWithoutAPrinterTellsTheUser() {
+			if(PrinterSettings.InstalledPrinters.Count > 0)
+				return; // this machine would print
+			using(SunburstControl chart = Chart(Tree()))
+				Assert.Equal(new[] { "Print", "Print" }, CloseWhenShown(chart.Print, null).Concat(CloseWhenShown(chart.ShowPrintDialog, null)));
+		}
+		// Runs the action; each window it opens whose title starts with "Print" is looked at, then closed.
+		static List<string> CloseWhenShown(Action action, Action<Form> look) {
+			List<string> shown = new List<string>();
+			using(Timer timer = new Timer { Interval = 500 }) {
+				timer.Tick += delegate {
+					foreach(Form form in Application.OpenForms.Cast<Form>().Where(f => f.Text.StartsWith("Print")).ToList()) {
+						shown.Add(form.Text);
+						look?.Invoke(form);
+						form.Close();
+					}
+				};
+				timer.Start();
+				action();
+			}
+			return shown;
 		}
 
 		[Fact]
@@ -262,9 +344,35 @@ namespace Syderex.Tests.TreeMap {
 				Assert.True(((ITreeMapContainer)chart).IsSkinActive);
 				Assert.True(invalidated > 0);
 			}
-			DXLicense license = Assert.IsType<DXLicense>(LicenseManager.Validate(typeof(TreeMapControl), null));
-			Assert.Equal(DXLicenseType.Trial, license.LicType);
-			SunburstControl.About();
+			// The control's own check, run afresh in a domain of its own under a context that holds a saved key: the trial notice still shows.
+			AppDomain domain = AppDomain.CreateDomain("licence", null, AppDomain.CurrentDomain.SetupInformation);
+			try {
+				domain.DoCallBack(CreateControlWithASavedKey);
+				Assert.Equal("The XtraTreeMap Suite: trial version, no licence.|Trial", domain.GetData("notice"));
+			} finally {
+				AppDomain.Unload(domain);
+			}
+			TextWriter error = Console.Error;
+			StringWriter about = new StringWriter();
+			Console.SetError(about);
+			try {
+				SunburstControl.About();
+			} finally {
+				Console.SetError(error);
+			}
+			Assert.Equal("The XtraTreeMap Suite: trial version, no licence.", about.ToString().Trim());
+		}
+		class SavedKeyContext : LicenseContext {
+			public override string GetSavedLicenseKey(Type type, Assembly resourceAssembly) {
+				return "FULL-LICENCE-KEY";
+			}
+		}
+		static void CreateControlWithASavedKey() {
+			StringWriter notice = new StringWriter();
+			Console.SetError(notice);
+			LicenseManager.CurrentContext = new SavedKeyContext();
+			using(SunburstControl chart = new SunburstControl())
+				AppDomain.CurrentDomain.SetData("notice", notice.ToString().Trim() + "|" + ((DXLicense)LicenseManager.Validate(typeof(SunburstControl), chart)).LicType);
 		}
 
 		[Fact]

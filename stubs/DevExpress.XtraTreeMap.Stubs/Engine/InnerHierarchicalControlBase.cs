@@ -20,7 +20,7 @@ namespace DevExpress.XtraTreeMap.Native {
 	public abstract class InnerHierarchicalControlBase : HierarchicalElement, IDisposable {
 		public static readonly Color DefaultBackColor = Color.White;
 		readonly ITreeMapContainer container;
-		readonly TreeMapPrinter printer = new TreeMapPrinter();
+		readonly TreeMapPrinter printer;
 		readonly PrintOptions printOptions = new PrintOptions();
 		readonly InsideRectangularBorder borderOptions;
 		readonly List<IHierarchicalItem> selectedItems = new List<IHierarchicalItem>();
@@ -36,6 +36,7 @@ namespace DevExpress.XtraTreeMap.Native {
 		IHierarchicalItem hotItem;
 		protected InnerHierarchicalControlBase(ITreeMapContainer container) {
 			this.container = container;
+			printer = new TreeMapPrinter(CreateImage);
 			borderOptions = new InsideRectangularBorder(this);
 			clientRectangle = container.ClientRectangle;
 		}
@@ -229,11 +230,14 @@ namespace DevExpress.XtraTreeMap.Native {
 				ExportToImage(stream, format);
 		}
 		public void ExportToImage(Stream stream, ImageFormat format) {
-			using(Bitmap bitmap = new Bitmap(Math.Max(1, clientRectangle.Width), Math.Max(1, clientRectangle.Height))) {
-				using(Graphics graphics = Graphics.FromImage(bitmap))
-					DrawContent(graphics, new Rectangle(Point.Empty, bitmap.Size), true);
+			using(Bitmap bitmap = CreateImage())
 				bitmap.Save(stream, format);
-			}
+		}
+		Bitmap CreateImage() {
+			Bitmap bitmap = new Bitmap(Math.Max(1, clientRectangle.Width), Math.Max(1, clientRectangle.Height));
+			using(Graphics graphics = Graphics.FromImage(bitmap))
+				DrawContent(graphics, new Rectangle(Point.Empty, bitmap.Size), true);
+			return bitmap;
 		}
 		public virtual void Dispose() {
 			textMeasurer.Dispose();
