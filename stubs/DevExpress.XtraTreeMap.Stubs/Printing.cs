@@ -84,7 +84,7 @@ namespace DevExpress.XtraPrinting {
 		public void ShowPreview() {
 			using(Image picture = CreatePicture())
 			using(PrintDocument document = CreateDocument(picture))
-			using(Form preview = HasPrinter ? new PrintPreviewDialog { Document = document } : CreatePagePreview(picture))
+			using(Form preview = HasPrinter ? new PrintPreviewDialog { Document = document, Text = "Print preview" } : CreatePagePreview(picture))
 				preview.ShowDialog();
 		}
 		static Form CreatePagePreview(Image picture) {
@@ -114,8 +114,8 @@ namespace DevExpress.XtraPrinting {
 						+ "--chart-part\r\nContent-Type: text/html; charset=\"us-ascii\"\r\nContent-Location: file:///chart.htm\r\n\r\n<html><body><img src=\"chart.png\" width=\"{0}\" height=\"{1}\"></body></html>\r\n"
 						+ "--chart-part\r\nContent-Type: image/png\r\nContent-Transfer-Encoding: base64\r\nContent-Location: file:///chart.png\r\n\r\n{2}\r\n--chart-part--\r\n",
 						picture.Width, picture.Height, Convert.ToBase64String(png.ToArray(), Base64FormattingOptions.InsertLineBreaks))); break;
-					case "xls": WriteWorkbook(new HSSFWorkbook(), png.ToArray(), stream); break;
-					case "xlsx": WriteWorkbook(new XSSFWorkbook(), png.ToArray(), stream); break;
+					case "xls": WriteWorkbook(new HSSFWorkbook(), picture.Width, png.ToArray(), stream); break;
+					case "xlsx": WriteWorkbook(new XSSFWorkbook(), picture.Width, png.ToArray(), stream); break;
 					default: throw new NotSupportedException("Export to " + format + " is not supported.");
 				}
 			}
@@ -157,9 +157,12 @@ namespace DevExpress.XtraPrinting {
 			WriteText(pdf, tail.ToString());
 			pdf.WriteTo(stream);
 		}
-		// A sheet holding the picture at its own size; the workbook is written to a buffer first, as writing it closes its stream.
-		static void WriteWorkbook(IWorkbook workbook, byte[] png, Stream stream) {
+		// A sheet holding the picture at its own size, over columns of a set width (with the default width a reader may size the cells,
+		// and so the picture, otherwise); the workbook is written to a buffer first, as writing it closes its stream.
+		static void WriteWorkbook(IWorkbook workbook, int width, byte[] png, Stream stream) {
 			ISheet sheet = workbook.CreateSheet("Chart");
+			for(int column = 0; column <= width / 64; column++)
+				sheet.SetColumnWidth(column, 10 * 256);
 			IClientAnchor anchor = workbook.GetCreationHelper().CreateClientAnchor();
 			sheet.CreateDrawingPatriarch().CreatePicture(anchor, workbook.AddPicture(png, PictureType.PNG)).Resize();
 			MemoryStream buffer = new MemoryStream();
