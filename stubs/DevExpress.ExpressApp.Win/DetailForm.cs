@@ -5,8 +5,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
+using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Templates;
+using DevExpress.ExpressApp.Model;
 using DevExpress.Persistent.Base;
 using DevExpress.XtraBars.Ribbon;
 
@@ -46,6 +48,7 @@ namespace DevExpress.ExpressApp.Win {
 				layout.RowStyles.Add(editor.Model != null ? new RowStyle(SizeType.Absolute, 280) : new RowStyle(SizeType.AutoSize));
 				row++;
 			}
+			row = NestedListControl.AddLists(application, view, layout, row);
 			layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
 			layout.Controls.Add(new Label { AutoSize = true }, 0, row);
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
@@ -67,6 +70,8 @@ namespace DevExpress.ExpressApp.Win {
 			view.SetControl(this);
 			view.CreateControls();
 			actionsPanel.Build(window);
+			// An action (a dialog's OK, for instance) sees the values typed so far.
+			foreach(ActionBase action in window.Actions) action.Executing += (s, e) => WritePending();
 			FormClosing += DetailForm_FormClosing;
 			// A dialog's OK or Cancel closes the window (the frame); the form goes with it.
 			window.Disposed += (s, e) => { if(!closed && !IsDisposed) Close(); };
@@ -128,7 +133,9 @@ namespace DevExpress.ExpressApp.Win {
 			else {
 				FieldSizeAttribute size = editor.MemberInfo.FindAttribute<FieldSizeAttribute>();
 				bool multiline = size != null && size.Size == FieldSizeAttribute.Unlimited;
-				var box = new TextBox { ReadOnly = readOnly, Multiline = multiline, ScrollBars = multiline ? ScrollBars.Vertical : ScrollBars.None, Height = multiline ? 200 : 20 };
+				ModelDefaultAttribute password = editor.MemberInfo.FindAttribute<ModelDefaultAttribute>();
+				var box = new TextBox { ReadOnly = readOnly, Multiline = multiline, ScrollBars = multiline ? ScrollBars.Vertical : ScrollBars.None, Height = multiline ? 200 : 20,
+					UseSystemPasswordChar = password != null && password.PropertyName == "IsPassword" && password.PropertyValue == "True" };
 				box.TextChanged += (s, e) => Changed(editor);
 				control = box;
 			}
@@ -183,10 +190,11 @@ namespace DevExpress.ExpressApp.Win {
 			if(reading || editor.IsReadOnly) return;
 			dirty.Add(editor);
 			if(!editor.ImmediatePostData) return;
-			try { foreach(PropertyEditor pending in dirty.ToList()) WriteValue(pending); }
+			try { WritePending(); }
 			catch(Exception e) { LastError = e.Message; WinApplication.ShowErrorMessage(e.Message); }
 			ReadValues();
 		}
+		void WritePending() { foreach(PropertyEditor editor in dirty.ToList()) WriteValue(editor); }
 		void WriteValue(PropertyEditor editor) {
 			editor.PropertyValue = ControlValue(editor, editors[editor]);
 			dirty.Remove(editor);
@@ -215,7 +223,7 @@ namespace DevExpress.ExpressApp.Win {
 			LastError = null;
 			try {
 				ValidateChildren();
-				foreach(PropertyEditor editor in dirty.ToList()) WriteValue(editor);
+				WritePending();
 				view.ObjectSpace.CommitChanges();
 			}
 			catch(Exception e) {

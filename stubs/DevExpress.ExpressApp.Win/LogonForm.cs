@@ -38,6 +38,8 @@ namespace DevExpress.ExpressApp.Win {
 			CancelButton = cancelButton;
 			logOnButton.Click += (s, e) => { if(TryLogon()) { DialogResult = DialogResult.OK; Close(); } };
 			userNameBox.Text = Convert.ToString(GetParameter("UserName"));
+			var host = application as WinApplication;
+			if(host != null) { errorLabel.Text = host.LogOffMessage; host.LogOffMessage = null; }
 		}
 		public string UserName { get { return userNameBox.Text; } set { userNameBox.Text = value; } }
 		public string Password { get { return passwordBox.Text; } set { passwordBox.Text = value; } }

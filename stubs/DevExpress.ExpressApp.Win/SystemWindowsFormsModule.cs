@@ -38,7 +38,7 @@ namespace DevExpress.ExpressApp.Win.SystemModule {
 			base.ExtendModelInterfaces(extenders);
 			extenders.Add<IModelOptions, IModelOptionsWin>();
 		}
-		protected override IEnumerable<Type> GetDeclaredControllerTypes() { return new[] { typeof(PrintingController) }; }
+		protected override IEnumerable<Type> GetDeclaredControllerTypes() { return new[] { typeof(PrintingController), typeof(ChangePasswordController) }; }
 	}
 
 	public class PrintingEventArgs : EventArgs {

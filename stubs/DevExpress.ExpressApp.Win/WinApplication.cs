@@ -32,6 +32,7 @@ namespace DevExpress.ExpressApp.Win {
 		public MainForm CreateMainForm() {
 			Window window = CreateMainWindow();
 			MainForm = new MainForm(this, window);
+			MainForm.Load += (s, e) => SystemModule.ChangePasswordController.AskAtLogon(this);
 			MainForm.FormClosed += (s, e) => { if(MainWindow == window) { MainWindow = null; window.Dispose(); } MainForm = null; };
 			return MainForm;
 		}
@@ -40,9 +41,12 @@ namespace DevExpress.ExpressApp.Win {
 			if(MainForm != null && MainForm.IsMdiContainer && form is DetailForm) { form.MdiParent = MainForm; form.Show(); }
 			else form.Show(owner);
 		}
+		// The main window's last message, kept for the logon form that follows the log-off.
+		public string LogOffMessage { get; internal set; }
 		protected override void OnLoggingOff() {
 			restartAfterLogOff = MainForm != null;
 			MainForm form = MainForm;
+			LogOffMessage = form != null ? form.StatusText : null;
 			base.OnLoggingOff();
 			if(form != null && !form.IsDisposed) form.Close();
 		}
