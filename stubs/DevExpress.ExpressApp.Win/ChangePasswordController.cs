@@ -19,10 +19,14 @@ namespace DevExpress.ExpressApp.Win.SystemModule {
 			var option = security != null ? security.Authentication as ISupportChangePasswordOption : null;
 			Active["IsCurrentUser"] = view != null && option != null && option.IsSupportChangePassword && security.IsCurrentUser(view.ObjectSpace, view.CurrentObject);
 		}
-		// The parameters in a popup with OK and Cancel; OK refuses each mistake with the security's message, else sets the new password.
+		// The parameters in a popup with OK and Cancel; OK refuses each mistake with the security's message, else sets the new password
+		// in an object space of its own and reloads the given one (the user's details).
 		public static void ShowChangePassword(XafApplication application, ChangePasswordOnLogonParameters parameters, IObjectSpace objectSpace, ShowViewParameters show) {
 			var dialog = application.CreateController<DialogController>();
-			dialog.Accepting += (s, e) => ChangePassword(parameters, objectSpace ?? application.CreateObjectSpace());
+			dialog.Accepting += (s, e) => {
+				using(IObjectSpace own = application.CreateObjectSpace()) ChangePassword(parameters, own);
+				if(objectSpace != null) objectSpace.Refresh();
+			};
 			show.CreatedView = application.CreateDetailView(new NonPersistentObjectSpace(application.TypesInfo), parameters, true);
 			show.TargetWindow = TargetWindow.NewWindow;
 			show.Context = TemplateContext.PopupWindow;
