@@ -49,6 +49,7 @@ namespace DevExpress.ExpressApp.Win {
 				row++;
 			}
 			row = NestedListControl.AddLists(application, view, layout, row);
+			if(row > view.Items.Count) Height = 720;
 			layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
 			layout.Controls.Add(new Label { AutoSize = true }, 0, row);
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
