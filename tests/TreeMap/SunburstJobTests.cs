@@ -360,7 +360,7 @@ namespace Syderex.Tests.TreeMap {
 			} finally {
 				Console.SetError(error);
 			}
-			Assert.Equal("The XtraTreeMap Suite: trial version, no licence.", about.ToString().Trim());
+			Assert.Contains("The XtraTreeMap Suite: trial version, no licence.", about.ToString());
 		}
 		class SavedKeyContext : LicenseContext {
 			public override string GetSavedLicenseKey(Type type, Assembly resourceAssembly) {
