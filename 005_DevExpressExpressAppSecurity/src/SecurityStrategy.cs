@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using DevExpress.ExpressApp.DC;
+using DevExpress.ExpressApp.Localization;
 using DevExpress.ExpressApp.Security.Adapters;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Base.Security;
@@ -11,8 +12,9 @@ namespace DevExpress.ExpressApp.Security {
     /// <summary>
     /// Logs a user on through its Authentication, builds the permissions of the user's roles and
     /// answers permission requests through SelectDataSecurity. Until a user is logged on (the
-    /// database update runs then) every request is granted. A middle-tier server gets the logon
-    /// parameters of each client through SetLogonParameters.
+    /// database update runs then) every request is granted, unless the strategy needs logon
+    /// parameters: then no secured type is. A middle-tier server gets the logon parameters of
+    /// each client through SetLogonParameters.
     /// </summary>
     public abstract class SecurityStrategy : SecurityBase, IDataServerSecurity, ISupportNavigationPermissionsForTypes, ISupportOptimizedPermissionRequestProcessor {
         private AuthenticationBase authentication;
@@ -76,7 +78,7 @@ namespace DevExpress.ExpressApp.Security {
         public bool UseOptimizedPermissionRequestProcessor { get; set; }
         public bool SupportNavigationPermissionsForTypes { get; set; }
         public RolesMergingMode RolesMergingMode { get; set; }
-        public IAdapterFacade AdapterFacade { get; private set; }
+        public AdapterFacade AdapterFacade { get; private set; }
         public object User { get; private set; }
         public object UserId { get; private set; }
         public string UserName { get; private set; }
@@ -99,12 +101,15 @@ namespace DevExpress.ExpressApp.Security {
             authentication.SetLogonParameters(logonParameters);
         }
         /// <summary>
-        /// An inactive user is refused like a wrong password.
+        /// No user, or an inactive one, is refused like a wrong password.
         /// </summary>
         public virtual void Logon(IObjectSpace objectSpace) {
             Guard.ArgumentNotNull(objectSpace, "objectSpace");
             Guard.ArgumentNotNull(authentication, "Authentication");
             object user = authentication.Authenticate(objectSpace);
+            if(user == null) {
+                throw new AuthenticationException(null, ExceptionLocalizerTemplate<SecurityExceptionResourceLocalizer, SecurityExceptionId>.GetExceptionMessage(SecurityExceptionId.RetypeTheInformation));
+            }
             var securityUser = user as ISecurityUser;
             if(securityUser != null && !securityUser.IsActive) {
                 throw new AuthenticationException(securityUser.UserName, string.Format("The '{0}' user is not active.", securityUser.UserName));
@@ -182,8 +187,17 @@ namespace DevExpress.ExpressApp.Security {
                 }
             }
         }
+        /// <summary>
+        /// A request on an object space that a registered adapter provider handles is answered by
+        /// that space's adapter (and its cache) when the adapter handles it.
+        /// </summary>
         public bool IsGranted(IPermissionRequest permissionRequest) {
-            return selectDataSecurity == null || selectDataSecurity.IsGranted(permissionRequest);
+            if(selectDataSecurity == null) {
+                return CreateSelectDataSecurity().IsGranted(permissionRequest);
+            }
+            bool handled;
+            bool result = AdapterFacade.IsGranted(this, permissionRequest, out handled);
+            return handled ? result : selectDataSecurity.IsGranted(permissionRequest);
         }
         public IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests) {
             return permissionRequests.Select(p => IsGranted(p)).ToList();
@@ -198,14 +212,15 @@ namespace DevExpress.ExpressApp.Security {
         }
         /// <summary>
         /// The logged-on user's security for another object space (read criteria included); with
-        /// no user logged on, security that grants everything.
+        /// no user logged on, security that grants everything, or, when the strategy needs logon
+        /// parameters, no secured type.
         /// </summary>
         public ISelectDataSecurity CreateSelectDataSecurity() {
             return CreateSelectDataSecurity(LogonObjectSpace);
         }
         public ISelectDataSecurity CreateSelectDataSecurity(IObjectSpace objectSpace) {
             if(permissionsGroupedByRole == null) {
-                return new EmptySelectDataSecurity();
+                return NeedLogonParameters ? (ISelectDataSecurity)new AnonymousSelectDataSecurity() : new EmptySelectDataSecurity();
             }
             return CreateSelectDataSecurity(permissionsGroupedByRole, objectSpace ?? LogonObjectSpace);
         }

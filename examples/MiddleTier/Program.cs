@@ -98,7 +98,7 @@ namespace MiddleTierExample {
 
     // The program's application set up on the data file (its database update seeds the users and roles), the secured data
     // server (one security strategy per client session; the clients learn which members they may not write) and the stateless
-    // protocol's server.
+    // protocol's server (a plain service host: its endpoints get the serializer setting here).
     public sealed class Server : IDisposable {
         readonly ServiceHost dataServer, statelessServer;
         public Server(string dataFile, int port, int statelessPort) {
@@ -108,7 +108,7 @@ namespace MiddleTierExample {
             application.Setup();
             SerializableSecuredObjectLayer.LoadReadOnlyMembers = true;
             dataServer = new WcfXafServiceHost(connectionString, () => Program.CreateServerSecurity());
-            AddEndpoint(dataServer, typeof(IWcfXafDataServer), Program.Address(port, "DataServer"));
+            dataServer.AddServiceEndpoint(typeof(IWcfXafDataServer), Program.Binding, Program.Address(port, "DataServer"));
             dataServer.Open();
             statelessServer = new ServiceHost(new StatelessDataServer(XpoDefault.GetDataLayer(connectionString, XpoTypesInfoHelper.GetXpoTypeInfoSource().XPDictionary, AutoCreateOption.DatabaseAndSchema)));
             AddEndpoint(statelessServer, typeof(IWcfSecuredDataServer), Program.Address(statelessPort, "Stateless"));

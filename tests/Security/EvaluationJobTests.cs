@@ -147,13 +147,13 @@ namespace Syderex.Tests.Security {
         }
 
         [Fact]
-        public void WithoutLogonAllIsGrantedAnonymousOnlyAllowedTypes() {
+        public void WithoutLogonNoSecuredTypeIsGrantedAnonymousOnlyAllowedTypes() {
             using (SyderexWindowsFormsApplication application = TestApp.Start()) {
                 ISelectDataSecurity none = SecurityApp.Security.CreateSelectDataSecurity(application.CreateObjectSpace());
-                Assert.IsType<EmptySelectDataSecurity>(none);
-                Assert.True(none.IsGranted(new PermissionRequest(typeof(PermissionPolicyRole), SecurityOperations.Delete, null)));
-                Assert.Empty(none.GetObjectCriteria(typeof(PermissionPolicyRole)));
-                Assert.Equal(2, SecurityApp.List<PermissionPolicyUser>(application).Items.Count);
+                Assert.IsType<AnonymousSelectDataSecurity>(none);
+                Assert.False(SecuritySystem.IsGranted(new PermissionRequest(typeof(PermissionPolicyRole), SecurityOperations.Delete, null)));
+                Assert.Equal(new[] { "1 = 0" }, none.GetObjectCriteria(typeof(PermissionPolicyRole)));
+                Assert.Empty(SecurityApp.List<PermissionPolicyUser>(application).Items);
                 var anonymous = new AnonymousSelectDataSecurity(new[] { typeof(Customer) });
                 Assert.Equal(new[] { true, false, true }, anonymous.IsGranted(new IPermissionRequest[] {
                     new PermissionRequest(typeof(Customer), SecurityOperations.Write, null),

@@ -23,11 +23,11 @@ namespace Syderex.Tests.Security {
     static class SecurityApp {
         public const string MyDetails = "Application/NavigationItems/Items/Default/Items/MyDetails";
         public static SecurityStrategyComplex Security { get { return (SecurityStrategyComplex)SecuritySystem.Instance; } }
-        // The program's application: the seeded data changed first (nobody is logged on, so everything is granted), then User logs on.
+        // The program's application: the seeded data changed first (in a nonsecured object space), then User logs on.
         public static SyderexWindowsFormsApplication StartAsUser(Action<PermissionPolicyRole, IObjectSpace> prepare = null) {
             SyderexWindowsFormsApplication application = TestApp.Start();
             if (prepare != null) {
-                using (IObjectSpace objectSpace = application.CreateObjectSpace()) {
+                using (IObjectSpace objectSpace = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace()) {
                     prepare(Find<PermissionPolicyRole>(objectSpace, "Name", "Default"), objectSpace);
                     objectSpace.CommitChanges();
                 }

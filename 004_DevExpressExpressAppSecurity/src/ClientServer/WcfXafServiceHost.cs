@@ -51,6 +51,9 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             this.dataLayerProvider = dataLayerProvider;
             this.dataServerSecurityProvider = dataServerSecurityProvider;
             this.Description.Behaviors.Add(new WcfServiceBehavior(this.GetInstance, contextMode));
+        }
+        protected override void OnOpening() {
+            base.OnOpening();
             foreach (var endpoint in this.Description.Endpoints) {
                 SetMaxItemsInObjectGraphAttribute.SetDataContractSerializerBehavior(endpoint.Contract);
             }

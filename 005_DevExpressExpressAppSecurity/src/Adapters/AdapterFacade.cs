@@ -48,6 +48,16 @@ namespace DevExpress.ExpressApp.Security.Adapters {
             }
             return adapter;
         }
+        /// <summary>
+        /// A permission request on an object space that a provider handles goes to the adapter of
+        /// that space's scope; handled tells whether the adapter answered it.
+        /// </summary>
+        public bool IsGranted(IRequestSecurity requestSecurity, IPermissionRequest permissionRequest, out bool handled) {
+            var request = permissionRequest as PermissionRequest;
+            ISecurityAdapter adapter = request != null ? GetAdapter(request.ObjectSpace) : null;
+            handled = false;
+            return adapter != null && adapter.IsGranted(requestSecurity, request.ObjectSpace, request.ObjectType, request.TargetObject, request.MemberName, request.Operation, out handled);
+        }
         public bool CanHandle(IObjectSpace objectSpace) {
             return FindProvider(objectSpace) != null;
         }

@@ -275,13 +275,15 @@ namespace DevExpress.ExpressApp {
 			}
 			Logon();
 		}
-		// Logs on through Security.Logon on a fresh object space; without security the application is simply logged on.
+		// Logs on through Security.Logon on a fresh object space (a nonsecured one when the provider makes them: before the logon
+		// the rules may let nobody read the users); without security the application is simply logged on.
 		public void Logon() {
 			object parameters = security != null ? security.LogonParameters : null;
 			if(LoggingOn != null) LoggingOn(this, new LogonEventArgs(parameters));
 			if(security != null) {
 				SecuritySystem.SetInstance(security);
-				IObjectSpace objectSpace = CreateObjectSpace();
+				var nonsecured = ObjectSpaceProvider as INonsecuredObjectSpaceProvider;
+				IObjectSpace objectSpace = nonsecured != null ? nonsecured.CreateNonsecuredObjectSpace() : CreateObjectSpace();
 				try {
 					security.Logon(objectSpace);
 				}

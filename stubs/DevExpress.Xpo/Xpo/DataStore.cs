@@ -46,9 +46,12 @@ namespace DevExpress.Xpo.DB {
             this.fileName = fileName;
             lock(syncRoot) RefreshFromFile();
         }
-        // One store per file in a process, so every data layer on the file sees the same records.
+        // One store per file in a process, so every data layer on the file sees the same records. A store that may not
+        // create its database (SchemaAlreadyExists, None) needs the file to be there.
         public static InMemoryDataStore ForFile(string fileName, AutoCreateOption autoCreateOption) {
             string fullPath = Path.GetFullPath(fileName);
+            if((autoCreateOption == AutoCreateOption.SchemaAlreadyExists || autoCreateOption == AutoCreateOption.None) && !File.Exists(fullPath))
+                throw new FileNotFoundException("The data file is not found, and the " + autoCreateOption + " option does not let it be created.", fullPath);
             lock(fileStores) {
                 InMemoryDataStore result;
                 if(!fileStores.TryGetValue(fullPath, out result)) {

@@ -674,7 +674,8 @@ namespace DevExpress.Xpo {
             }
         }
         // Writes the changes into the parent's objects, then lets the parent layer's rules check them there (the members that
-        // the rules say not to save, masked values for instance, are left); a refused commit puts the parent back as it was.
+        // the rules say not to save, masked values for instance, are left; of a many-to-many collection only the items that
+        // this session added or removed change, so the items that the rules hide stay); a refused commit puts the parent back as it was.
         void CommitToParent(List<object> saved) {
             var created = new List<object>();
             foreach(object theObject in saved) {
@@ -685,6 +686,7 @@ namespace DevExpress.Xpo {
                 parentToNested[parentObject] = theObject;
                 created.Add(theObject);
             }
+            var committedCollections = new List<XPBaseCollection>();
             try {
                 var checks = new List<Tuple<XPClassInfo, object, List<XPMemberInfo>>>();
                 foreach(object theObject in saved) {
@@ -717,8 +719,14 @@ namespace DevExpress.Xpo {
                     var nestedPersistent = theObject as PersistentBase;
                     foreach(XPMemberInfo member in classInfo.CollectionProperties.Where(m => m.IsManyToMany)) {
                         XPBaseCollection collection = nestedPersistent == null ? null : nestedPersistent.GetExistingCollection(member.Name);
-                        var parentCollection = collection == null ? null : member.GetValue(parentObject) as XPBaseCollection;
-                        if(parentCollection != null) parentCollection.SetContentInternal(collection.Cast<object>().Select(ToParent).Where(o => o != null));
+                        var parentCollection = collection == null || !collection.IsLoaded ? null : member.GetValue(parentObject) as XPBaseCollection;
+                        if(parentCollection == null) continue;
+                        List<object> added, removed;
+                        collection.GetChanges(out added, out removed);
+                        committedCollections.Add(collection);
+                        if(!parentCollection.IsLoaded) parentCollection.Load();
+                        foreach(object item in removed) parentCollection.RemoveInternal(ToParent(item));
+                        foreach(object item in added.Select(ToParent).Where(o => o != null)) parentCollection.AddInternal(item);
                     }
                     parent.MarkModified(parentObject);
                     checks.Add(Tuple.Create(classInfo, parentObject, changedMembers));
@@ -730,6 +738,7 @@ namespace DevExpress.Xpo {
                     ParentLayer.ValidateDelete(GetClassInfo(parentObject), parentObject);
                     parent.Delete(parentObject);
                 }
+                foreach(XPBaseCollection collection in committedCollections) collection.AcceptChanges();
             }
             catch {
                 foreach(object theObject in created) {

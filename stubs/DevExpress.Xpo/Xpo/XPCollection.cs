@@ -16,6 +16,8 @@ namespace DevExpress.Xpo {
         XPClassInfo objectClassInfo;
         CriteriaOperator criteria;
         List<object> items;
+        // An association collection's items as loaded (or as last committed to a parent session).
+        List<object> loadedItems;
 
         protected XPBaseCollection(Session session, XPClassInfo objectClassInfo, CriteriaOperator criteria) {
             this.session = session ?? Session.DefaultSession;
@@ -59,7 +61,7 @@ namespace DevExpress.Xpo {
         }
         public void Load() {
             if(!LoadingEnabled && owner == null) { items = new List<object>(); return; }
-            if(owner != null) items = session.LoadAssociation(owner, ownerMember);
+            if(owner != null) loadedItems = (items = session.LoadAssociation(owner, ownerMember)).ToList();
             else if(objectClassInfo != null) {
                 items = session.GetObjectsInTransaction(objectClassInfo, criteria, Sorting, TopReturnedObjects).Cast<object>().ToList();
             }
@@ -89,6 +91,13 @@ namespace DevExpress.Xpo {
             items.RemoveAt(index);
             OnListChanged(ListChangedType.ItemDeleted, index);
         }
+        // The items added and removed since the collection was loaded or its changes were last accepted.
+        internal void GetChanges(out List<object> added, out List<object> removed) {
+            List<object> current = Items, loaded = loadedItems ?? new List<object>();
+            added = current.Where(o => !loaded.Contains(o, ReferenceComparer.Instance)).ToList();
+            removed = loaded.Where(o => !current.Contains(o, ReferenceComparer.Instance)).ToList();
+        }
+        internal void AcceptChanges() { loadedItems = Items.ToList(); }
         internal void SetContentInternal(IEnumerable<object> content) {
             items = content.Distinct(ReferenceComparer.Instance).ToList();
             OnListChanged(ListChangedType.Reset, -1);
