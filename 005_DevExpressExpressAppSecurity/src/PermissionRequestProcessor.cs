@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DevExpress.ExpressApp.Security.Adapters;
 
 namespace DevExpress.ExpressApp.Security {
     /// <summary>
@@ -43,9 +44,12 @@ namespace DevExpress.ExpressApp.Security {
             return IsGrantedCore(request);
         }
         protected virtual bool IsGrantedCore(ServerPermissionRequest serverPermissionRequest) {
-            Type type = GetTypeToProcess(serverPermissionRequest.ObjectType, serverPermissionRequest.TargetObject);
             var debuggableRequest = serverPermissionRequest as DebuggableServerPermissionRequest;
             ISecurityLogger logger = debuggableRequest != null && debuggableRequest.SecurityLogger != null ? (ISecurityLogger)debuggableRequest.SecurityLogger : EmptySecurityLogger.Instance;
+            if(debuggableRequest != null) {
+                serverPermissionRequest = GetRealObjectRequest(debuggableRequest);
+            }
+            Type type = GetTypeToProcess(serverPermissionRequest.ObjectType, serverPermissionRequest.TargetObject);
             var results = new List<bool>();
             foreach(IEnumerable<IOperationPermission> rolePermissions in GetPermissionsGroupedByRole(serverPermissionRequest)) {
                 logger.AddNode("Role");
@@ -59,6 +63,19 @@ namespace DevExpress.ExpressApp.Security {
             bool result = rolesMergingMode == RolesMergingMode.GrantedInAllRoles ? results.Count > 0 && results.All(p => p) : results.Any(p => p);
             logger.AddNode("PermissionRequestProcessor", true, Tuple.Create("IsGranted", result.ToString()));
             return result;
+        }
+        /// <summary>
+        /// A diagnostic request names the object of its view's object space; like a permission
+        /// request (PermissionRequestProcessorWrapper), it is evaluated on the real object, in the
+        /// object space that object comes from.
+        /// </summary>
+        private static ServerPermissionRequest GetRealObjectRequest(DebuggableServerPermissionRequest request) {
+            IObjectSpace objectSpace = request.ObjectSpace;
+            if(objectSpace == null || request.TargetObject == null || request.TargetObject is IObjectRecord || objectSpace.IsNewObject(request.TargetObject)) {
+                return request;
+            }
+            object realObject = new AdapterFacade(IsGrantedAdapter.GetAllAdapterProviders()).GetRealObject(request.TargetObject, objectSpace, out objectSpace);
+            return new ServerPermissionRequest(request.ObjectType, request.AssociatedType, realObject, request.MemberName, request.Operation, new SecurityExpressionEvaluator(objectSpace)) { PermissionDictionary = request.PermissionDictionary };
         }
         /// <summary>
         /// The criteria do not depend on the target object, so they are computed once per role,

@@ -119,7 +119,7 @@ namespace Syderex.Tests.Security {
         }
 
         [Fact]
-        public void MixedLogonByStandardThenByIdentityAndPasswordParameters() {
+        public void MixedLogonByStandardThenByIdentityAndPasswordParametersNeverWithoutAUser() {
             SyderexWindowsFormsApplication application = Program.CreateApplication();
             application.ConnectionString = "XpoProvider=InMemoryDataStore;Data Source=" + TestApp.NewDataFile();
             var mixed = new AuthenticationMixed { LogonParametersType = typeof(AuthenticationStandardLogonParameters) };
@@ -135,6 +135,10 @@ namespace Syderex.Tests.Security {
                 Assert.Equal("Admin", SecuritySystem.CurrentUserName);
                 application.LogOff();
                 Assert.Throws<AuthenticationException>(() => application.Logon(new AuthenticationStandardLogonParameters { UserName = "Admin", Password = "x" }));
+                mixed.SetupAuthenticationProvider(typeof(IdentityAuthenticationProvider).Name, new GenericIdentity("Nobody"));
+                Assert.Contains("Retype", Assert.Throws<AuthenticationException>(() => application.Logon()).Message);
+                Assert.False(application.IsLoggedOn);
+                Assert.False(SecuritySystem.IsGranted(new PermissionRequest(typeof(PermissionPolicyRole), SecurityOperations.Delete, null)));
             }
             Assert.False(mixed.IsSupportChangePassword);
             Assert.True(new AuthenticationStandard().IsSupportChangePassword);
@@ -164,27 +168,12 @@ namespace Syderex.Tests.Security {
             }
         }
 
-        // An object space adapter as the ORM layer (folder 004) writes them: the object space is its own real one.
-        class ObjectSpaceAdapter : RealObjectSecurityAdapterBase {
-            public override IObjectSpace GetRealObjectSpace(IObjectSpace objectSpace) { return objectSpace; }
-            public IDictionary<string, bool> Cache { get { return requestCache; } }
-        }
-
         [Fact]
         public void AdapterCachesGrantsPerObjectSpaceAndBatchesSerializableRequests() {
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
                 IObjectSpace os = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace();
                 ISelectDataSecurity security = SecurityApp.Security.CreateSelectDataSecurity(os);
                 var user = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "User");
-                var admin = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "Admin");
-                var adapter = new ObjectSpaceAdapter { PermissionDictionary = PermissionsExtractor.GetPermissionDictionary(user) };
-                bool handled;
-                Assert.True(adapter.IsGranted(security, os, typeof(PermissionPolicyUser), user, null, SecurityOperations.Read, out handled) && handled);
-                Assert.False(adapter.IsGranted(security, os, typeof(PermissionPolicyUser), admin, null, SecurityOperations.Read, out handled));
-                Assert.False(adapter.IsGranted(security, application.CreateObjectSpace(), typeof(PermissionPolicyUser), user, null, SecurityOperations.Read, out handled) || handled);
-                string key = "'" + typeof(PermissionPolicyUser).FullName + "' - 'Read' - '" + os.GetObjectHandle(user) + "' - 'null'";
-                Assert.Equal(new[] { key, key.Replace(os.GetObjectHandle(user), os.GetObjectHandle(admin)) }, adapter.Cache.Keys);
-
                 IList<SerializablePermissionRequest> requests = IsGrantedAdapterHelper.CreateSerializablePermissionRequest(os, typeof(PermissionPolicyUser), user, "UserName", SecurityOperations.Write);
                 Assert.Equal(new[] { "Create", "Delete", "Navigate", "Read", "Write" }, requests.Where(r => r.MemberName == null).Select(r => r.Operation).OrderBy(o => o));
                 Assert.Single(requests, r => r.MemberName == "UserName" && r.Operation == SecurityOperations.Write);
@@ -192,6 +181,17 @@ namespace Syderex.Tests.Security {
                 Assert.Equal(requests.Select(r => security.IsGranted(new PermissionRequest(os, r.ObjectType, r.Operation, user, r.MemberName))), results);
                 Assert.Contains(true, results);
                 Assert.Contains(false, results);
+
+                Func<IObjectSpace, bool> mayReadUser = s => SecuritySystem.IsGranted(new PermissionRequest(s, typeof(PermissionPolicyUser), SecurityOperations.Read, SecurityApp.Find<PermissionPolicyUser>(s, "UserName", "User"), null));
+                Assert.True(mayReadUser(os));
+                user.Roles.Remove(user.Roles.Single());
+                os.CommitChanges();
+                SecurityApp.Security.ReloadPermissions();
+                // The program's adapter for this object space answers from its cache until the space is refreshed.
+                Assert.True(mayReadUser(os));
+                Assert.False(mayReadUser(((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace()));
+                os.Refresh();
+                Assert.False(mayReadUser(os));
             }
         }
 

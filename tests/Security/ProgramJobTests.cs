@@ -130,6 +130,28 @@ namespace Syderex.Tests.Security {
         }
 
         [Fact]
+        public void SecurityDiagnosticOfAHiddenMemberAgreesWithIsGranted() {
+            using (SyderexWindowsFormsApplication application = SecurityApp.StartAsUser((role, os) => {
+                role.AddTypePermission<Customer>(SecurityOperations.Read, SecurityPermissionState.Allow);
+                role.AddMemberPermission<Customer>(SecurityOperations.Read, "Name", "[Name] = 'Secret'", SecurityPermissionState.Deny);
+                os.CreateObject<Customer>().Name = "Secret";
+            })) {
+                application.ShowViewStrategy = new ShowViewStrategyBase(application);
+                IObjectSpace objectSpace = application.CreateObjectSpace();
+                Customer customer = objectSpace.GetObjects<Customer>().Single();
+                Window window = application.CreateWindow(TemplateContext.View, null, true, false);
+                window.SetView(application.CreateDetailView(objectSpace, customer));
+                var action = (SingleChoiceAction)window.GetController<DiagnosticInfoController>().Actions.Single();
+                action.DoExecute(action.Items.Single());
+                var info = (SecurityDiagnosticInfoObject)application.ShowViewStrategy.Windows.Single().View.CurrentObject;
+                info.Member = info.MembersDataSource.Single(m => m.Name == "Name");
+                Assert.False(SecuritySystem.IsGranted(new PermissionRequest(objectSpace, typeof(Customer), SecurityOperations.Read, customer, "Name")));
+                Assert.Contains("<PermissionRequestProcessor IsGranted=\"False\" />", info.DiagnosticLog);
+                window.Dispose();
+            }
+        }
+
+        [Fact]
         public void ControllersAndModelUpdatersOfTheSecurityModuleWork() {
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "Admin")) {
                 var model = (ModelNode)application.Model;

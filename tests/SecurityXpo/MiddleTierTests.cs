@@ -101,6 +101,21 @@ namespace Syderex.Tests.SecurityXpo {
             Assert.Contains("UserName", Assert.Throws<FaultException<ExceptionDetail>>(() => os.CommitChanges()).Message);
             Assert.True(server.OpenDataFile().FindObject<PermissionPolicyUser>(new BinaryOperator("UserName", "User")).ChangePasswordOnFirstLogon);
             application.LogOff();
+            application.Logon(new AuthenticationStandardLogonParameters("User", ""));
+            Assert.Single(application.CreateObjectSpace().GetObjects<PermissionPolicyUser>());
+            application.LogOff();
+            client.Dispose();
+        }
+
+        [Fact]
+        public void ClientThatNeverLogsOnReadsNothingAndMayNotCommit() {
+            WcfSecuredClient client = Program.CreateWcfClient(server.Port);
+            Assert.True(client.GetSecurityStrategyInfo().NeedLogonParameters);
+            IObjectSpace os = Program.CreateClient(client, client).CreateObjectSpace();
+            Assert.Empty(os.GetObjects<PermissionPolicyUser>());
+            Assert.Empty(os.GetObjects<PermissionPolicyRole>());
+            os.CreateObject<Customer>().Name = "Anonymous";
+            Assert.Throws<FaultException<ExceptionDetail>>(() => os.CommitChanges());
             client.Dispose();
         }
 

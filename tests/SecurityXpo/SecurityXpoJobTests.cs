@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
@@ -128,6 +129,14 @@ namespace Syderex.Tests.SecurityXpo {
             string[] records = new UnitOfWork(dataLayer).Query<XPObjectType>().Select(t => t.TypeName).ToArray();
             Assert.Single(records, typeof(Customer).FullName);
             Assert.DoesNotContain(typeof(SyderexObject).FullName, records);
+        }
+
+        [Fact]
+        public void ObjectTypeRecordsNeedAnExistingDataFile() {
+            string folder = Path.Combine(Path.GetTempPath(), "syderex-missing-" + Guid.NewGuid().ToString("N"));
+            string connectionString = DevExpress.Xpo.DB.InMemoryDataStore.GetConnectionString(Path.Combine(folder, "data.xml"));
+            Assert.Throws<FileNotFoundException>(() => SecuredSerializableObjectLayerHelper.CreateObjectTypeRecords(connectionString));
+            Assert.False(Directory.Exists(folder));
         }
 
         static string InMemoryDataStoreFile() {

@@ -51,8 +51,12 @@ namespace Syderex.Tests.SecurityXpo {
                 Assert.Throws<ObjectLayerSecurityException>(() => os.CommitChanges());
                 user.UserName = "User";
                 user.ChangePasswordOnFirstLogon = true;
+                Assert.Empty(user.Roles);
                 os.CommitChanges();
                 Assert.True(SecurityApp.Find<PermissionPolicyUser>(Nonsecured(application), "UserName", "User").ChangePasswordOnFirstLogon);
+                application.LogOff();
+                application.Logon(new AuthenticationStandardLogonParameters("User", ""));
+                Assert.Single(application.CreateObjectSpace().GetObjects<PermissionPolicyUser>());
             }
         }
 

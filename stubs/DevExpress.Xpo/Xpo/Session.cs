@@ -655,7 +655,7 @@ namespace DevExpress.Xpo {
                     var persistent = theObject as PersistentBase;
                     XPBaseCollection collection = persistent == null ? null : persistent.GetExistingCollection(member.Name);
                     object raw;
-                    if(collection != null) values[member.Name] = collection.Cast<object>().Select(o => ToStoreKey(GetKeyValue(o))).ToList();
+                    if(collection != null) values[member.Name] = collection.Items.Select(o => ToStoreKey(GetKeyValue(o))).ToList();
                     else if(previous != null && previous.TryGetValue(member.Name, out raw)) values[member.Name] = raw;
                 }
                 records.Add(new DataStoreRecord(theObject.GetType().FullName, ToStoreKey(GetKeyValue(theObject)), values));

@@ -53,7 +53,8 @@ namespace DevExpress.Xpo {
         public CriteriaOperator Filter { get; set; }
         public event ListChangedEventHandler ListChanged;
 
-        List<object> Items {
+        // All the items, also those that the criteria of an association collection do not show.
+        internal List<object> Items {
             get {
                 if(items == null) Load();
                 return items;
