@@ -49,7 +49,7 @@ namespace Syderex.Tests.Syderex {
             string dataFile = TestApp.NewDataFile();
             for (int start = 0; start < 2; start++) {
                 using (var application = TestApp.Start(dataFile))
-                using (IObjectSpace os = application.CreateObjectSpace()) {
+                using (IObjectSpace os = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace()) {
                     Assert.Equal(new[] { "Admin", "User" }, os.GetObjects<PermissionPolicyUser>().Select(u => u.UserName).OrderBy(n => n));
                     Assert.Equal(new[] { "Administrators", "Default" }, os.GetObjects<PermissionPolicyRole>().Select(r => r.Name).OrderBy(n => n));
                     Assert.Single(os.GetObjects<ReportDataV2>(), r => r.DisplayName == "Ticket Report");
