@@ -23,11 +23,11 @@ namespace Syderex.Tests.Security {
     static class SecurityApp {
         public const string MyDetails = "Application/NavigationItems/Items/Default/Items/MyDetails";
         public static SecurityStrategyComplex Security { get { return (SecurityStrategyComplex)SecuritySystem.Instance; } }
-        // The program's application: the seeded data changed first (nobody is logged on, so everything is granted), then User logs on.
+        // The program's application: the seeded data changed first (in a nonsecured object space), then User logs on.
         public static SyderexWindowsFormsApplication StartAsUser(Action<PermissionPolicyRole, IObjectSpace> prepare = null) {
             SyderexWindowsFormsApplication application = TestApp.Start();
             if (prepare != null) {
-                using (IObjectSpace objectSpace = application.CreateObjectSpace()) {
+                using (IObjectSpace objectSpace = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace()) {
                     prepare(Find<PermissionPolicyRole>(objectSpace, "Name", "Default"), objectSpace);
                     objectSpace.CommitChanges();
                 }
@@ -126,6 +126,28 @@ namespace Syderex.Tests.Security {
                 Assert.Contains("<PermissionRequestProcessor IsGranted=\"True\" />", info.DiagnosticLog);
                 window.Dispose();
                 Assert.Empty(action.Items);
+            }
+        }
+
+        [Fact]
+        public void SecurityDiagnosticOfAHiddenMemberAgreesWithIsGranted() {
+            using (SyderexWindowsFormsApplication application = SecurityApp.StartAsUser((role, os) => {
+                role.AddTypePermission<Customer>(SecurityOperations.Read, SecurityPermissionState.Allow);
+                role.AddMemberPermission<Customer>(SecurityOperations.Read, "Name", "[Name] = 'Secret'", SecurityPermissionState.Deny);
+                os.CreateObject<Customer>().Name = "Secret";
+            })) {
+                application.ShowViewStrategy = new ShowViewStrategyBase(application);
+                IObjectSpace objectSpace = application.CreateObjectSpace();
+                Customer customer = objectSpace.GetObjects<Customer>().Single();
+                Window window = application.CreateWindow(TemplateContext.View, null, true, false);
+                window.SetView(application.CreateDetailView(objectSpace, customer));
+                var action = (SingleChoiceAction)window.GetController<DiagnosticInfoController>().Actions.Single();
+                action.DoExecute(action.Items.Single());
+                var info = (SecurityDiagnosticInfoObject)application.ShowViewStrategy.Windows.Single().View.CurrentObject;
+                info.Member = info.MembersDataSource.Single(m => m.Name == "Name");
+                Assert.False(SecuritySystem.IsGranted(new PermissionRequest(objectSpace, typeof(Customer), SecurityOperations.Read, customer, "Name")));
+                Assert.Contains("<PermissionRequestProcessor IsGranted=\"False\" />", info.DiagnosticLog);
+                window.Dispose();
             }
         }
 
