@@ -81,8 +81,8 @@ namespace DevExpress.ExpressApp.Win {
 		};
 		public WinApplication() { Modules.Add(new SystemWindowsFormsModule()); }
 		public bool RibbonStyle { get { return ((IModelOptionsWin)Model.Options).FormStyle == RibbonFormStyle.Ribbon; } }
-		// The modules' business classes (their exported types), as a data type is chosen from them.
-		public IList<Type> BusinessClasses { get { return Modules.SelectMany(m => m.GetExportedTypes()).Where(t => !t.IsAbstract).Distinct().OrderBy(t => t.FullName).ToList(); } }
+		// The modules' business classes (their exported persistent types), as a data type is chosen from them.
+		public IList<Type> BusinessClasses { get { return Modules.SelectMany(m => m.GetExportedTypes()).Where(t => !t.IsAbstract && TypesInfo.FindTypeInfo(t).IsPersistent).Distinct().OrderBy(t => t.FullName).ToList(); } }
 		public override ConfirmationResult AskConfirmation(ConfirmationType confirmationType) { return AskConfirmationHandler(confirmationType); }
 	}
 }
