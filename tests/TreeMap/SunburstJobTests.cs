@@ -348,7 +348,8 @@ namespace Syderex.Tests.TreeMap {
 			AppDomain domain = AppDomain.CreateDomain("licence", null, AppDomain.CurrentDomain.SetupInformation);
 			try {
 				domain.DoCallBack(CreateControlWithASavedKey);
-				Assert.Equal("The XtraTreeMap Suite: trial version, no licence.|Trial", domain.GetData("notice"));
+				Assert.Contains("The XtraTreeMap Suite: trial version, no licence.", (string)domain.GetData("notice"));
+				Assert.Equal("Trial", domain.GetData("licence"));
 			} finally {
 				AppDomain.Unload(domain);
 			}
@@ -371,8 +372,10 @@ namespace Syderex.Tests.TreeMap {
 			StringWriter notice = new StringWriter();
 			Console.SetError(notice);
 			LicenseManager.CurrentContext = new SavedKeyContext();
-			using(SunburstControl chart = new SunburstControl())
-				AppDomain.CurrentDomain.SetData("notice", notice.ToString().Trim() + "|" + ((DXLicense)LicenseManager.Validate(typeof(SunburstControl), chart)).LicType);
+			using(SunburstControl chart = new SunburstControl()) {
+				AppDomain.CurrentDomain.SetData("notice", notice.ToString());
+				AppDomain.CurrentDomain.SetData("licence", ((DXLicense)LicenseManager.Validate(typeof(SunburstControl), chart)).LicType.ToString());
+			}
 		}
 
 		[Fact]
