@@ -48,7 +48,7 @@ namespace DevExpress.ExpressApp.Win {
 		public DataGridView Grid { get { return grid; } }
 		IList List { get { return view.CurrentObject != null ? (IList)member.GetValue(view.CurrentObject) : new object[0]; } }
 		public void Fill() {
-			IMemberInfo[] columns = member.ListElementTypeInfo.Members.Where(m => m.IsVisible && !m.IsList).ToArray();
+			IList<IMemberInfo> columns = ListView.GetColumns(member.ListElementTypeInfo);
 			grid.Rows.Clear();
 			grid.Columns.Clear();
 			foreach(IMemberInfo column in columns) grid.Columns.Add(column.Name, column.DisplayName);

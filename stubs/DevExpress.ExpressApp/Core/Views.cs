@@ -190,11 +190,10 @@ namespace DevExpress.ExpressApp {
 		public CollectionSourceBase CollectionSource { get { return collectionSource; } }
 		public IList Items { get { return collectionSource.List; } }
 		// Members shown as columns: visible, not collections, not hidden with [VisibleInListView(false)].
-		public IList<IMemberInfo> Columns {
-			get {
-				return ObjectTypeInfo.Members.Where(m => m.IsVisible && !m.IsList && m.MemberType != typeof(byte[])
-					&& (m.FindAttribute<VisibleInListViewAttribute>() == null || m.FindAttribute<VisibleInListViewAttribute>().Value)).ToList();
-			}
+		public IList<IMemberInfo> Columns { get { return GetColumns(ObjectTypeInfo); } }
+		public static IList<IMemberInfo> GetColumns(ITypeInfo typeInfo) {
+			return typeInfo.Members.Where(m => m.IsVisible && !m.IsList && m.MemberType != typeof(byte[])
+				&& (m.FindAttribute<VisibleInListViewAttribute>() == null || m.FindAttribute<VisibleInListViewAttribute>().Value)).ToList();
 		}
 		public override object CurrentObject {
 			get { return selected.Count > 0 ? selected[0] : null; }
