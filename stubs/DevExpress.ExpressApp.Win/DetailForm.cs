@@ -152,11 +152,14 @@ namespace DevExpress.ExpressApp.Win {
 			combo.SelectedItem = combo.Items.Cast<LookupItem>().First(i => Equals(i.Value, current));
 		}
 		// Shows the current values of every property in the editors.
-		public void ReadValues() {
+		public void ReadValues() { ReadValues(false); }
+		// keepTyped: values typed and not yet written stay in their editors.
+		void ReadValues(bool keepTyped) {
 			reading = true;
 			try {
 				foreach(KeyValuePair<PropertyEditor, Control> pair in editors) {
 					PropertyEditor editor = pair.Key;
+					if(keepTyped && dirty.Contains(editor)) continue;
 					editor.CurrentObject = view.CurrentObject;
 					if(editor.Model != null) { editor.ReadValue(); continue; }
 					object value;
@@ -174,7 +177,7 @@ namespace DevExpress.ExpressApp.Win {
 					else if(control is ComboBox) ((ComboBox)control).SelectedItem = value;
 					else control.Text = DevExpress.ExpressApp.View.GetDisplayText(value);
 				}
-				dirty.Clear();
+				if(!keepTyped) dirty.Clear();
 			}
 			finally { reading = false; }
 		}
@@ -217,7 +220,7 @@ namespace DevExpress.ExpressApp.Win {
 			else control.Text = Convert.ToString(value, CultureInfo.CurrentCulture);
 		}
 		void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e) {
-			if(!reading && e.Object != view.CurrentObject && IsHandleCreated) BeginInvoke(new Action(ReadValues));
+			if(!reading && e.Object != view.CurrentObject && IsHandleCreated) BeginInvoke(new Action(() => ReadValues(true)));
 		}
 		// Writes pending editor values and commits; an error is shown and the save is abandoned.
 		public bool Save() {

@@ -21,6 +21,7 @@ namespace DevExpress.ExpressApp.Win {
 		GridListEditor editor;
 		Frame frame;
 		bool filling;
+		DateTime cellClickTime;
 		public ListViewControl(WinApplication application) {
 			this.application = application;
 			var newButton = new Button { Text = "New", Name = "New", AutoSize = true };
@@ -36,6 +37,8 @@ namespace DevExpress.ExpressApp.Win {
 			grid.SelectionChanged += (s, e) => { if(!filling && view != null) { view.SetSelection(SelectedRowObjects()); actionsPanel.UpdateEnabled(); } };
 			grid.CellDoubleClick += (s, e) => { if(e.RowIndex >= 0) OpenObject(grid.Rows[e.RowIndex].Tag); };
 			grid.CurrentCellChanged += (s, e) => { if(!filling) ShowCellEditor(); };
+			grid.CellMouseDown += (s, e) => cellClickTime = DateTime.UtcNow;
+			grid.KeyDown += CloseCellEditorOnEscape;
 			grid.Scroll += (s, e) => { if(editor != null) editor.GridView.HideEditor(); };
 		}
 		public DataGridView Grid { get { return grid; } }
@@ -86,7 +89,8 @@ namespace DevExpress.ExpressApp.Win {
 			GridColumn column = editor.GridView.Columns.FirstOrDefault(c => c.FieldName == member.Name && c.ColumnEdit != null);
 			return column != null ? column.ColumnEdit.GetDisplayText(SafeValue(member, obj)) : DevExpress.ExpressApp.View.GetDisplayText(SafeValue(member, obj));
 		}
-		// The current cell of a column with a cell editor opens that editor over the cell.
+		// The current cell of a column with a cell editor opens that editor over the cell. Escape closes it; a click on it that completes
+		// a double-click on the cell (or a double-click in it) opens the row's object.
 		void ShowCellEditor() {
 			editor.GridView.HideEditor();
 			DataGridViewCell cell = grid.CurrentCell;
@@ -95,6 +99,14 @@ namespace DevExpress.ExpressApp.Win {
 			System.Drawing.Rectangle bounds = grid.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, false);
 			edit.SetBounds(bounds.X, bounds.Y, bounds.Width, Math.Max(bounds.Height, edit.Height));
 			grid.Controls.Add(edit);
+			object row = grid.Rows[cell.RowIndex].Tag;
+			foreach(Control part in edit.Controls.Cast<Control>().Concat(new[] { edit })) {
+				part.KeyDown += CloseCellEditorOnEscape;
+				part.MouseDown += (s, e) => { if(e.Clicks > 1 || (DateTime.UtcNow - cellClickTime).TotalMilliseconds <= SystemInformation.DoubleClickTime) OpenObject(row); };
+			}
+		}
+		void CloseCellEditorOnEscape(object sender, KeyEventArgs e) {
+			if(e.KeyCode == Keys.Escape && editor.GridView.ActiveEditor != null) BeginInvoke(new Action(() => { editor.GridView.HideEditor(); grid.Focus(); }));
 		}
 		static object SafeValue(IMemberInfo member, object obj) {
 			try { return member.GetValue(obj); } catch(Exception e) { return e.Message; }

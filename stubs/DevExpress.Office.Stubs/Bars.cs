@@ -1,4 +1,4 @@
-// Stand-in for the bar and ribbon library: bars, items, pages and categories as plain objects; bars show as tool strips, a window's ribbon as one text line.
+// Stand-in for the bar and ribbon library: bars, items, pages and categories as plain objects; bars show as tool strips, a window's ribbon as a strip of page tabs over a strip of item buttons.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -188,9 +188,11 @@ namespace DevExpress.XtraBars.Ribbon {
 	}
 
 	// Default pages, contextual page categories, and a child ribbon merged in. Inside a control it takes no room; as a window's
-	// ribbon it shows one line: the visible pages, the selected one in brackets.
+	// ribbon it shows the visible pages by category as tabs, and the shown page's items as buttons, brought up to date when idle.
 	public class RibbonControl : Control, IDXMenuManager {
 		RibbonPage selectedPage;
+		ToolStrip tabs, buttons;
+		string shown;
 		public RibbonControl() {
 			DefaultPageCategory = new RibbonPageCategory();
 			PageCategories = new RibbonPageCategoryCollection();
@@ -213,17 +215,68 @@ namespace DevExpress.XtraBars.Ribbon {
 		public DefaultBoolean ShowApplicationButton { get; set; }
 		public void MergeRibbon(RibbonControl ribbon) { MergedRibbon = ribbon; Invalidate(); }
 		public void UnMergeRibbon() { MergedRibbon = null; Invalidate(); }
+		IEnumerable<RibbonPageCategory> ShownCategories { get { return PageCategories.Concat(MergedCategories).Where(c => c.Visible); } }
+		// The page whose items are shown: the selected one when it is shown, else the first shown page.
+		RibbonPage ShownPage {
+			get {
+				List<RibbonPage> pages = Pages.Concat(ShownCategories.SelectMany(c => c.Pages)).Where(p => p.Visible).ToList();
+				return pages.Contains(selectedPage) ? selectedPage : pages.FirstOrDefault();
+			}
+		}
 		// The visible pages by category, as shown.
 		public string GetDisplayText() {
 			var parts = new List<string> { string.Join(" ", Pages.Where(p => p.Visible).Select(PageText)) };
-			foreach(RibbonPageCategory category in PageCategories.Concat(MergedCategories).Where(c => c.Visible))
+			foreach(RibbonPageCategory category in ShownCategories)
 				parts.Add(category.Text + ": " + string.Join(" ", category.Pages.Where(p => p.Visible).Select(PageText)));
 			return string.Join(" | ", parts.Where(p => p.Length > 0));
 		}
 		string PageText(RibbonPage page) { return page == selectedPage ? "[" + page.Text + "]" : page.Text; }
-		protected override void OnPaint(PaintEventArgs e) {
-			base.OnPaint(e);
-			TextRenderer.DrawText(e.Graphics, GetDisplayText(), Font, ClientRectangle, ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
+		// Makes this a window's ribbon: the tab strip over the button strip.
+		internal void ShowInWindow() {
+			if(tabs != null) return;
+			Controls.Add(buttons = new ToolStrip { Name = "Items", GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.Top });
+			Controls.Add(tabs = new ToolStrip { Name = "Pages", GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.Top });
+			Height = tabs.Height + buttons.Height;
+			Application.Idle += Application_Idle;
+		}
+		void Application_Idle(object sender, EventArgs e) { if(Visible && !IsDisposed) UpdateStrips(); }
+		// Rebuilds the strips when what is shown has changed; the buttons' enabled state follows their items.
+		void UpdateStrips() {
+			string text = GetDisplayText();
+			if(text != shown) {
+				shown = text;
+				RibbonPage current = ShownPage;
+				tabs.Items.Clear();
+				buttons.Items.Clear();
+				AddTabs(null, Pages, current);
+				foreach(RibbonPageCategory category in ShownCategories) AddTabs(category.Text, category.Pages, current);
+				if(current != null) foreach(RibbonPageGroup group in current.Groups) {
+					if(buttons.Items.Count > 0) buttons.Items.Add(new ToolStripSeparator());
+					foreach(BarItemLink link in group.ItemLinks) {
+						BarItem item = link.Item;
+						var button = new ToolStripButton(item.Caption) { Name = item.Name, Tag = item };
+						button.Click += (s, e) => item.PerformClick();
+						buttons.Items.Add(button);
+					}
+				}
+			}
+			foreach(ToolStripItem button in buttons.Items) {
+				var item = button.Tag as BarItem;
+				if(item != null) { item.UpdateState(); button.Enabled = item.Enabled; }
+			}
+		}
+		void AddTabs(string category, IEnumerable<RibbonPage> pages, RibbonPage current) {
+			if(category != null) tabs.Items.Add(new ToolStripLabel(category + ":"));
+			foreach(RibbonPage page in pages.Where(p => p.Visible)) {
+				RibbonPage tabPage = page;
+				var tab = new ToolStripButton(page.Text) { Checked = page == current };
+				tab.Click += (s, e) => { SelectedPage = tabPage; UpdateStrips(); };
+				tabs.Items.Add(tab);
+			}
+		}
+		protected override void Dispose(bool disposing) {
+			if(tabs != null) Application.Idle -= Application_Idle;
+			base.Dispose(disposing);
 		}
 	}
 
@@ -231,14 +284,27 @@ namespace DevExpress.XtraBars.Ribbon {
 		RibbonControl ribbon;
 		public RibbonControl Ribbon {
 			get { return ribbon; }
-			set { ribbon = value; if(ribbon != null) ribbon.Height = 24; }
+			set { ribbon = value; if(ribbon != null) ribbon.ShowInWindow(); }
 		}
-		// An MDI parent's ribbon has the active child's ribbon merged in.
+		// An MDI parent's ribbon has the active child's ribbon merged in; a closed child's ribbon leaves it.
 		protected override void OnMdiChildActivate(EventArgs e) {
-			var child = ActiveMdiChild as RibbonForm;
-			if(Ribbon != null && child != null && child.Ribbon != null) { Ribbon.MergeRibbon(child.Ribbon); child.Ribbon.Visible = false; }
-			else if(Ribbon != null) Ribbon.UnMergeRibbon();
+			MergeActiveChild();
 			base.OnMdiChildActivate(e);
+		}
+		void MergeActiveChild() {
+			var child = ActiveMdiChild as RibbonForm;
+			if(Ribbon != null && child != null && child.Ribbon != null && !child.IsDisposed) {
+				Ribbon.MergeRibbon(child.Ribbon);
+				child.Ribbon.Visible = false;
+				child.FormClosed -= Child_FormClosed;
+				child.FormClosed += Child_FormClosed;
+			}
+			else if(Ribbon != null) Ribbon.UnMergeRibbon();
+		}
+		void Child_FormClosed(object sender, FormClosedEventArgs e) {
+			if(Ribbon == null || Ribbon.MergedRibbon != ((RibbonForm)sender).Ribbon) return;
+			Ribbon.UnMergeRibbon();
+			if(IsHandleCreated) BeginInvoke(new Action(MergeActiveChild));
 		}
 	}
 	public class RibbonStatusBar : Control {

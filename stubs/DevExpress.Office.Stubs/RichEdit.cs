@@ -133,7 +133,8 @@ namespace DevExpress.XtraRichEdit {
 			RaiseUpdateUI();
 		}
 		protected override void OnSelectionChanged(EventArgs e) { base.OnSelectionChanged(e); RaiseUpdateUI(); }
-		protected override void OnEnter(EventArgs e) { base.OnEnter(e); RaiseUpdateUI(); }
+		// Mono raises Enter before the window's active control is this one; it is raised once the focus has settled, as on .NET.
+		protected override void OnEnter(EventArgs e) { BeginInvoke(new Action(() => { base.OnEnter(e); RaiseUpdateUI(); })); }
 		void RaiseUpdateUI() { if(UpdateUI != null) UpdateUI(this, EventArgs.Empty); }
 		public event EventHandler OpenXmlBytesChanged;
 		public event EventHandler UpdateUI;

@@ -214,7 +214,8 @@ namespace DevExpress.XtraSpreadsheet {
 			Modified = true;
 		}
 		protected override void OnCurrentCellChanged(EventArgs e) { base.OnCurrentCellChanged(e); if(UpdateUI != null) UpdateUI(this, EventArgs.Empty); }
-		protected override void OnEnter(EventArgs e) { base.OnEnter(e); if(UpdateUI != null) UpdateUI(this, EventArgs.Empty); }
+		// Mono raises Enter before the window's active control is this one; it is raised once the focus has settled, as on .NET.
+		protected override void OnEnter(EventArgs e) { BeginInvoke(new Action(() => { base.OnEnter(e); if(UpdateUI != null) UpdateUI(this, EventArgs.Empty); })); }
 		protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); if(e.Button == MouseButtons.Right) ShowPopupMenu(e.Location); }
 		public SpreadsheetPopupMenu ShowPopupMenu(Point location) {
 			var menu = new SpreadsheetPopupMenu();

@@ -134,5 +134,27 @@ namespace Syderex.Tests.Security {
                 }
             }
         }
+    
+        [Fact]
+        public void TypedUserNameStaysWhenARoleIsLinkedAndIsSaved() {
+            string dataFile = TestApp.NewDataFile();
+            using (var application = TestApp.Start(dataFile, "Admin"))
+            using (MainForm main = application.CreateMainForm()) {
+                main.Show();
+                main.ShowNavigationItem("Users");
+                DetailForm user = main.ListControl.NewObject();
+                user.SetEditorValue("UserName", "Carol");
+                var roles = (NestedListControl)user.Controls.Find("Roles", true).Single();
+                Form link = roles.Link();
+                var candidates = (CheckedListBox)link.Controls["Objects"];
+                candidates.SetItemChecked(candidates.Items.IndexOf("Administrators"), true);
+                ((Button)link.Controls["OK"]).PerformClick();
+                Application.DoEvents();
+                Assert.Equal("Carol", user.GetEditorControl("UserName").Text);
+                Assert.True(user.SaveAndClose());
+            }
+            using (var application = TestApp.Start(dataFile, "Carol"))
+                Assert.Equal("Administrators", application.CreateObjectSpace().GetObjects<PermissionPolicyUser>().Single(u => u.UserName == "Carol").Roles.Single().Name);
+        }
     }
 }
