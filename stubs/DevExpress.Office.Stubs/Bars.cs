@@ -28,6 +28,12 @@ namespace DevExpress.XtraBars {
 		public virtual void PerformClick() { if(ItemClick != null) ItemClick(this, EventArgs.Empty); }
 		// Brings Enabled up to date with what the item stands for.
 		public virtual void UpdateState() { }
+		// A tool strip button that runs the item.
+		internal ToolStripButton CreateButton() {
+			var button = new ToolStripButton(Caption) { Name = Name, Tag = this };
+			button.Click += (s, e) => PerformClick();
+			return button;
+		}
 		public override string ToString() { return Caption; }
 	}
 	public class BarItemLink {
@@ -127,8 +133,8 @@ namespace DevExpress.XtraBars {
 				foreach(BarItemLink link in bar.ItemLinks) {
 					BarItem item = link.Item;
 					item.UpdateState();
-					var button = new ToolStripButton(item.Caption) { Name = item.Name, Enabled = item.Enabled, Tag = item };
-					button.Click += (s, e) => item.PerformClick();
+					ToolStripButton button = item.CreateButton();
+					button.Enabled = item.Enabled;
 					strip.Items.Add(button);
 				}
 				Controls.Add(strip);
@@ -252,12 +258,7 @@ namespace DevExpress.XtraBars.Ribbon {
 				foreach(RibbonPageCategory category in ShownCategories) AddTabs(category.Text, category.Pages, current);
 				if(current != null) foreach(RibbonPageGroup group in current.Groups) {
 					if(buttons.Items.Count > 0) buttons.Items.Add(new ToolStripSeparator());
-					foreach(BarItemLink link in group.ItemLinks) {
-						BarItem item = link.Item;
-						var button = new ToolStripButton(item.Caption) { Name = item.Name, Tag = item };
-						button.Click += (s, e) => item.PerformClick();
-						buttons.Items.Add(button);
-					}
+					foreach(BarItemLink link in group.ItemLinks) buttons.Items.Add(link.Item.CreateButton());
 				}
 			}
 			foreach(ToolStripItem button in buttons.Items) {

@@ -63,8 +63,9 @@ namespace Syderex.Tests.Office {
         public static StandaloneBarDockControl Bars(PropertyEditor editor) {
             return ((Control)editor.Control).Controls.OfType<StandaloneBarDockControl>().Single();
         }
+        // Focus as a click gives it (the control selects itself), then the window is idle.
         public static void Focus(Control control) {
-            control.FindForm().ActiveControl = control;
+            control.Select();
             Application.DoEvents();
             Application.RaiseIdle(EventArgs.Empty);
         }

@@ -25,12 +25,6 @@ namespace Syderex.Tests.Office {
         }
         static ToolStrip Strip(RibbonControl ribbon, string name) { return (ToolStrip)ribbon.Controls[name]; }
         static string[] Texts(ToolStrip strip) { return strip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray(); }
-        // Focus as a click gives it (the control selects itself), then the window is idle.
-        static void Click(Control control) {
-            control.Select();
-            Application.DoEvents();
-            Application.RaiseIdle(EventArgs.Empty);
-        }
         static void Raise(Control control, string method, EventArgs e) {
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
         }
@@ -43,7 +37,7 @@ namespace Syderex.Tests.Office {
                 using (main) {
                     foreach (string property in new[] { "Page", "Letter" }) {
                         RichEditControl editor = OfficeApp.Editor<RichTextPropertyEditor>(form, property).RichEditControl;
-                        Click(editor);
+                        OfficeApp.Focus(editor);
                         editor.Text = property + " text";
                         editor.SelectAll();
                         Application.RaiseIdle(EventArgs.Empty);
@@ -67,7 +61,7 @@ namespace Syderex.Tests.Office {
                     RibbonPageCategory richText = main.Ribbon.MergedCategories.GetCategoryByText("RichText");
                     RibbonPageCategory spreadsheet = main.Ribbon.MergedCategories.GetCategoryByText("Spreadsheet");
                     foreach (string property in new[] { "Letter", "Sheet", "Letter", "Page", "Name", "Report" }) {
-                        Click(property == "Name" ? form.GetEditorControl(property) : property == "Sheet" ? OfficeApp.Editor<SpreadsheetPropertyEditor>(form, property).SpreadsheetControl
+                        OfficeApp.Focus(property == "Name" ? form.GetEditorControl(property) : property == "Sheet" ? OfficeApp.Editor<SpreadsheetPropertyEditor>(form, property).SpreadsheetControl
                             : (Control)OfficeApp.Editor<RichTextPropertyEditor>(form, property).RichEditControl);
                         Assert.Equal(property == "Sheet" ? "Spreadsheet" : property == "Name" ? null : "RichText",
                             new[] { richText, spreadsheet }.Where(c => c.Visible).Select(c => c.Text).SingleOrDefault());
@@ -75,14 +69,14 @@ namespace Syderex.Tests.Office {
                 }
             }
         }
-    
+
         [Fact]
         public void ClosingTheLastDocumentTakesItsCategoriesOffTheMainRibbon() {
             using (var application = OfficeApp.Start()) {
                 MainForm main;
                 DetailForm form = OpenInRibbonStyle(application, out main);
                 using (main) {
-                    Click(OfficeApp.Editor<SpreadsheetPropertyEditor>(form, "Sheet").SpreadsheetControl);
+                    OfficeApp.Focus(OfficeApp.Editor<SpreadsheetPropertyEditor>(form, "Sheet").SpreadsheetControl);
                     Assert.Equal(new[] { "Spreadsheet:", "Spreadsheet", "Insert", "View" }, Texts(Strip(main.Ribbon, "Pages")));
                     form.SetEditorValue("Name", "Closed");
                     Assert.True(form.SaveAndClose());
