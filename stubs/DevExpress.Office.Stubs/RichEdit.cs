@@ -83,6 +83,7 @@ namespace DevExpress.XtraRichEdit {
 		RichEditBarController barController;
 		bool modified;
 		int loading;
+		string rtfBeforeHandle;
 		int verticalScrollValue;
 		public RichEditControl() {
 			Options = new RichEditControlOptions();
@@ -104,9 +105,14 @@ namespace DevExpress.XtraRichEdit {
 			get { return verticalScrollValue; }
 			set { verticalScrollValue = value; if(value == 0 && IsHandleCreated) { SelectionStart = 0; ScrollToCaret(); } }
 		}
+		// Mono writes a \par after the last line too, which reads back as one more paragraph: that one is left out.
 		public string RtfText {
-			get { return Rtf; }
-			set { Load(() => { if(value != null && value.StartsWith(@"{\rtf", StringComparison.Ordinal)) Rtf = value; else Text = value ?? string.Empty; }); }
+			get { return Regex.Replace(Rtf, @"\\par\s*\}\s*$", "}"); }
+			set {
+				bool rtf = value != null && value.StartsWith(@"{\rtf", StringComparison.Ordinal);
+				Load(() => { if(rtf) Rtf = value; else Text = value ?? string.Empty; });
+				if(rtf && !IsHandleCreated) rtfBeforeHandle = value;
+			}
 		}
 		public string HtmlText {
 			get { return ExportHtml(); }
@@ -119,6 +125,7 @@ namespace DevExpress.XtraRichEdit {
 		IEnumerable<string> Paragraphs { get { return Text.Replace("\r\n", "\n").Split('\n'); } }
 		// Content set from code is a loaded document: not modified, no change events.
 		void Load(Action load) {
+			rtfBeforeHandle = null;
 			loading++;
 			try { load(); }
 			finally { loading--; }
@@ -128,9 +135,24 @@ namespace DevExpress.XtraRichEdit {
 		protected override void OnTextChanged(EventArgs e) {
 			base.OnTextChanged(e);
 			if(loading > 0) return;
+			rtfBeforeHandle = null;
 			Modified = true;
 			if(OpenXmlBytesChanged != null) OpenXmlBytesChanged(this, EventArgs.Empty);
 			RaiseUpdateUI();
+		}
+		// Mono's RichTextBox drops the character formatting of RTF loaded before it makes its handle: that RTF is loaded again after it, unless the text has changed since.
+		protected override void CreateHandle() {
+			base.CreateHandle();
+			if(rtfBeforeHandle == null) return;
+			loading++;
+			try { Rtf = rtfBeforeHandle; }
+			finally { loading--; rtfBeforeHandle = null; }
+		}
+		// Mono's Ctrl+A selects nothing when the caret is on an empty last line, as after RTF that ends with \par.
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
+			if(keyData != (Keys.Control | Keys.A)) return base.ProcessCmdKey(ref msg, keyData);
+			Select(0, TextLength);
+			return true;
 		}
 		protected override void OnSelectionChanged(EventArgs e) { base.OnSelectionChanged(e); RaiseUpdateUI(); }
 		// Mono raises Enter before the window's active control is this one; it is raised once the focus has settled, as on .NET.

@@ -42,7 +42,12 @@ namespace DevExpress.XtraRichEdit.Commands {
 			this.changesDocument = changesDocument;
 		}
 		public override void UpdateUIState(ICommandUIState state) { state.Enabled = !changesDocument || !RichEditControl.ReadOnly; }
-		protected override void ExecuteCore() { execute(RichEditControl); }
+		// A change of formatting alone raises no TextChanged, yet it changes the document.
+		protected override void ExecuteCore() {
+			string document = RichEditControl.Rtf;
+			execute(RichEditControl);
+			if(RichEditControl.Rtf != document) RichEditControl.Modified = true;
+		}
 	}
 	public class LoadDocumentCommand : RichEditCommand {
 		public LoadDocumentCommand(IRichEditControl control) : base(control) { }

@@ -90,6 +90,36 @@ namespace Syderex.Tests.Office {
         }
 
         [Fact]
+        public void ReopenedRtfDocumentKeepsItsFormatting() {
+            using (var application = OfficeApp.Start()) {
+                Guid key = OfficeApp.Save(application, d => d.Letter = @"{\rtf1\ansi\pard\b Second letter\par}");
+                using (DetailForm form = OfficeApp.Open(application, typeof(OfficeDocument), key)) {
+                    var letter = OfficeApp.Editor<RichTextPropertyEditor>(form, "Letter");
+                    RichEditControl editor = letter.RichEditControl;
+                    OfficeApp.Focus(editor);
+                    editor.Select(editor.TextLength, 0);
+                    typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new Message(), Keys.Control | Keys.A });
+                    Assert.Equal("Second letter", editor.SelectedText.Trim());
+                    Assert.True(editor.SelectionFont.Bold);
+                    Assert.False(editor.Modified);
+                    // Written back, read again and written again, the letter stays as it was.
+                    letter.WriteValue();
+                    string written = ((OfficeDocument)form.View.CurrentObject).Letter;
+                    Assert.Contains(@"\b Second letter", written);
+                    letter.ReadValue();
+                    letter.WriteValue();
+                    Assert.Equal(written, ((OfficeDocument)form.View.CurrentObject).Letter);
+                    // A change of formatting alone is a change of the document.
+                    editor.SelectAll();
+                    editor.CreateCommand(DevExpress.XtraRichEdit.Commands.RichEditCommandId.ToggleFontBold).Execute();
+                    Assert.True(editor.Modified);
+                    Assert.True(form.Save(), form.LastError);
+                }
+                Assert.DoesNotContain(@"\b", OfficeApp.Load(application, key).Letter);
+            }
+        }
+
+        [Fact]
         public void ListCellEditorClosesOnEscapeOrAnotherCellAndADoubleClickOpensTheRow() {
             using (var application = OfficeApp.Start()) {
                 OfficeApp.Save(application, d => { d.Name = "Row"; d.Letter = @"{\rtf1\ansi In a cell\par}"; });
