@@ -83,7 +83,6 @@ namespace DevExpress.XtraRichEdit {
 		RichEditBarController barController;
 		bool modified;
 		int loading;
-		string rtfBeforeHandle;
 		int verticalScrollValue;
 		public RichEditControl() {
 			Options = new RichEditControlOptions();
@@ -108,11 +107,7 @@ namespace DevExpress.XtraRichEdit {
 		// Mono writes a \par after the last line too, which reads back as one more paragraph: that one is left out.
 		public string RtfText {
 			get { return Regex.Replace(Rtf, @"\\par\s*\}\s*$", "}"); }
-			set {
-				bool rtf = value != null && value.StartsWith(@"{\rtf", StringComparison.Ordinal);
-				Load(() => { if(rtf) Rtf = value; else Text = value ?? string.Empty; });
-				if(rtf && !IsHandleCreated) rtfBeforeHandle = value;
-			}
+			set { Load(() => { if(value != null && value.StartsWith(@"{\rtf", StringComparison.Ordinal)) Rtf = value; else Text = value ?? string.Empty; }); }
 		}
 		public string HtmlText {
 			get { return ExportHtml(); }
@@ -125,7 +120,6 @@ namespace DevExpress.XtraRichEdit {
 		IEnumerable<string> Paragraphs { get { return Text.Replace("\r\n", "\n").Split('\n'); } }
 		// Content set from code is a loaded document: not modified, no change events.
 		void Load(Action load) {
-			rtfBeforeHandle = null;
 			loading++;
 			try { load(); }
 			finally { loading--; }
@@ -135,18 +129,17 @@ namespace DevExpress.XtraRichEdit {
 		protected override void OnTextChanged(EventArgs e) {
 			base.OnTextChanged(e);
 			if(loading > 0) return;
-			rtfBeforeHandle = null;
 			Modified = true;
 			if(OpenXmlBytesChanged != null) OpenXmlBytesChanged(this, EventArgs.Empty);
 			RaiseUpdateUI();
 		}
-		// Mono's RichTextBox drops the character formatting of RTF loaded before it makes its handle: that RTF is loaded again after it, unless the text has changed since.
+		// Mono's RichTextBox drops the character formatting of its text when it makes its handle: the document is put back as it was, as loaded content.
 		protected override void CreateHandle() {
+			string document = RtfText;
 			base.CreateHandle();
-			if(rtfBeforeHandle == null) return;
 			loading++;
-			try { Rtf = rtfBeforeHandle; }
-			finally { loading--; rtfBeforeHandle = null; }
+			try { Rtf = document; }
+			finally { loading--; }
 		}
 		// Mono's Ctrl+A selects nothing when the caret is on an empty last line, as after RTF that ends with \par.
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
