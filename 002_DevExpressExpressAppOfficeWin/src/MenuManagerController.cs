@@ -227,7 +227,7 @@ namespace DevExpress.ExpressApp.Office.Win {
         [DXHelpExclude(true), EditorBrowsable(EditorBrowsableState.Never)]
         protected virtual void HideRichTextPagesFromRibbon() {
             SetVisibleToRichTextCategory(OfficeRibbonHelper.GetMainRibbon(TargetFrame), false);
-            if (richRibbonControl != null) {
+            if (richRibbonControl != null && richRibbonCategories != null) {
                 foreach (RibbonPageCategory category in richRibbonCategories) {
                     category.Visible = false;
                 }
@@ -309,7 +309,7 @@ namespace DevExpress.ExpressApp.Office.Win {
             barManager.SaveLayoutToStream(stream);
             IModelBarManagerLayout barManagerOptions = Application.Model.Application.Options as IModelBarManagerLayout;
             if(barManagerOptions != null) {
-                barManagerOptions.BarManagerLayout = System.Convert.ToBase64String(stream.GetBuffer());
+                barManagerOptions.BarManagerLayout = System.Convert.ToBase64String(stream.ToArray());
             }
         }    
         void RichTextPropertyEditor_CurrentObjectChanged(object sender, EventArgs e) {

@@ -19,10 +19,13 @@ namespace DevExpress.ExpressApp.Office.Win {
 		private void Window_TemplateChanged(object sender, EventArgs e) {
 			DocumentManager wfDocManager = (Window.Template as IDocumentsHostWindow)?.DocumentManager;
 			if(wfDocManager != null) {
+				wfDocManager.ViewChanged -= docManager_ViewChanged;
 				wfDocManager.ViewChanged += docManager_ViewChanged;
 			}
 		}
 		private void docManager_ViewChanged(object sender, ViewEventArgs args) {
+			args.View.DocumentActivated -= View_DocumentActivated;
+			args.View.DocumentDeactivated -= View_DocumentDeactivated;
 			args.View.DocumentActivated += View_DocumentActivated;
 			args.View.DocumentDeactivated += View_DocumentDeactivated;
 		}

@@ -14,6 +14,12 @@ namespace DevExpress.ExpressApp.Office.Win {
 				View.EditFrame.ViewChanged += EditFrame_ViewChanged;
 			}
 		}
+		protected override void OnDeactivated() {
+			if(View != null && View.EditFrame != null) {
+				View.EditFrame.ViewChanged -= EditFrame_ViewChanged;
+			}
+			base.OnDeactivated();
+		}
 		private void SetFrameToDetailView() {
 			var controller = View.EditFrame.GetController<OfficeMenuManagerController>();
 			controller.TargetFrame = Frame;

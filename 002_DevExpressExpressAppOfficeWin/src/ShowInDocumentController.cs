@@ -9,7 +9,7 @@ namespace DevExpress.ExpressApp.Office.Win {
 		private RichTextServiceController serviceController;
 		protected override void ShowMergedDocument(MemoryStream stream) {
 			RichTextRibbonForm ribbonForm = CreateRibbonForm();
-			ribbonForm.RichEditControl.OpenXmlBytes = stream.GetBuffer();
+			ribbonForm.RichEditControl.OpenXmlBytes = stream.ToArray();
 			if(serviceController!=null) {
 				serviceController.SetupRichEditControl(this, ribbonForm.RichEditControl);
 			}

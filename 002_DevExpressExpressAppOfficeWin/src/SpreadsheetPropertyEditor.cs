@@ -141,7 +141,7 @@ namespace DevExpress.ExpressApp.Office.Win {
         public override void BreakLinksToControl(bool unwireEventsOnly) {
             base.BreakLinksToControl(unwireEventsOnly);
             if (SpreadsheetControl != null) {
-                SpreadsheetControl.Validating -= SpreadsheetControl_Validating;
+                SpreadsheetContainer.Validating -= SpreadsheetControl_Validating;
                 SpreadsheetControl.ModifiedChanged -= SpreadsheetControl_ModifiedChanged;
             }
         }

@@ -96,10 +96,11 @@ namespace DevExpress.ExpressApp.Security {
             if (targetObject != null && targetObject is XPObject && ((XPObject)targetObject).Session.ObjectLayer is SecuredSessionObjectLayer) {
                 SecuredSessionObjectLayer directObjectLayer = ((XPObject)targetObject).Session.ObjectLayer as SecuredSessionObjectLayer;
                 XpoTypeInfoSource typeInfoSource = XpoTypesInfoHelper.GetXpoTypeInfoSource();
-                XPObjectSpace directObjectSpace = new XPObjectSpace(XafTypesInfo.Instance, typeInfoSource, () => { return new UnitOfWork(new SimpleObjectLayer(directObjectLayer.DataLayer)); });
-                ExpressionEvaluator evaluator = directObjectSpace.GetExpressionEvaluator(directObjectSpace.GetObjectType(targetObject), criteria);
-                directObjectSpace.CreateObject(targetObject.GetType());
-                return evaluator.Fit(targetObject);
+                using (XPObjectSpace directObjectSpace = new XPObjectSpace(XafTypesInfo.Instance, typeInfoSource, () => { return new UnitOfWork(new SimpleObjectLayer(directObjectLayer.DataLayer)); })) {
+                    ExpressionEvaluator evaluator = directObjectSpace.GetExpressionEvaluator(directObjectSpace.GetObjectType(targetObject), criteria);
+                    directObjectSpace.CreateObject(targetObject.GetType());
+                    return evaluator.Fit(targetObject);
+                }
             }
             return context.Fit(info, criteria, targetObject);
         }

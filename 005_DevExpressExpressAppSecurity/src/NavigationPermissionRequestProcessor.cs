@@ -73,7 +73,7 @@ namespace DevExpress.ExpressApp.Security {
 			return result;
 		}
 		private static bool IsParentItem(string parentItemPath, string childItemPath) {
-			return childItemPath.IndexOf(parentItemPath) == 0 && childItemPath.Length > parentItemPath.Length;
+			return childItemPath.StartsWith(parentItemPath + "/", StringComparison.Ordinal);
 		}
 		private SecurityPermissionStateResult IsGrantedResultByNativeProcessor(Type targetType, object targetObject, IObjectSpace objectSpace) {
 			var result = SecurityPermissionStateResult.NotContainPermissions;

@@ -402,7 +402,7 @@ namespace DevExpress.ExpressApp.Security {
 			TypeOfMemberGranted typeOfMemberGranted = GetTypeOfMemberGranted(permissionsContainer);
 			string memberCriteria = GetMemberCriteriaByTypeOfMemberGranted(permissionsContainer, typeOfMemberGranted);
 			string denyCriteria = GetDenyCriteria(associationContainer);
-			denyCriteria = UpdateAssociationCriteria(memberInfo, denyCriteria);
+			denyCriteria = UpdateAssociationCriteria(memberInfo, denyCriteria, operation);
 			if(needToUpdateAggregatedProperty) {
 				denyCriteria = UpdateAggregatedCriteria(memberInfo, denyCriteria);
 			}
@@ -427,7 +427,9 @@ namespace DevExpress.ExpressApp.Security {
 			ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(type);
 			IMemberInfo memberInfo = typeInfo != null ? typeInfo.FindMember(memberName) : null;
 			if(memberInfo == null) {
-				return null;
+				Logger.ToParentLevel();
+				Logger = null;
+				return result;
 			}
 			Logger.AddAttribute("IsAggregated", memberInfo.IsAggregated.ToString());
 			Logger.AddAttribute("IsAssociation", memberInfo.IsAssociation.ToString());

@@ -459,6 +459,9 @@ namespace DevExpress.ExpressApp.Security {
                                     break;
                                 }
                             }
+                            if (result == SecurityPermissionStateResult.Deny) {
+                                break;
+                            }
                         }
                     }
                     else {
@@ -1669,8 +1672,8 @@ namespace DevExpress.ExpressApp.Security {
                 if (NeedToAddCriteria(associationCriteria) && associationCriteria != falseCriteria) {
                     generalCriteriaString = generalCriteriaString.Or(associationCriteria);
                 }
-                if (generalCriteriaString == falseCriteria) {
-                    criteria.Add(falseCriteria);
+                if (NeedToAddCriteria(generalCriteriaString)) {
+                    criteria.Add(generalCriteriaString);
                 }
             }
             return criteria;

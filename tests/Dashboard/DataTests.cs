@@ -83,10 +83,12 @@ namespace Syderex.Tests.Dashboard {
 				new TypedDataReaderSpreadsheetDataReaderWrapper(reader, fields, CultureInfo.InvariantCulture, CriteriaOperator.Parse("Aggr(Sum([Rate]), [Day]) > 1"), -1));
 		}
 		[Fact]
-		public void SpreadsheetTimeSpanColumnReadsDurations() {
+		public void SpreadsheetTimeSpanAndNullableColumnsRead() {
 			var reader = new SheetReader(new object[] { new DateTime(1899, 12, 30, 1, 30, 0) }, new object[] { new DateTime(1900, 1, 2, 6, 0, 0) });
 			var wrapper = new TypedDataReaderSpreadsheetDataReaderWrapper(reader, new[] { new FieldInfo { Name = "Took", Type = typeof(TimeSpan) } }, CultureInfo.InvariantCulture, null, -1);
 			Assert.Equal(new[] { new object[] { new TimeSpan(1, 30, 0) }, new object[] { new TimeSpan(3, 6, 0, 0) } }, ReadAll(wrapper));
+			var counts = new TypedDataReaderSpreadsheetDataReaderWrapper(new SheetReader(new object[] { "7" }), new[] { new FieldInfo { Name = "Count", Type = typeof(int?) } }, CultureInfo.InvariantCulture, null, -1);
+			Assert.Equal(new[] { new object[] { 7 } }, ReadAll(counts));
 		}
 		[Fact]
 		public void ComputedColumnMapsValuesAndFailuresBecomeDBNull() {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -109,12 +110,19 @@ namespace Syderex.Tests.Scale {
 
         [Fact]
         public void ClientReadsTheLeadingNumberAndListsTheScales() {
-            using (ScaleServerRun server = Serve(dataFile)) {
-                Client.Port = server.Port;
-                Assert.Equal(12000, Client.GetNet(scales[0]));
-                Assert.Equal(8500, Client.GetNet(scales[1]));
-                Assert.Equal(0, Client.GetNet(Guid.NewGuid()));
-                Assert.Equal(new[] { "Scale 1", "Scale 2" }, Client.GetScales().Select(s => s.Name).OrderBy(n => n));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try {
+                using (ScaleServerRun server = new ScaleServerRun(dataFile, "Scale 1=12000 kg\nScale 2=8500.5 kg\n")) {
+                    Client.Port = server.Port;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    Assert.Equal(12000, Client.GetNet(scales[0]));
+                    Assert.Equal(8500.5, Client.GetNet(scales[1]));
+                    Assert.Throws<InvalidOperationException>(() => Client.GetNet(Guid.NewGuid()));
+                    Assert.Equal(new[] { "Scale 1", "Scale 2" }, Client.GetScales().Select(s => s.Name).OrderBy(n => n));
+                }
+            }
+            finally {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

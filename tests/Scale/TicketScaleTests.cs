@@ -45,7 +45,7 @@ namespace Syderex.Tests.Scale {
         }
 
         [Fact]
-        public void WithoutAServerPickingAScaleGivesGrossZeroTheTicketSavesAndALaterServerIsReached() {
+        public void WithoutAServerPickingAScaleFailsTheTicketSavesAndALaterServerIsReached() {
             string dataFile = TestApp.NewDataFile();
             using (var application = TestApp.Start(dataFile, "Admin"))
             using (IObjectSpace os = application.CreateObjectSpace()) {
@@ -53,7 +53,7 @@ namespace Syderex.Tests.Scale {
                 os.CommitChanges();
                 Client.Port = ScaleServerRun.FreePort();
                 Ticket ticket = os.CreateObject<Ticket>();
-                ticket.Scale = scale;
+                Assert.Contains("could not be read", Assert.Throws<InvalidOperationException>(() => ticket.Scale = scale).Message);
                 Assert.Equal(0, ticket.Gross);
                 Assert.Equal(3000, ticket.Tare);
                 os.CommitChanges();

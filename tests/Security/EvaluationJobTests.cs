@@ -63,6 +63,26 @@ namespace Syderex.Tests.Security {
         }
 
         [Fact]
+        public void AMemberDeniedByItsAssociationDeniesTheObjectAndAReadableOneFiltersTheDefaultMember() {
+            using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
+                IObjectSpace os = ((INonsecuredObjectSpaceProvider)application.ObjectSpaceProvider).CreateNonsecuredObjectSpace();
+                var user = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "User");
+                var admin = SecurityApp.Find<PermissionPolicyUser>(os, "UserName", "Admin");
+                var role = SecurityApp.Find<PermissionPolicyRole>(os, "Name", "Default");
+                role.AddMemberPermission<PermissionPolicyUser>(SecurityOperations.Read, "Roles", "[UserName] = 'Admin'", SecurityPermissionState.Allow);
+                role.AddMemberPermission<PermissionPolicyUser>(SecurityOperations.Read, "UserName", "[UserName] = 'Admin'", SecurityPermissionState.Allow);
+                ISelectDataSecurity security = CreateSelectDataSecurity(os, user, false);
+                Assert.False(security.IsGranted(new ServerPermissionRequest(typeof(PermissionPolicyUser), admin, null, SecurityOperations.Read, new SecurityExpressionEvaluator(os))));
+                Assert.True(security.IsGranted(new ServerPermissionRequest(typeof(PermissionPolicyUser), admin, "UserName", SecurityOperations.Read, new SecurityExpressionEvaluator(os))));
+                var other = os.CreateObject<PermissionPolicyUser>();
+                var rolesOnly = os.CreateObject<PermissionPolicyRole>();
+                rolesOnly.AddMemberPermission<PermissionPolicyUser>(SecurityOperations.Read, "Roles", "[UserName] = 'Admin'", SecurityPermissionState.Allow);
+                other.Roles.Add(rolesOnly);
+                Assert.Equal(new[] { "[UserName] = 'Admin'" }, CreateSelectDataSecurity(os, other, false).GetMemberCriteria(typeof(PermissionPolicyUser), "UserName"));
+            }
+        }
+
+        [Fact]
         public void CanChecksForCurrentUserGivenUserAndRole() {
             using (SyderexWindowsFormsApplication application = TestApp.Start(userName: "User")) {
                 SecurityStrategyComplex security = SecurityApp.Security;

@@ -108,6 +108,7 @@ namespace Syderex.Tests.Security {
                     application.GetNavigationItems().Select(i => i.ToString()));
                 Assert.True(SecuritySystem.IsGranted(new NavigationPermissionRequest("Application/NavigationItems/Items/Default", null)));
                 Assert.False(SecuritySystem.IsGranted(new NavigationPermissionRequest("Application/NavigationItems/Items/Default/Items/User_ListView", typeof(PermissionPolicyUser))));
+                Assert.False(SecuritySystem.IsGranted(new NavigationPermissionRequest(syderex + "Reports", typeof(PermissionPolicyUser))));
             }
         }
 

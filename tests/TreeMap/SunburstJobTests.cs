@@ -95,6 +95,8 @@ namespace Syderex.Tests.TreeMap {
 			using(SunburstControl chart = Chart(storage)) {
 				Assert.Equal("a1", HitLabel(chart, Polar(80, 10)));
 				Assert.Null(HitLabel(chart, Polar(80, 270)));
+				storage.Items[0].Children[0].Value = 5;
+				Assert.Equal("A=8(a1=5,a2=3),B=4", Describe(storage));
 				storage.Items[1].Children.Add(new SunburstItem(4, "b1", null));
 				Assert.Equal("b1", HitLabel(chart, Polar(80, 270)));
 				storage.Items.Add(new SunburstItem(8, "C", null));

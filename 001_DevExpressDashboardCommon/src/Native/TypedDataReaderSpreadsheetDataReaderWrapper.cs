@@ -187,7 +187,7 @@ namespace DevExpress.DashboardCommon.Native {
             object val = reader.GetDisplayText(colIndex, culture);
             IsNull = val == null;
             if(!IsNull) {
-                Value = (T)val;
+                Value = val is T ? (T)val : (T)System.ComponentModel.TypeDescriptor.GetConverter(typeof(T)).ConvertFrom(null, culture, val);
             }
         }
     }

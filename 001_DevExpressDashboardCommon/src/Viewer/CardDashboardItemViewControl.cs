@@ -43,7 +43,7 @@ namespace DevExpress.DashboardCommon.Viewer {
 			cardsData = new List<CardLayoutData>(cardLayoutData);
 			cardMeasurer.Update(cardsData);
 			Size minContentSize = ScaleSize(cardMeasurer.MinContentSize);
-			Size minCellSize = new Size(minContentSize.Width + contentPadding.Left * 2, minContentSize.Height + contentPadding.Bottom * 2);
+			Size minCellSize = new Size(minContentSize.Width + contentPadding.Horizontal, minContentSize.Height + contentPadding.Vertical);
 			arranger.Update(minCellSize, cardsData.Count, viewModel.ContentDescription.ArrangementMode, viewModel.ContentDescription.LineCount);
 		}
 		public void Draw(Rectangle displayBounds, IList selectedValues, IList highlightedValues, Action<Rectangle, IEnumerable<DrawProperties>, bool, bool> drawCard) {

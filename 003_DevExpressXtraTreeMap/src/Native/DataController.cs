@@ -26,7 +26,8 @@ namespace DevExpress.XtraTreeMap.Native {
 				ownedElement.Owner = owner;
 				return;
 			}
-			SetOwnerForItems(owner);
+			if(Items != null)
+				SetOwnerForItems(owner);
 		}
 	}
 }

@@ -113,6 +113,7 @@ namespace DevExpress.XtraTreeMap.Native {
 			angle = Math.Abs(angle % 360f);
 			if(angle > 90 && angle < 270)
 				angle += 180;
+			using(matrix)
 			using(System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath()) {
 				matrix.RotateAt(angle, new PointF(bounds.X + .5f * bounds.Width, bounds.Y + .5f * bounds.Height));
 				float drawFontSize = context.DpiY * font.Size / 72.0f;
@@ -134,7 +135,8 @@ namespace DevExpress.XtraTreeMap.Native {
 				context.DrawImage(image, bounds);
 		}
 		public void FillPath(Color color, GraphicsPath path) {
-			context.FillPath(new SolidBrush(color), path);
+			using(SolidBrush brush = new SolidBrush(color))
+				context.FillPath(brush, path);
 		}
 		public void DrawPath(Pen pen, GraphicsPath path) {
 			context.DrawPath(pen, path);
@@ -144,8 +146,8 @@ namespace DevExpress.XtraTreeMap.Native {
 				context.FillPath(backBrush, path);
 		}
 		public void FillEllipse(Rectangle bounds, Color color) {
-			SolidBrush brush = new SolidBrush(color);
-			context.FillEllipse(brush, bounds);
+			using(SolidBrush brush = new SolidBrush(color))
+				context.FillEllipse(brush, bounds);
 		}
 		public void SetSmoothingMode(SmoothingMode smoothingMode) {
 			smoothingCache.Push(context.SmoothingMode);

@@ -40,7 +40,7 @@ namespace DevExpress.XtraTreeMap.Native {
 			return dataAdapter != null;
 		}
 		public void ResetDataAdapter() {
-			dataAdapter = null;
+			DataAdapter = null;
 		}
 	}
 }

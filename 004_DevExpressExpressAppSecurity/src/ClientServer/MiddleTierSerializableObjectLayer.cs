@@ -36,6 +36,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
                 var securedSession = new UnitOfWork(securedSessionObjectLayer);
                 serializableSecuredObjectLayer = new SerializableSecuredObjectLayer(securedSession, true, securityObjectsData, serverSelectDataSecurity);
             }
+            serializableSecuredObjectLayer.permissionsToCommit = securityObjectsData;
             return serializableSecuredObjectLayer;
         }
         public MiddleTierSerializableObjectLayer(Session session, Func<ISelectDataSecurity> selectDataSecurityProvider, bool allowICommandChannelDoWithSecurityContext) {
@@ -133,6 +134,9 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             return ((ICommandChannel)GetSerializableObjectLayer()).Do(command, args);
         }
         public void Dispose() {
+            if (serializableSecuredObjectLayer != null) {
+                serializableSecuredObjectLayer.ParentSession.Dispose();
+            }
             session.Dispose();
         }
     }

@@ -80,7 +80,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             return CreateSecuredUnitOfWork(directUnitOfWork);
         }
         protected virtual IObjectSpace CreateObjectSpace(ITypesInfo typesInfo, XpoTypeInfoSource xpoTypeInfoSource, CreateUnitOfWorkHandler createUnitOfWorkHandler) {
-            return new XPObjectSpace(typesInfo, xpoTypeInfoSource, createUnitOfWorkHandler);
+            return new ObjectSpaceWrapper(typesInfo, xpoTypeInfoSource, createUnitOfWorkHandler);
         }
         /// <summary>
         /// Shorter overloads pass true for threadSafe.

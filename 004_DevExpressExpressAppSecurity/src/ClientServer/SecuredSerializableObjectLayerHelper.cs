@@ -13,20 +13,23 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         /// non-persistent classes are skipped.
         /// </summary>
         public static void CreateObjectTypeRecords(IDataLayer dataLayer) {
-            Session session = new Session(dataLayer);
-            Console.WriteLine("Creating XPObjectType records...");
-            List<XPClassInfo> persistentClassInfos = new List<XPClassInfo>();
-            foreach(XPClassInfo classInfo in dataLayer.Dictionary.Classes) {
-                if(classInfo.IsPersistent) {
-                    persistentClassInfos.Add(classInfo);
+            using(Session session = new Session(dataLayer)) {
+                Console.WriteLine("Creating XPObjectType records...");
+                List<XPClassInfo> persistentClassInfos = new List<XPClassInfo>();
+                foreach(XPClassInfo classInfo in dataLayer.Dictionary.Classes) {
+                    if(classInfo.IsPersistent) {
+                        persistentClassInfos.Add(classInfo);
+                    }
                 }
+                session.CreateObjectTypeRecords(persistentClassInfos.ToArray());
             }
-            session.CreateObjectTypeRecords(persistentClassInfos.ToArray());
         }
         public static void CreateObjectTypeRecords(String connectionString) {
             // Uses the XAF XPO dictionary with SchemaAlreadyExists, so tables are never created
             // and must already exist.
-            CreateObjectTypeRecords(XpoDefault.GetDataLayer(connectionString, XpoTypesInfoHelper.GetXpoTypeInfoSource().XPDictionary, AutoCreateOption.SchemaAlreadyExists));
+            using(IDataLayer dataLayer = XpoDefault.GetDataLayer(connectionString, XpoTypesInfoHelper.GetXpoTypeInfoSource().XPDictionary, AutoCreateOption.SchemaAlreadyExists)) {
+                CreateObjectTypeRecords(dataLayer);
+            }
         }
     }
 }

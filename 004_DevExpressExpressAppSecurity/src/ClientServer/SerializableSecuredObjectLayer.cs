@@ -22,7 +22,7 @@ using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp.Xpo;
 namespace DevExpress.ExpressApp.Security.ClientServer {
 	public class SerializableSecuredObjectLayer : SerializableObjectLayer {
-		private IEnumerable<MiddleTierSecurityObject> permissionsToCommit;
+		internal IEnumerable<MiddleTierSecurityObject> permissionsToCommit;
 		private SecuredSessionObjectLayer securedSessionObjectLayer;
 		private ISelectDataSecurity security;
 		private SecurityContext securityContext;

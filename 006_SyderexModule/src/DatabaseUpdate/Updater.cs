@@ -69,28 +69,28 @@ namespace Syderex.Module.DatabaseUpdate {
                 var predefinedReportsStorage = ObjectSpace.FindObject<ReportDataV2>(new BinaryOperator("DisplayName", containerName));
                 if (predefinedReportsStorage == null) {
                     string reportResourcePath = string.Format("{0}.Reports.{1}.repx", GetType().Assembly.GetName().Name, reportName);
-                    predefinedReportsStorage = ObjectSpace.CreateObject<ReportDataV2>();
+                    // Without the resource no report is stored, so none without a name is added on each run.
+                    using (Stream stream = GetType().Assembly.GetManifestResourceStream(reportResourcePath))
+                    using (XtraReport report = new XtraReport()) {
+                        if (stream != null) {
+                            predefinedReportsStorage = ObjectSpace.CreateObject<ReportDataV2>();
+                            report.LoadLayout(stream);
+                            report.DisplayName = containerName;
+                            predefinedReportsStorage.DisplayName = containerName;
 
-                    XtraReport report = new XtraReport();
-
-                    Stream stream = GetType().Assembly.GetManifestResourceStream(reportResourcePath);
-                    if (stream != null) {
-                        report.LoadLayout(stream);
-                        report.DisplayName = containerName;
-                        predefinedReportsStorage.DisplayName = containerName;
+                            DevExpress.ExpressApp.ReportsV2.ReportDataProvider.ReportsStorage.SaveReport(predefinedReportsStorage, report);
+                            // This commits the whole ObjectSpace, including the users and roles created
+                            // earlier in UpdateDatabaseAfterUpdateSchema.
+                            ObjectSpace.CommitChanges();
+                        }
                     }
-
-                    DevExpress.ExpressApp.ReportsV2.ReportDataProvider.ReportsStorage.SaveReport(predefinedReportsStorage, report);
-                    // This commits the whole ObjectSpace, including the users and roles created
-                    // earlier in UpdateDatabaseAfterUpdateSchema.
-                    ObjectSpace.CommitChanges();
-
                 }
             }
             catch {
                 // This rolls back every uncommitted change in the ObjectSpace, not just the
-                // report, so a failure here also discards pending users and roles.
+                // report, and the update fails with the error rather than going on without them.
                 ObjectSpace.Rollback(true);
+                throw;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using RemObjects.SDK;
 
 namespace Syderex.Module.Services {
@@ -41,13 +42,13 @@ namespace Syderex.Module.Services {
         Login();
 
         var result = lscaleService.GetScale(scaleId);
-        // Only the first whitespace-separated token is parsed, using the current culture; "12.5
-        // kg" gives 12.5.
-        return Convert.ToDouble(result.Weight.Split()[0]);
+        // Only the first whitespace-separated token is parsed, with a dot as the decimal
+        // separator whatever the culture; "12.5 kg" gives 12.5.
+        return Convert.ToDouble(result.Weight.Split()[0], CultureInfo.InvariantCulture);
       }
-      catch {
-        // Any failure yields 0.
-        return 0;
+      catch (Exception e) {
+        // A failure is passed on, so it is not taken for a reading of 0.
+        throw new InvalidOperationException("The scale's weight could not be read: " + e.Message, e);
       }
       finally {
         Logout();

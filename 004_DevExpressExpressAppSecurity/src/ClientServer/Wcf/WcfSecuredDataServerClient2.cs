@@ -72,7 +72,9 @@ namespace DevExpress.ExpressApp.Security.ClientServer.Wcf {
 		}
 		public SerializableObjectLayerResult<object[]> LoadDelayedProperties(IClientInfo clientInfo, Dictionary<string, object> state, XPDictionaryStub dictionary, XPObjectStubCollection objects, string property) {
 			Dictionary<string, object> dic = null;
-			return Channel.LoadDelayedProperties(clientInfo, state, out dic, dictionary, objects, property);
+			SerializableObjectLayerResult<object[]> res = Channel.LoadDelayedProperties(clientInfo, state, out dic, dictionary, objects, property);
+			DictionaryHelper.AssignDictionaryItems(dic, state);
+			return res;
 		}
 		public bool IsParentObjectToSave(IClientInfo clientInfo, XPDictionaryStub dictionary, XPObjectStub theObject) {
 			return Channel.IsParentObjectToSave(clientInfo, dictionary, theObject);
