@@ -349,7 +349,9 @@ namespace DevExpress.ExpressApp.DC {
 			if(obj == null) return;
 			if(customValues != null) { lock(customValues) customValues[obj] = value; return; }
 			if(property.GetSetMethod() == null) throw new InvalidOperationException("The '" + name + "' member is read-only.");
-			property.SetValue(obj, value, null);
+			// A setter's own exception is passed on as it is, not wrapped by the reflection call.
+			try { property.SetValue(obj, value, null); }
+			catch(TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
 		}
 		public IList<IMemberInfo> GetPath() { return new List<IMemberInfo> { this }; }
 		public override string ToString() { return name; }
