@@ -186,11 +186,11 @@ namespace DevExpress.XtraTreeMap {
 				if(context == null) {
 					return new StringCollection();
 				}
-				IDataSourceProvider tam = context.Instance as IDataSourceProvider;
-				if(tam == null) {
+				IDataSourceProvider provider = context.Instance as IDataSourceProvider;
+				if(provider == null) {
 					return new StringCollection();
 				}
-				return GetColumnNames(GetList(tam.DataSource, tam.DataMember), tam.DataMember);
+				return GetColumnNames(GetList(provider.DataSource, provider.DataMember), provider.DataMember);
 			}
 			private StringCollection GetColumnNames(IList listSource, string dataMember) {
 				List<string> lst = new List<string>();
