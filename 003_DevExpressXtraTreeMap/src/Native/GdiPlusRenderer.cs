@@ -72,7 +72,7 @@ namespace DevExpress.XtraTreeMap.Native {
 				stringFormat.Trimming = StringTrimming.EllipsisCharacter;
 				stringFormat.Alignment = alignment;
 				stringFormat.LineAlignment = lineAlignment;
-				float[] points = new float[] { 20f };
+				float[] points = new float[] { TextMeasurer.TabStop };
 				stringFormat.SetTabStops(0, points);
 				using(Brush brush = new SolidBrush(color)) {
 					context.DrawString(text, font.GdiPlusFont, brush, r, stringFormat);
