@@ -1,6 +1,0 @@
-using System.Reflection;
-using RemObjects.SDK;
-using RemObjects.SDK.Types;
-
-namespace Syderex.Module {
-}
