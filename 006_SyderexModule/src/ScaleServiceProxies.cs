@@ -42,8 +42,7 @@ namespace Syderex.Module {
 
         // The result is read under the name "Result" with the declared array type. The read must
         // come after Dispatch, which leaves the reply in this message.
-        var local__Result = (ScaleData[])localMessage.Read(@"Result", typeof(ScaleData[]), StreamingFormat.Default);
-        return local__Result;
+        return (ScaleData[])localMessage.Read(@"Result", typeof(ScaleData[]), StreamingFormat.Default);
       }
       finally {
         ___ClearMessage(localMessage);
@@ -64,8 +63,7 @@ namespace Syderex.Module {
         localMessage.FinalizeMessage();
         ClientChannel.Dispatch(localMessage);
 
-        var local__Result = (ScaleData)localMessage.Read(@"Result", typeof(ScaleData), StreamingFormat.Default);
-        return local__Result;
+        return (ScaleData)localMessage.Read(@"Result", typeof(ScaleData), StreamingFormat.Default);
       }
       finally {
         ___ClearMessage(localMessage);
@@ -85,8 +83,7 @@ namespace Syderex.Module {
         localMessage.FinalizeMessage();
         ClientChannel.Dispatch(localMessage);
 
-        bool local__Result = localMessage.ReadBoolean(@"Result");
-        return local__Result;
+        return localMessage.ReadBoolean(@"Result");
       }
       finally {
         ___ClearMessage(localMessage);
@@ -106,8 +103,7 @@ namespace Syderex.Module {
         localMessage.FinalizeMessage();
         ClientChannel.Dispatch(localMessage);
 
-        bool local__Result = localMessage.ReadBoolean(@"Result");
-        return local__Result;
+        return localMessage.ReadBoolean(@"Result");
       }
       finally {
         ___ClearMessage(localMessage);
@@ -202,8 +198,7 @@ namespace Syderex.Module {
       // holding the reply.
       var localMessage = ((IClientAsyncResult)___asyncResult).Message;
       try {
-        var local__Result = (ScaleData[])localMessage.Read(@"Result", typeof(ScaleData[]), StreamingFormat.Default);
-        return local__Result;
+        return (ScaleData[])localMessage.Read(@"Result", typeof(ScaleData[]), StreamingFormat.Default);
       }
       finally {
         ___ClearMessage(localMessage);
@@ -240,8 +235,7 @@ namespace Syderex.Module {
     public virtual ScaleData EndGetScale(IAsyncResult ___asyncResult) {
       var localMessage = ((IClientAsyncResult)___asyncResult).Message;
       try {
-        var local__Result = (ScaleData)localMessage.Read(@"Result", typeof(ScaleData), StreamingFormat.Default);
-        return local__Result;
+        return (ScaleData)localMessage.Read(@"Result", typeof(ScaleData), StreamingFormat.Default);
       }
       finally {
         ___ClearMessage(localMessage);
@@ -273,8 +267,7 @@ namespace Syderex.Module {
     public virtual bool EndZeroScale(IAsyncResult ___asyncResult) {
       var localMessage = ((IClientAsyncResult)___asyncResult).Message;
       try {
-        var local__Result = localMessage.ReadBoolean(@"Result");
-        return local__Result;
+        return localMessage.ReadBoolean(@"Result");
       }
       finally {
         ___ClearMessage(localMessage);
@@ -306,8 +299,7 @@ namespace Syderex.Module {
     public virtual bool EndReboot(IAsyncResult ___asyncResult) {
       var localMessage = ((IClientAsyncResult)___asyncResult).Message;
       try {
-        var local__Result = localMessage.ReadBoolean(@"Result");
-        return local__Result;
+        return localMessage.ReadBoolean(@"Result");
       }
       finally {
         ___ClearMessage(localMessage);
