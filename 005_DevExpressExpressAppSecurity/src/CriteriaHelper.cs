@@ -10,8 +10,7 @@ namespace DevExpress.ExpressApp.Security {
             CriteriaOperatorFalseCriteria = CriteriaOperator.Parse(FalseCriteria);
         }
         private static string ConcatStringWithBinaryOperator(string first, string second, string binaryOperator) {
-            string result = string.Format("({0}) {1} ({2})", first, binaryOperator, second);
-            return result;
+            return string.Format("({0}) {1} ({2})", first, binaryOperator, second);
         }
         public static string Or(this string first, string second) {
             if (first == DefaultCriteria) {

@@ -17,8 +17,7 @@ namespace DevExpress.ExpressApp.Security {
             WriteIsAdministrator(serverPermissionRequest.SecurityLogger);
             // The result is discarded; the call is made only so the evaluation is written to the
             // request's logger.
-            var secureObject = new NoCacheablePermissionRequest(serverPermissionRequest);
-            SecuritySystem.IsGranted(secureObject);
+            SecuritySystem.IsGranted(new NoCacheablePermissionRequest(serverPermissionRequest));
             return serverPermissionRequest.SecurityLogger.GetDiagnosticLog();
         }
         private static void WriteSecurityRequest(XMLSecurityLogger securityLogger, DebuggableServerPermissionRequest serverPermissionRequest) {

@@ -119,7 +119,7 @@ namespace DevExpress.ExpressApp.Security {
 		private static IEnumerable<IOperationPermission> GetPermissionsFromMemberPermissionsObject(
 			  IPermissionPolicyMemberPermissionsObject memberPermissionsObject) {
 			IList<IOperationPermission> permissions = new List<IOperationPermission>();
-			IPermissionPolicyTypePermissionObject owner = (IPermissionPolicyTypePermissionObject)memberPermissionsObject.TypePermissionObject;
+			IPermissionPolicyTypePermissionObject owner = memberPermissionsObject.TypePermissionObject;
 			Type targetType = owner != null ? owner.TargetType : null;
 			string roleName = owner != null ? owner.Role.Name : null;
 			string criteria = memberPermissionsObject.Criteria;
@@ -190,8 +190,7 @@ namespace DevExpress.ExpressApp.Security {
 			return new PermissionDictionary(permissionsProvider);
 		}
 		public static IPermissionDictionary GetPermissionDictionary(IPermissionPolicyUser permissionsProvider) {
-			IPermissionDictionary permissionDictionary = new PermissionDictionary(GetPermissions(permissionsProvider));
-			return permissionDictionary;
+			return new PermissionDictionary(GetPermissions(permissionsProvider));
 		}
 		public static IPermissionDictionary GetPermissionDictionary(IEnumerable<IEnumerable<IOperationPermission>> permissions) {
 			return new PermissionDictionary(permissions.SelectMany(p => p));

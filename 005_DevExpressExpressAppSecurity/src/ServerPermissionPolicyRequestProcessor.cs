@@ -1154,9 +1154,8 @@ namespace DevExpress.ExpressApp.Security {
         }
         public virtual SecurityPermissionStateResult IsGrantedResult(ServerPermissionRequest permissionRequest) {
             IPermissionDictionary currentPermissionDictionary = (permissionRequest.PermissionDictionary == null) ? permissionDictionary : permissionRequest.PermissionDictionary;
-            SecurityPermissionStateResult result = IsGrantedCoreResult(permissionRequest.Operation, permissionRequest.ObjectType, permissionRequest.TargetObject, permissionRequest.MemberName,
+            return IsGrantedCoreResult(permissionRequest.Operation, permissionRequest.ObjectType, permissionRequest.TargetObject, permissionRequest.MemberName,
                 permissionRequest.ExpressionEvaluatorProvider, currentPermissionDictionary, false);
-            return result;
         }
         [System.ComponentModel.EditorBrowsable(EditorBrowsableState.Never)]
         public bool IsGranted(Type type, string operation, object targetObject, string member, ISecurityExpressionEvaluator securityExpressionEvaluator,

@@ -65,7 +65,7 @@ namespace DevExpress.ExpressApp.Security {
                 // An object space is available only from a SecurityExpressionEvaluator; any other
                 // evaluator yields null.
                 if(ExpressionEvaluatorProvider is SecurityExpressionEvaluator) {
-                    return ((SecurityExpressionEvaluator)(object)ExpressionEvaluatorProvider).ObjectSpace;
+                    return ((SecurityExpressionEvaluator)ExpressionEvaluatorProvider).ObjectSpace;
                 }
                 return null;
             }
