@@ -13,10 +13,10 @@ namespace DevExpress.ExpressApp.Security {
             // Under Localization/Security, the captions for the two target-class entries come from
             // PermissionTargetBusinessClassListConverter's constants.
             if (node.Id == "Security" && node.Parent.Id == "Localization") {
-                IModelLocalizationItem value = node.AddNode<IModelLocalizationItem>("AllBusinessClasses");
-                value.Value = PermissionTargetBusinessClassListConverter.CommonBaseObjectTypeCaption;
-                IModelLocalizationItem value1 = node.AddNode<IModelLocalizationItem>("AllPersistentBusinessClasses");
-                value1.Value = PermissionTargetBusinessClassListConverter.PersistentBaseObjectTypeCaption;
+                IModelLocalizationItem allBusinessClassesItem = node.AddNode<IModelLocalizationItem>("AllBusinessClasses");
+                allBusinessClassesItem.Value = PermissionTargetBusinessClassListConverter.CommonBaseObjectTypeCaption;
+                IModelLocalizationItem allPersistentBusinessClassesItem = node.AddNode<IModelLocalizationItem>("AllPersistentBusinessClasses");
+                allPersistentBusinessClassesItem.Value = PermissionTargetBusinessClassListConverter.PersistentBaseObjectTypeCaption;
             }
         }
     }

@@ -32,9 +32,9 @@ namespace DevExpress.ExpressApp.Security {
 			throw new NotSupportedException(string.Format("Role doesn't implement interface: {0}", typeof(INavigationPermissions).ToString()));
 		}
 		public static IPermissionPolicyNavigationPermissionObject AddNavigationPermission(this IPermissionPolicyRole role, string itemPath, SecurityPermissionState? state) {
-			var permissions = EnsureNavigationPermission(role, itemPath);
-			permissions.NavigateState = state;
-			return permissions;
+			var navigationPermission = EnsureNavigationPermission(role, itemPath);
+			navigationPermission.NavigateState = state;
+			return navigationPermission;
 		}
 		public static IPermissionPolicyTypePermissionObject SetTypePermission<T>(this IPermissionPolicyRole role, string operations, SecurityPermissionState? state) where T : class {
 			return SetTypePermission(role, typeof(T), operations, state);

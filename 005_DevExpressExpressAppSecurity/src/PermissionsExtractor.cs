@@ -19,12 +19,12 @@ namespace DevExpress.ExpressApp.Security {
 				permissions.Add(new ModelOperationPermission());
 			}
 			permissions.Add(new RoleNameOperationPermission(role.Name));
-			foreach(IPermissionPolicyTypePermissionObject theObject in role.TypePermissions) {
-				permissions.AddRange(GetPermissionsFromTypePermissionObject(theObject));
+			foreach(IPermissionPolicyTypePermissionObject typePermissionObject in role.TypePermissions) {
+				permissions.AddRange(GetPermissionsFromTypePermissionObject(typePermissionObject));
 			}
 			if(role is INavigationPermissions) {
-				foreach(IPermissionPolicyNavigationPermissionObject theObject in ((INavigationPermissions)role).NavigationPermissions) {
-				   permissions.AddRange(GetPermissionsFromNavigationPermissionObject(theObject));
+				foreach(IPermissionPolicyNavigationPermissionObject navigationPermissionObject in ((INavigationPermissions)role).NavigationPermissions) {
+				   permissions.AddRange(GetPermissionsFromNavigationPermissionObject(navigationPermissionObject));
 				}
 			}
 			return permissions;
@@ -69,11 +69,11 @@ namespace DevExpress.ExpressApp.Security {
 							roleName, (typePermissionObject.NavigateState == SecurityPermissionState.Allow)));
 					}
 				}
-				foreach(IPermissionPolicyMemberPermissionsObject theObject in typePermissionObject.MemberPermissions) {
-					permissions.AddRange(GetPermissionsFromMemberPermissionsObject(theObject));
+				foreach(IPermissionPolicyMemberPermissionsObject memberPermissionsObject in typePermissionObject.MemberPermissions) {
+					permissions.AddRange(GetPermissionsFromMemberPermissionsObject(memberPermissionsObject));
 				}
-				foreach(IPermissionPolicyObjectPermissionsObject theObject in typePermissionObject.ObjectPermissions) {
-					permissions.AddRange(GetPermissionsFromObjectPermissionsObject(theObject));
+				foreach(IPermissionPolicyObjectPermissionsObject objectPermissionsObject in typePermissionObject.ObjectPermissions) {
+					permissions.AddRange(GetPermissionsFromObjectPermissionsObject(objectPermissionsObject));
 				}
 			}
 			else {

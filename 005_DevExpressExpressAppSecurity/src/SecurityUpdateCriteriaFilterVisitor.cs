@@ -62,8 +62,8 @@ namespace DevExpress.ExpressApp.Security {
         /// </summary>
         public virtual string Update(string criteriaOperator, string name) {
             this.name = name;
-            var obj = SecurityCriteriaLexer.Parse(criteriaOperator);
-            var criteria = obj.Accept(this);
+            var parsedCriteria = SecurityCriteriaLexer.Parse(criteriaOperator);
+            var criteria = parsedCriteria.Accept(this);
             return SecurityCriteriaToStringProcessor.GetString(criteria);
         }
         /// <summary>

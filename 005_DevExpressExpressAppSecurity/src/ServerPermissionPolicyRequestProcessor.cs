@@ -1058,14 +1058,14 @@ namespace DevExpress.ExpressApp.Security {
                         return false;
                     }
                     object targetObj = permissionRequest.TargetObject;
-                    object v = (targetObj != null) ? memberInfo.GetValue(targetObj) : null;
-                    request = new ServerPermissionRequest(memberInfo.MemberType, v, null, permissionRequest.Operation, permissionRequest.ExpressionEvaluatorProvider);
+                    object memberValue = (targetObj != null) ? memberInfo.GetValue(targetObj) : null;
+                    request = new ServerPermissionRequest(memberInfo.MemberType, memberValue, null, permissionRequest.Operation, permissionRequest.ExpressionEvaluatorProvider);
                     return true;
                 }
                 if ((memberInfo.IsAssociation) && needToCheckBackReference) {
                     if ((permissionRequest.Operation == "Write") || (permissionRequest.Operation == "Read")) {
-                        object v = memberInfo.IsList ? null : memberInfo.GetValue(permissionRequest.TargetObject);
-                        request = new ServerPermissionRequest(memberInfo.AssociatedMemberInfo.Owner.Type, v, memberInfo.AssociatedMemberInfo.Name, permissionRequest.Operation, permissionRequest.ExpressionEvaluatorProvider);
+                        object memberValue = memberInfo.IsList ? null : memberInfo.GetValue(permissionRequest.TargetObject);
+                        request = new ServerPermissionRequest(memberInfo.AssociatedMemberInfo.Owner.Type, memberValue, memberInfo.AssociatedMemberInfo.Name, permissionRequest.Operation, permissionRequest.ExpressionEvaluatorProvider);
                         return true;
                     }
                 }

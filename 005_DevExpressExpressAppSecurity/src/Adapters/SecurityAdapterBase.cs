@@ -78,8 +78,8 @@ namespace DevExpress.ExpressApp.Security.Adapters {
                     }
                 }
                 // The evaluator is bound to the same space that realObject came from.
-                IPermissionRequest createRequestResult = new ServerPermissionRequest(objectType, realObject, memberName, operation, new SecurityExpressionEvaluator(realObjectSpace), PermissionDictionary);
-                resultIsGrantedValue = requestSecurity.IsGranted(createRequestResult);
+                IPermissionRequest permissionRequest = new ServerPermissionRequest(objectType, realObject, memberName, operation, new SecurityExpressionEvaluator(realObjectSpace), PermissionDictionary);
+                resultIsGrantedValue = requestSecurity.IsGranted(permissionRequest);
                 // Denials are cached as well as grants.
                 requestCache.Add(requestHash, resultIsGrantedValue);
             }
