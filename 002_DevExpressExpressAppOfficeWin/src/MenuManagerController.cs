@@ -290,8 +290,7 @@ namespace DevExpress.ExpressApp.Office.Win {
         protected virtual RibbonControl CreateRibbonCore(RichEditControl richEditControl) {
             RichEditToolbarType richEditToolbarType = GetRichEditToolbarType();
             RichTextRibbonProvider ribbonProvider = new RichTextRibbonProvider(richEditControl);
-            RibbonControl result = ribbonProvider.CreateRibbon(richEditToolbarType);
-            return result;
+            return ribbonProvider.CreateRibbon(richEditToolbarType);
         }
         RichEditToolbarType GetRichEditToolbarType() {
             RichEditToolbarType result = RichTextPropertyEditor.DefaultRichEditToolbarType;

@@ -84,7 +84,7 @@ namespace DevExpress.ExpressApp.Office.Win {
         }
         private void SpreadsheetControl_Validating(object sender, CancelEventArgs e) {
             SpreadsheetControl.CloseCellEditor(CellEditorEnterValueMode.Default);
-            if (SpreadsheetControl.Modified && (bool)AllowEdit) {
+            if (SpreadsheetControl.Modified && AllowEdit) {
                 WriteValueWithCaching();
                 SpreadsheetControl.Modified = false;
             }
@@ -99,7 +99,7 @@ namespace DevExpress.ExpressApp.Office.Win {
             }
         }
         private void SpreadsheetControl_ModifiedChanged(object sender, EventArgs e) {
-            if (SpreadsheetControl.Modified && (bool)AllowEdit) {
+            if (SpreadsheetControl.Modified && AllowEdit) {
                 OnControlValueChanged();
             }
         }

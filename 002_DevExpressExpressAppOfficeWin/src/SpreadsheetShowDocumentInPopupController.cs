@@ -28,7 +28,7 @@ namespace DevExpress.ExpressApp.Office.Win {
 			base.OnViewControlsCreated();
 			foreach(SpreadsheetPropertyEditor propertyEditor in SpreadsheetPropertyEditorHelper.GetSpreadsheetPropertyEditors(View)) {
 				if(propertyEditor.Control == null) {
-					((ViewItem)propertyEditor).ControlCreated += Editor_ControlCreated;
+					propertyEditor.ControlCreated += Editor_ControlCreated;
 				}
 				else {
 					InitializeSpreadsheetControl(propertyEditor.SpreadsheetControl);

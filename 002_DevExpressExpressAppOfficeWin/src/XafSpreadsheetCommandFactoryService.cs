@@ -69,8 +69,7 @@ namespace DevExpress.ExpressApp.Office.Win {
 			else if(id == SpreadsheetCommandId.FileNew) {
 				return new CustomCreateEmptyDocumentCommand(control);
 			}
-			SpreadsheetCommand command = service.CreateCommand(id);
-			return command;
+			return service.CreateCommand(id);
 		}
 	}
 }
