@@ -19,9 +19,9 @@ namespace DevExpress.ExpressApp.Office.Win {
 			IMemberInfo member = typeInfo.FindMember(FieldArgument);
 			bool isBinaryImage = member != null && ModelNodesGeneratorBase.IsBinaryImage(member);
 			if(isBinaryImage) {
-				InsertFieldCommand inserFieldFieldCommand = new InsertFieldCommand(Control) { FieldCode = string.Format("INCLUDEPICTURE {0}{1}", "dbimg://", FieldArgument) };
-				inserFieldFieldCommand.CommandSourceType = CommandSourceType;
-				inserFieldFieldCommand.Execute();
+				InsertFieldCommand insertFieldCommand = new InsertFieldCommand(Control) { FieldCode = string.Format("INCLUDEPICTURE {0}{1}", "dbimg://", FieldArgument) };
+				insertFieldCommand.CommandSourceType = CommandSourceType;
+				insertFieldCommand.Execute();
 			}
 			else {
 				base.ExecuteCore();

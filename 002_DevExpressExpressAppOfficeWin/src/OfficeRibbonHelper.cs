@@ -13,8 +13,8 @@ namespace DevExpress.ExpressApp.Office.Win {
 			return GetMainRibbonForm(frame)?.Ribbon;
 		}
 		public static RibbonForm GetMainRibbonForm(Frame frame) {
-			var detailViewRibbonFomr = GetDetailViewRibbonForm(frame);
-			return detailViewRibbonFomr?.ParentForm as RibbonForm ?? detailViewRibbonFomr;
+			var detailViewRibbonForm = GetDetailViewRibbonForm(frame);
+			return detailViewRibbonForm?.ParentForm as RibbonForm ?? detailViewRibbonForm;
 		}
 		public static RibbonControl GetDetailViewRibbon(Frame frame) {
 			return GetDetailViewRibbonForm(frame)?.Ribbon;

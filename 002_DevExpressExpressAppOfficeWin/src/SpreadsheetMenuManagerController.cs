@@ -99,31 +99,31 @@ namespace DevExpress.ExpressApp.Office.Win {
         }
         public bool CreateRibbon(PropertyEditor editor, RibbonControl mainRibbonControl) {
             bool newPageCategory = false;
-            if(editor is SpreadsheetPropertyEditor ppropertyEditor) {
-                if(ppropertyEditor.SpreadsheetControl.MenuManager == null) {
-                    ppropertyEditor.SpreadsheetControl.MenuManager = mainRibbonControl;
+            if(editor is SpreadsheetPropertyEditor propertyEditor) {
+                if(propertyEditor.SpreadsheetControl.MenuManager == null) {
+                    propertyEditor.SpreadsheetControl.MenuManager = mainRibbonControl;
                 }
                 if(spreadsheetRibbonControl == null) {
                     spreadsheetRibbonControl = mainRibbonControl;
                     spreadsheetRibbonCategories = RibbonObjectsContainer.SpreadsheetRibbonCategories;
                     if(spreadsheetRibbonCategories == null) {
-                        var ribbonControl = CreateRibbonCore(ppropertyEditor.SpreadsheetControl);
+                        var ribbonControl = CreateRibbonCore(propertyEditor.SpreadsheetControl);
                         CreateContextualTabs(ribbonControl, mainRibbonControl);
                         RibbonObjectsContainer.SpreadsheetRibbonCategories = spreadsheetRibbonCategories;
                     }
                     spreadsheetBarController = RibbonObjectsContainer.SpreadsheetBarController;
                     if(spreadsheetBarController == null) {
-                        spreadsheetBarController = ppropertyEditor.SpreadsheetContainer.SpreadsheetControl.BarController;
-                        spreadsheetBarController.Control = ppropertyEditor.SpreadsheetControl;
+                        spreadsheetBarController = propertyEditor.SpreadsheetContainer.SpreadsheetControl.BarController;
+                        spreadsheetBarController.Control = propertyEditor.SpreadsheetControl;
                         RibbonObjectsContainer.SpreadsheetBarController = spreadsheetBarController;
                         newPageCategory = true;
                     }
                 }
-                ppropertyEditor.CurrentObjectChanged += SpreadsheetPropertyEditor_CurrentObjectChanged;
-                ((Control)ppropertyEditor.Control).Controls.Add(spreadsheetRibbonControl);
-                ppropertyEditor.SpreadsheetControl.Leave += SpreadsheetControl_Leave;
-                ppropertyEditor.SpreadsheetControl.Enter += SpreadsheetControl_Enter;
-                ppropertyEditor.SpreadsheetControl.UpdateUI += SpreadsheetControl_UpdateUI_Leave;
+                propertyEditor.CurrentObjectChanged += SpreadsheetPropertyEditor_CurrentObjectChanged;
+                ((Control)propertyEditor.Control).Controls.Add(spreadsheetRibbonControl);
+                propertyEditor.SpreadsheetControl.Leave += SpreadsheetControl_Leave;
+                propertyEditor.SpreadsheetControl.Enter += SpreadsheetControl_Enter;
+                propertyEditor.SpreadsheetControl.UpdateUI += SpreadsheetControl_UpdateUI_Leave;
             }
             return newPageCategory;
         }
@@ -289,9 +289,9 @@ namespace DevExpress.ExpressApp.Office.Win {
             }
         }
         private static void AddItemFromGroup(RibbonPageGroup targetGroup, RibbonPageGroup sourceGroup, SpreadsheetCommandId commandId) {
-            var sourItemLink = sourceGroup.ItemLinks.FirstOrDefault(br => br.Item is SpreadsheetCommandBarButtonItem commandItem && commandItem.CommandName == commandId.ToString());
-            if(sourItemLink != null) {
-                BarItem barItem = sourItemLink.Item;
+            var sourceItemLink = sourceGroup.ItemLinks.FirstOrDefault(link => link.Item is SpreadsheetCommandBarButtonItem commandItem && commandItem.CommandName == commandId.ToString());
+            if(sourceItemLink != null) {
+                BarItem barItem = sourceItemLink.Item;
                 targetGroup.ItemLinks.Add(barItem);
             }
         }

@@ -32,9 +32,9 @@ namespace DevExpress.ExpressApp.Office.Win {
                 if(nestedFrame.View is ListView listView && listView.EditFrame != null) {
                         frame = listView.EditFrame;
                 }
-                T nestedComptroller = frame.GetController<T>();
-                if(nestedComptroller != null && masterController != null) {
-                    SynchronizeControllers(masterController, nestedComptroller);
+                T nestedController = frame.GetController<T>();
+                if(nestedController != null && masterController != null) {
+                    SynchronizeControllers(masterController, nestedController);
                 }
             }
         }
