@@ -46,12 +46,12 @@ namespace DevExpress.ExpressApp.Office.Win {
 		}
 		static BarManager FillBarManager(BarManager barManager, Dictionary<Type, List<Type>> barItemsTypes) {
 			int colCount = 0;
-			int itemName = 0;
+			int itemId = 0;
 			foreach(Bar bar in barManager.Bars) {
 				bar.BarName = bar.GetType().Name;
-				foreach(BarItemLink ic in bar.ItemLinks) {
-					ic.Item.Id = itemName++;
-					ic.Item.Name = "Name" + itemName;
+				foreach(BarItemLink itemLink in bar.ItemLinks) {
+					itemLink.Item.Id = itemId++;
+					itemLink.Item.Name = "Name" + itemId;
 				}
 				List<Type> visibleItemTypes;
 				if(barItemsTypes.TryGetValue(bar.GetType(), out visibleItemTypes)) {

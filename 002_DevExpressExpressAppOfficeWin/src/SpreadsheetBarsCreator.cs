@@ -49,20 +49,20 @@ namespace DevExpress.ExpressApp.Office.Win {
             BarItemsTypes[typeof(PivotTableDesignPivotTableStyleOptionsBar)] = null;
         }
         private static Dictionary<Type, List<SpreadsheetCommandId>> BarItemsTypes;
-        public static BarManager CreateBarManager(SpreadsheetControl spreadsheetControl, SpreadsheetToolbarType richEditToolbarType) {
-            BarManager barManager = spreadsheetControl.CreateBars(richEditToolbarType);
+        public static BarManager CreateBarManager(SpreadsheetControl spreadsheetControl, SpreadsheetToolbarType toolbarType) {
+            BarManager barManager = spreadsheetControl.CreateBars(toolbarType);
             return FillBarManager(barManager, BarItemsTypes);
         }
         private static BarManager FillBarManager(BarManager barManager, Dictionary<Type, List<SpreadsheetCommandId>> barItemsTypes) {
             int dockCol = 0;
-            int tabIndex = 0;
+            int itemId = 0;
             foreach(Bar bar in barManager.Bars) {
                 List<SpreadsheetCommandId> visibleItemTypes;
                 bar.OptionsBar.DrawBorder = false;
                 bar.BarName = bar.GetType().Name;
                 foreach(BarItemLink itemLink in bar.ItemLinks) {
-                    itemLink.Item.Id = tabIndex++;
-                    itemLink.Item.Name = "Name" + tabIndex;
+                    itemLink.Item.Id = itemId++;
+                    itemLink.Item.Name = "Name" + itemId;
                 }
                 if(barItemsTypes.TryGetValue(bar.GetType(), out visibleItemTypes)) {
                     if(visibleItemTypes == null) {

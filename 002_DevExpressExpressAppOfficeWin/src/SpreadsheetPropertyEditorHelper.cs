@@ -14,9 +14,9 @@ namespace DevExpress.ExpressApp.Office.Win {
 		public static DetailView GetDetailView(ObjectView objectView) {
 			DetailView result = objectView as DetailView;
 			if(objectView is ListView) {
-				ListView ListView = objectView as ListView;
-				if(ListView.Model.MasterDetailMode == MasterDetailMode.ListViewAndDetailView && ListView.EditFrame != null) {
-					result = ListView.EditFrame.View as DetailView;
+				ListView listView = objectView as ListView;
+				if(listView.Model.MasterDetailMode == MasterDetailMode.ListViewAndDetailView && listView.EditFrame != null) {
+					result = listView.EditFrame.View as DetailView;
 				}
 			}
 			return result;
