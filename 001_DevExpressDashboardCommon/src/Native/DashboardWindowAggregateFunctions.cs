@@ -22,7 +22,7 @@ namespace DevExpress.DashboardCommon.Native {
         }
     }
 
-    public abstract class DashboardWindowAggregateFunctionBase : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public abstract class DashboardWindowAggregateFunctionBase : DashboardWindowSummaryLevelAggregationFunctionBase {
         public override int MinOperandCount { get { return 3; } }
         public override int MaxOperandCount { get { return 3; } }
     }
@@ -124,7 +124,7 @@ namespace DevExpress.DashboardCommon.Native {
         }
     }
 
-    public class DashboardWindowRunningAvgFunction : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public class DashboardWindowRunningAvgFunction : DashboardWindowSummaryLevelAggregationFunctionBase {
         internal const string FunctionName = "RunningAvg";
 
         protected override DataProcessing.AggregationType AggregationType { get { return DataProcessing.AggregationType.Average; } }
@@ -136,7 +136,7 @@ namespace DevExpress.DashboardCommon.Native {
             get { return DashboardStringId.FunctionDescriptionRunningAvg; }
         }
     }
-    public class DashboardWindowRunningCountFunction : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public class DashboardWindowRunningCountFunction : DashboardWindowSummaryLevelAggregationFunctionBase {
         internal const string FunctionName = "RunningCount";
 
         protected override DataProcessing.AggregationType AggregationType { get { return DataProcessing.AggregationType.Count; } }
@@ -148,7 +148,7 @@ namespace DevExpress.DashboardCommon.Native {
             get { return DashboardStringId.FunctionDescriptionRunningCount; }
         }
     }
-    public class DashboardWindowRunningMaxFunction : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public class DashboardWindowRunningMaxFunction : DashboardWindowSummaryLevelAggregationFunctionBase {
         internal const string FunctionName = "RunningMax";
 
         protected override DataProcessing.AggregationType AggregationType { get { return DataProcessing.AggregationType.Max; } }
@@ -160,7 +160,7 @@ namespace DevExpress.DashboardCommon.Native {
             get { return DashboardStringId.FunctionDescriptionRunningMax; }
         }
     }
-    public class DashboardWindowRunningMinFunction : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public class DashboardWindowRunningMinFunction : DashboardWindowSummaryLevelAggregationFunctionBase {
         internal const string FunctionName = "RunningMin";
 
         protected override DataProcessing.AggregationType AggregationType { get { return DataProcessing.AggregationType.Min; } }
@@ -172,7 +172,7 @@ namespace DevExpress.DashboardCommon.Native {
             get { return DashboardStringId.FunctionDescriptionRunningMin; }
         }
     }
-    public class DashboardWindowRunningSumFunction : DashboardWindowSummaryLevelArgumentFunctionBase2 {
+    public class DashboardWindowRunningSumFunction : DashboardWindowSummaryLevelAggregationFunctionBase {
         internal const string FunctionName = "RunningSum";
 
         protected override DataProcessing.AggregationType AggregationType { get { return DataProcessing.AggregationType.Sum; } }

@@ -213,7 +213,7 @@ namespace DevExpress.DashboardCommon.Native {
 			return CriteriaCalculationLevel.Summary;
 		}
 	}
-	public abstract class DashboardWindowSummaryLevelArgumentFunctionBase2 : DashboardWindowSummaryLevelArgumentFunctionBase {
+	public abstract class DashboardWindowSummaryLevelAggregationFunctionBase : DashboardWindowSummaryLevelArgumentFunctionBase {
 		abstract protected AggregationType AggregationType { get; }
 		public override Type ResultType(params Type[] operands) {
 			return AggregateTypesHelper.GetResultType(operands[0], AggregationType);
