@@ -16,8 +16,8 @@ namespace DevExpress.DashboardCommon {
 		const int defaultNextValuesCount = 0;
 
 		SummaryType summaryType = SummaryType.Sum;
-		int previousValuesCount = 2;
-		int nextValuesCount = 0;
+		int previousValuesCount = defaultPreviousValuesCount;
+		int nextValuesCount = defaultNextValuesCount;
 
 		[DevExpressDashboardCoreLocalizedDescription(nameof(DashboardCoreLocalizer.MovingCalculationSummaryType))]
 		[System.ComponentModel.DefaultValue(SummaryType.Sum)]
@@ -33,7 +33,7 @@ namespace DevExpress.DashboardCommon {
 			}
 		}
 		[DevExpressDashboardCoreLocalizedDescription(nameof(DashboardCoreLocalizer.MovingCalculationPreviousValuesCount))]
-		[System.ComponentModel.DefaultValue(2)]
+		[System.ComponentModel.DefaultValue(defaultPreviousValuesCount)]
 		public int PreviousValuesCount {
 			get {
 				return previousValuesCount;
@@ -46,7 +46,7 @@ namespace DevExpress.DashboardCommon {
 			}
 		}
 		[DevExpressDashboardCoreLocalizedDescription(nameof(DashboardCoreLocalizer.MovingCalculationNextValuesCount))]
-		[System.ComponentModel.DefaultValue(0)]
+		[System.ComponentModel.DefaultValue(defaultNextValuesCount)]
 		public int NextValuesCount {
 			get {
 				return nextValuesCount;
