@@ -240,13 +240,12 @@ namespace DevExpress.DashboardCommon {
 			return new[] { MinMeasure, MaxMeasure };
 		}
 		protected internal override DashboardItemViewModel CreateViewModel() {
-			string displayTextPattern = DisplayTextPattern;
 			bool hasDimension = Dimension != null;
 			var result = new DateFilterDashboardItemViewModel(this) {
 				FilterType = FilterType,
 				ArrangementMode = ArrangementMode,
 				DatePickerLocation = DatePickerLocation,
-				DisplayTextPattern = displayTextPattern,
+				DisplayTextPattern = DisplayTextPattern,
 				DateTimePeriods = new List<DateTimePeriodViewModel>(),
 				GroupInterval = hasDimension ? Dimension.ActualDateTimeGroupInterval : DateTimeGroupInterval.None,
 				HasDimension = hasDimension,

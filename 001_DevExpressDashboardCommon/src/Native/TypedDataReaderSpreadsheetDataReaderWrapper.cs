@@ -156,8 +156,7 @@ namespace DevExpress.DashboardCommon.Native {
             if(convertMethod == null)
                 throw exception;
             var paramExp = Expression.Parameter(typeof(TIn));
-            Expression body = null;
-            body = Expression.Call(null, convertMethod, paramExp);
+            Expression body = Expression.Call(null, convertMethod, paramExp);
             converter = (Func<TIn, TOut>)Expression.Lambda(body, paramExp).Compile();
         }
         public override void Read(IDataReader reader, int colIndex) {

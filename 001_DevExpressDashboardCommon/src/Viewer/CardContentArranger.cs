@@ -137,12 +137,10 @@ namespace DevExpress.DashboardCommon.Viewer {
 			info.CardActualSize = new Size(w - ItemMargin.Width * 2, h - ItemMargin.Height * 2);
 			info.VirtualSize = new Size(w * info.AllColumnCount, h * info.AllRowCount);
 			if(actualClientSize.Height >= info.VirtualSize.Height) {
-				int counts = visibleColumnCount * w;
-				info.HorizontalRemainder = Math.Max(0, actualClientSize.Width - counts);
+				info.HorizontalRemainder = Math.Max(0, actualClientSize.Width - visibleColumnCount * w);
 			}
 			if(actualClientSize.Width >= info.VirtualSize.Width) {
-				int count = visibleRowCount * h;
-				info.VerticalRemainder = Math.Max(0, actualClientSize.Height - count);
+				info.VerticalRemainder = Math.Max(0, actualClientSize.Height - visibleRowCount * h);
 			}
 			return info;
 		}

@@ -94,10 +94,9 @@ namespace DevExpress.DashboardCommon.Viewer {
 		}
 		bool IsCardHighlighted(IList highlightedValues, CardLayoutData cardData) {
 			if(highlightedValues != null && HasSeriesDimensions) {
-				IValuesProvider cardAxisPoints = cardData;
 				foreach(var highlightedValue in highlightedValues) {
 					IList highlightedAxisPoints = highlightedValue as IList;
-					if(highlightedAxisPoints != null && DataUtils.AreListsEqual(highlightedAxisPoints, cardAxisPoints.SelectionValues))
+					if(highlightedAxisPoints != null && DataUtils.AreListsEqual(highlightedAxisPoints, cardData.SelectionValues))
 						return true;
 				}
 			}
