@@ -37,12 +37,12 @@ namespace DevExpress.DashboardCommon.Viewer {
 			return FormatterBase.CreateFormatter(CreateValueFormatViewModel());
 		}
 		ValueFormatViewModel CreateValueFormatViewModel() {
-			if((ArgumentViewModel).AxisXDateTimeFormatSupported || ArgumentType == ChartArgumentType.DateTime) {
+			if(ArgumentViewModel.AxisXDateTimeFormatSupported || ArgumentType == ChartArgumentType.DateTime) {
 				DateTimeFormatViewModel dateTimeFormatModel = ArgumentViewModel.AxisXLabelFormat?.DateTimeFormat;
 				if(dateTimeFormatModel != null)
 					return new ValueFormatViewModel(dateTimeFormatModel);
 			}
-			if((ArgumentViewModel).AxisXNumericFormatSupported)
+			if(ArgumentViewModel.AxisXNumericFormatSupported)
 				return new ValueFormatViewModel(GetNumericFormatViewModel());
 			return new ValueFormatViewModel();
 		}
