@@ -285,8 +285,8 @@ namespace DevExpress.DashboardCommon {
 		}
 		#endregion
 		#region IDashboardDataAnalysisClient
-		protected override bool IsDataItemValid(DataItem d) {
-			return base.IsDataItemValid(d) || d.UniqueId == MinMeasureId || d.UniqueId == MaxMeasureId;
+		protected override bool IsDataItemValid(DataItem dataItem) {
+			return base.IsDataItemValid(dataItem) || dataItem.UniqueId == MinMeasureId || dataItem.UniqueId == MaxMeasureId;
 		}
 		#region IFilterableDashboardItem
 		protected internal override bool IsSortingEnabled(Dimension dimension) {
