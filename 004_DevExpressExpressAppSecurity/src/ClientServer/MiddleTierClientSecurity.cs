@@ -336,7 +336,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             return result[0];
         }
         protected virtual bool IsGrantedLocal(IPermissionRequest permissionRequest) {
-            return ((IRequestSecurity)selectDataSecurity).IsGranted(permissionRequest);
+            return selectDataSecurity.IsGranted(permissionRequest);
         }
         private SecuritySystemInfo GetSecuritySystemInfo() {
             SecuritySystemInfo result = new SecuritySystemInfo();

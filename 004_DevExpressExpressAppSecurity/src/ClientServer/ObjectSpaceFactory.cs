@@ -24,7 +24,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             return result;
         }
         private void AsyncServerModeSourceResolveSession(ResolveSessionEventArgs args) {
-            args.Session = (ISessionProvider)CreateUnitOfWork(securityObjectsCache);
+            args.Session = CreateUnitOfWork(securityObjectsCache);
         }
         private void AsyncServerModeSourceDismissSession(ResolveSessionEventArgs args) {
             if(args.Session as IDisposable is var disposable && disposable != null) {

@@ -33,8 +33,8 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             IObjectSpace directObjectSpace = CreateObjectSpace(TypesInfo, XpoTypeInfoSource, delegate () {
                 return unitOfWork;
             });
-            ((Component)unitOfWork).Disposed += new EventHandler(delegate (Object s, EventArgs e) {
-                ((IDisposable)directObjectSpace).Dispose();
+            unitOfWork.Disposed += new EventHandler(delegate (Object s, EventArgs e) {
+                directObjectSpace.Dispose();
             });
             // A fresh rule provider is built for each unit of work.
             SecurityRuleProvider securityRuleProvider = new SecurityRuleProvider(XPDictionary, selectDataSecurityProvider.CreateSelectDataSecurity(directObjectSpace));

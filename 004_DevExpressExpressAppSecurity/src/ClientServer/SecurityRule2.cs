@@ -120,7 +120,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         }
         protected virtual CriteriaOperator GetMemberCriteriaCore(SecurityContext context, Type type, string memberName) {
             CriteriaOperator result = null;
-            IList<string> criteriaList = ((ISecurityCriteriaProvider2)security).GetMemberCriteria(type, memberName);
+            IList<string> criteriaList = security.GetMemberCriteria(type, memberName);
             if (criteriaList != null && criteriaList.Count > 0) {
                 result = ParseCriteriaList(context, criteriaList);
             }
@@ -189,7 +189,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
                 return false;
             }
             IList<string> criteriaList = null;
-            criteriaList = ((ISecurityCriteriaProvider2)security).GetObjectCriteria(classInfo.ClassType);
+            criteriaList = security.GetObjectCriteria(classInfo.ClassType);
             if (criteriaList == null || criteriaList.Count == 0) {
                 return false;
             }
@@ -264,7 +264,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
                 return false;
             }
             IList<string> memberCriteriaList = null;
-            memberCriteriaList = ((ISecurityCriteriaProvider2)security).GetMemberCriteria(classInfo.ClassType, memberInfo.Name);
+            memberCriteriaList = security.GetMemberCriteria(classInfo.ClassType, memberInfo.Name);
             if (!(memberCriteriaList != null && memberCriteriaList.Count > 0)) {
                 expression = null;
                 return false;

@@ -117,7 +117,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
 		}
 		private bool IsGranted(Type objectType, object targetObject, string memberName, string operation, ISecurityExpressionEvaluator expressionEvaluator) {
 			NoCacheablePermissionRequest permissionRequest = new NoCacheablePermissionRequest(new ServerPermissionRequest(objectType, targetObject, memberName, operation, expressionEvaluator));
-			return ((IRequestSecurity)security).IsGranted(permissionRequest);
+			return security.IsGranted(permissionRequest);
 		}
 		MiddleTierSecurityObject GetSourceData(object targetObject) {
 			IXPClassInfoProvider persistent = targetObject as IXPClassInfoProvider;

@@ -116,7 +116,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual bool IsGranted(IPermissionRequest permissionRequest) {
             Authenticate();
-            return ((IRequestSecurity)serverSecurity).IsGranted(permissionRequest);
+            return serverSecurity.IsGranted(permissionRequest);
         }
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests) {
@@ -126,12 +126,12 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual object GetUserId() {
             Authenticate();
-            return ((ISecurityStrategyBase)serverSecurity).UserId;
+            return serverSecurity.UserId;
         }
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual string GetUserName() {
             Authenticate();
-            return ((ISecurityStrategyBase)serverSecurity).UserName;
+            return serverSecurity.UserName;
         }
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual SecurityStrategyServerInfo GetSecurityStrategyInfo() {
@@ -158,11 +158,11 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public virtual IEnumerable<IEnumerable<IOperationPermission>> GetSecurityPermissions() {
             Authenticate();
-            return PermissionsExtractor.GetPermissionsGroupedByRole(((ISecurityStrategyBase)serverSecurity).User);
+            return PermissionsExtractor.GetPermissionsGroupedByRole(serverSecurity.User);
         }
 
         protected virtual IMiddleTierSerializableObjectLayer GetSerializableObjectLayer() {
-            selectDataSecurity = ((ISelectDataSecurityProvider)serverSecurity).CreateSelectDataSecurity();
+            selectDataSecurity = serverSecurity.CreateSelectDataSecurity();
             serializableObjectLayer = new MiddleTierSerializableObjectLayer(CreateUnitOfWork(), () => {
                 return selectDataSecurity;
             }, allowICommandChannelDoWithSecurityContext);
@@ -170,32 +170,32 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         }
         private SecurityStrategyServerInfo CreateSecurityStrategyServerInfo(IDataServerSecurity dataServerSecurity) {
             SecurityStrategyServerInfo serverInfo = new SecurityStrategyServerInfo();
-            serverInfo.IsLogoffEnabled = ((ISecurityStrategyBase)dataServerSecurity).IsLogoffEnabled;
-            serverInfo.NeedLogonParameters = ((ISecurityStrategyBase)dataServerSecurity).NeedLogonParameters;
-            serverInfo.LogonParameters = ((ISecurityStrategyBase)dataServerSecurity).LogonParameters;
+            serverInfo.IsLogoffEnabled = dataServerSecurity.IsLogoffEnabled;
+            serverInfo.NeedLogonParameters = dataServerSecurity.NeedLogonParameters;
+            serverInfo.LogonParameters = dataServerSecurity.LogonParameters;
             SecurityStrategy securityStrategy = dataServerSecurity as SecurityStrategy;
             serverInfo.AssociationPermissionsMode = securityStrategy == null ? AssociationPermissionsMode.Auto : securityStrategy.AssociationPermissionsMode;
             serverInfo.SupportNavigationPermissionsForTypes = securityStrategy == null || securityStrategy.SupportNavigationPermissionsForTypes;
             serverInfo.UseOptimizedPermissionRequestProcessor = securityStrategy != null && securityStrategy.UseOptimizedPermissionRequestProcessor;
             var roleTypeProvider = dataServerSecurity as IRoleTypeProvider;
             serverInfo.RoleType = roleTypeProvider == null ? null : roleTypeProvider.RoleType;
-            serverInfo.UserType = ((ISecurityStrategyBase)dataServerSecurity).UserType;
+            serverInfo.UserType = dataServerSecurity.UserType;
             serverInfo.PerCall = contextMode == InstanceContextMode.PerCall;
             return serverInfo;
         }
         protected virtual void Authenticate() {
-            if(!((ISecurityStrategyBase)serverSecurity).IsAuthenticated && IsLogonParametersInitialized()) {
+            if(!serverSecurity.IsAuthenticated && IsLogonParametersInitialized()) {
                 IObjectSpace objectSpace = CreateObjectSpaceForLogon(XafTypesInfo.Instance, XpoTypesInfoHelper.GetXpoTypeInfoSource(), CreateUnitOfWork);
                 Guard.ArgumentNotNull(objectSpace, "objectSpace");
                 try {
-                    ((ISecurityStrategyBase)serverSecurity).Logon(objectSpace);
+                    serverSecurity.Logon(objectSpace);
                 }
                 catch(SecurityException ex) {
                     var ed = new ExceptionDetail(ex);
                     throw new FaultException<ExceptionDetail>(ed, ed.Message);
                 }
             }
-            SecuritySystem.SetInstance((ISecurityStrategyBase)serverSecurity);
+            SecuritySystem.SetInstance(serverSecurity);
         }
         protected virtual IObjectSpace CreateObjectSpaceForLogon(ITypesInfo typesInfo, XpoTypeInfoSource xpoTypeInfoSource, CreateUnitOfWorkHandler createUnitOfWork) {
             return new XPObjectSpace(typesInfo, xpoTypeInfoSource, createUnitOfWork);
@@ -208,14 +208,14 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             if(OperationContext.Current != null) {
                 int index = OperationContext.Current.IncomingMessageHeaders.FindHeader("LogonParameters", "http://tempuri.org");
                 if(index != -1) {
-                    Type logonParametersType = ((ISecurityStrategyBase)serverSecurity).LogonParameters.GetType();
+                    Type logonParametersType = serverSecurity.LogonParameters.GetType();
                     result = MIGetHeader.MakeGenericMethod(logonParametersType).Invoke(null, new object[] { OperationContext.Current.IncomingMessageHeaders, index });
                 }
             }
             return result;
         }
         private bool IsLogonParametersInitialized() {
-            bool result = !((ISecurityStrategyBase)serverSecurity).NeedLogonParameters;
+            bool result = !serverSecurity.NeedLogonParameters;
             if(!result) {
                 object logonParameters = GetLogonParameters();
                 if(logonParameters != null) {

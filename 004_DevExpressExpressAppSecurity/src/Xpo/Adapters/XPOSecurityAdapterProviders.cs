@@ -39,7 +39,7 @@ namespace DevExpress.ExpressApp.Security.Xpo.Adapters {
 			return this.GetUnitOfWork(objectSpace).GetHashCode();
 		}
 		public object GetUnitOfWork(IObjectSpace objectSpace) {
-			return (object)SessionHelper.GetRealSession(((XPObjectSpace)objectSpace).Session);
+			return SessionHelper.GetRealSession(((XPObjectSpace)objectSpace).Session);
 		}
 		#endregion
 		#region ICheckIsDeletedObject Members
