@@ -25,8 +25,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         }
         private SerializableSecuredObjectLayer GetSerializableObjectLayer(IEnumerable<MiddleTierSecurityObject> securityObjectsData) {
             selectDataSecurity = selectDataSecurity ?? selectDataSecurityProvider();
-            SerializableSecuredObjectLayer layer = CreateSerializableObjectLayerCore(session, selectDataSecurity, allowICommandChannelDoWithSecurityContext, securityObjectsData);
-            return layer;
+            return CreateSerializableObjectLayerCore(session, selectDataSecurity, allowICommandChannelDoWithSecurityContext, securityObjectsData);
         }
         protected virtual SerializableSecuredObjectLayer CreateSerializableObjectLayerCore(Session session, ISelectDataSecurity securedDataServer, bool allowICommandChannelDoWithSecurityContext, IEnumerable<MiddleTierSecurityObject> securityObjectsData) {
             ISelectDataSecurity serverSelectDataSecurity = securedDataServer ?? new AnonymousSelectDataSecurity();

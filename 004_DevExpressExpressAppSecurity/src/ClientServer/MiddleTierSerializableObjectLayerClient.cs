@@ -72,8 +72,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             return SecuredObjectLayer.Purge();
         }
         public object[][] SelectData(XPDictionaryStub dictionary, ObjectStubsQuery query, CriteriaOperatorCollection properties, CriteriaOperatorCollection groupProperties, CriteriaOperator groupCriteria) {
-            object[][] result = SecuredObjectLayer.SelectData(dictionary, query, properties, groupProperties, groupCriteria);
-            return result;
+            return SecuredObjectLayer.SelectData(dictionary, query, properties, groupProperties, groupCriteria);
         }
         public ISerializableObjectLayer ObjectLayer {
             get { throw new NotSupportedException(); }

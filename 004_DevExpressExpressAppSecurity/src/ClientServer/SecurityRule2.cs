@@ -188,8 +188,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             if (IsIntermediateObjectType(classInfo.ClassType) || IsSharedPartType(classInfo.ClassType)) {
                 return false;
             }
-            IList<string> criteriaList = null;
-            criteriaList = security.GetObjectCriteria(classInfo.ClassType);
+            IList<string> criteriaList = security.GetObjectCriteria(classInfo.ClassType);
             if (criteriaList == null || criteriaList.Count == 0) {
                 return false;
             }
@@ -263,8 +262,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             if (IsIntermediateObjectType(classInfo.ClassType) || IsSharedPartType(classInfo.ClassType) || IsSharedPartType(memberInfo.MemberType) || IsReferenceToPersistentInterfaceData(memberInfo)) {
                 return false;
             }
-            IList<string> memberCriteriaList = null;
-            memberCriteriaList = security.GetMemberCriteria(classInfo.ClassType, memberInfo.Name);
+            IList<string> memberCriteriaList = security.GetMemberCriteria(classInfo.ClassType, memberInfo.Name);
             if (!(memberCriteriaList != null && memberCriteriaList.Count > 0)) {
                 expression = null;
                 return false;

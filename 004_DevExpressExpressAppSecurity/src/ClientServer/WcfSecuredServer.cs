@@ -237,8 +237,7 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             }
         }
         static object GetHeader<T>(MessageHeaders message, int index) {
-            T result = message.GetHeader<T>(index);
-            return result;
+            return message.GetHeader<T>(index);
         }
     }
 }
