@@ -202,37 +202,37 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
         public IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests) {
             Guard.ArgumentNotNull(permissionRequests, "permissionRequests");
             bool canUseCache = CanUseCache();
-            IList<bool> gridded = new List<bool>(permissionRequests.Count);
+            IList<bool> results = new List<bool>(permissionRequests.Count);
             for(int i = 0; i < permissionRequests.Count; i++) {
-                gridded.Add(false);
+                results.Add(false);
             }
             if(isAnonymous) {
                 for(int i = 0; i < permissionRequests.Count; i++) {
-                    gridded[i] = true;
+                    results[i] = true;
                 }
             } else {
-                IList<int> notGriddedIndexes = new List<int>();
+                IList<int> indexesForServerCall = new List<int>();
                 IList<IPermissionRequest> requestsForServerCall = new List<IPermissionRequest>();
                 for(int i = 0; i < permissionRequests.Count; i++) {
                     bool cachedResult;
                     if(canUseCache && requestGrantedCache.TryGetValue(permissionRequests[i], out cachedResult)) {
-                        gridded[i] = cachedResult;
+                        results[i] = cachedResult;
                     } else {
-                        notGriddedIndexes.Add(i);
+                        indexesForServerCall.Add(i);
                         requestsForServerCall.Add(permissionRequests[i]);
                     }
                 }
-                if(notGriddedIndexes.Count > 0) {
+                if(indexesForServerCall.Count > 0) {
                     IList<bool> serverResults = serverSecurity.IsGranted(requestsForServerCall);
                     for(int i = 0; i < serverResults.Count; i++) {
                         if(canUseCache) {
                             requestGrantedCache.Set(requestsForServerCall[i], serverResults[i]);
                         }
-                        gridded[notGriddedIndexes[i]] = serverResults[i];
+                        results[indexesForServerCall[i]] = serverResults[i];
                     }
                 }
             }
-            return gridded;
+            return results;
         }
         public bool IsGranted(IPermissionRequest permissionRequest) {
             Guard.ArgumentNotNull(permissionRequest, "permissionRequest");

@@ -32,8 +32,8 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
             get { return MiddleTierSerializableObjectLayerClient.OptimizeObjectLayer || SecuredObjectLayer.CanLoadCollectionObjects(); }
         }
         public CommitObjectStubsResult[] CommitObjects(XPDictionaryStub dictionary, XPObjectStubCollection objectsForDelete, XPObjectStubCollection objectsForSave, LockingOption lockingOption) {
-            var serializableObjectLayer = securityObjectsCache.GetObjects();
-            var serializableCommitObjectStubsResult = SecuredObjectLayer.CommitObjects(dictionary, objectsForDelete, objectsForSave, lockingOption, serializableObjectLayer);
+            var securityObjectsData = securityObjectsCache.GetObjects();
+            var serializableCommitObjectStubsResult = SecuredObjectLayer.CommitObjects(dictionary, objectsForDelete, objectsForSave, lockingOption, securityObjectsData);
             UpdateSecurityObjectsCacheOnCommit(serializableCommitObjectStubsResult, objectsForSave);
             return serializableCommitObjectStubsResult.CommitObjectStubsResult;
         }

@@ -68,8 +68,8 @@ namespace DevExpress.ExpressApp.Security.ClientServer {
 				return requestSecurityStrategyProvider.CreateAndLogonSecurity(clientInfo);
 			}
 			public IDataServerSecurity CreateSecurity() {
-				ClientInfo cl = new ClientInfo(Guid.Empty, Guid.Empty, Security.ClientServer.AnonymousLogonParameters.Instance);
-				return requestSecurityStrategyProvider.CreateAndLogonSecurity(cl);
+				ClientInfo clientInfo = new ClientInfo(Guid.Empty, Guid.Empty, Security.ClientServer.AnonymousLogonParameters.Instance);
+				return requestSecurityStrategyProvider.CreateAndLogonSecurity(clientInfo);
 			}
 		}
     }
