@@ -54,13 +54,11 @@ namespace DevExpress.ExpressApp.Security {
             // Unwraps a NoCacheablePermissionRequest so the inner request's type and target
             // decide.
             IPermissionRequest request = (permissionRequest as NoCacheablePermissionRequest)?.permissionRequest ?? permissionRequest;
-            bool result = true;
             var requestType = (request as IObjectTypePermissionRequest)?.ObjectType;
             var targetObject = (request as PermissionRequest)?.TargetObject;
             requestType = PermissionRequestProcessor.GetTypeToProcess(requestType, targetObject);
             // Same rule as the criteria methods: a listed type is granted even when secured.
-            result = allowedTypes?.Contains(requestType) == true || !SecurityStrategy.IsSecuredType(requestType);
-            return result;
+            return allowedTypes?.Contains(requestType) == true || !SecurityStrategy.IsSecuredType(requestType);
         }
         public IList<bool> IsGranted(IList<IPermissionRequest> permissionRequests) {
             Guard.ArgumentNotNull(permissionRequests, "permissionRequests");
